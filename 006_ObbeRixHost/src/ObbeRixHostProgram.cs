@@ -1,0 +1,333 @@
+using System;
+using System.ComponentModel;
+using System.Data;
+using System.Linq;
+using System.ServiceProcess;
+using System.Threading;
+using System.ServiceModel;
+using System.ServiceModel.Web;
+using System.ServiceModel.Description;
+using System.Net;
+using System.Data.SqlClient;
+using System.IO;
+using System.Diagnostics;
+using System.Timers;
+
+
+namespace ObbeRixHost {
+    static class Program {
+        static void Main() {
+            ServiceBase[] ServicesToRun;
+            ServicesToRun = new ServiceBase[] { new ObbeRixHost() };
+            ServiceBase.Run(ServicesToRun);
+        }
+    }
+
+    class ObbeRixHost : ServiceBase {
+        #region Variaveis
+
+        private const int UpdateServiceKey = 0;
+
+        WebServiceHost host = null;
+        ObbeRixCom.ServiceConfig conf = null;
+        private System.Timers.Timer tmrUpdate;
+
+        #endregion
+
+
+        #region InitializeComponent
+
+        private IContainer components = null;
+
+        protected override void Dispose(bool disposing) {
+            if (disposing && (components != null)) {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent() {
+            this.ServiceName = "VeWebService";
+        }
+
+        #endregion
+        
+        #region Constructor
+
+        public ObbeRixHost() {
+            InitializeComponent();
+        }
+
+        #endregion
+
+        protected override void OnStart(string[] args) {
+            Thread.Sleep(10000);
+
+            String machineName = Environment.MachineName;
+            conf = new ObbeRixCom.ServiceConfig();
+            host = new WebServiceHost(typeof(ObbeRix.VeWebService), new Uri(String.Format("http://{0}:{1}/VeWebService",machineName,conf.ServerPort.ToString())));
+            WebHttpBinding httpb = new WebHttpBinding();
+            httpb.TransferMode = TransferMode.Buffered;
+            httpb.MaxReceivedMessageSize = 2147483647;
+            httpb.MaxBufferPoolSize = long.MaxValue;
+            httpb.MaxBufferSize = Int32.MaxValue;
+            httpb.ReaderQuotas.MaxDepth = Int32.MaxValue;
+            httpb.ReaderQuotas.MaxStringContentLength = Int32.MaxValue;
+            httpb.ReaderQuotas.MaxArrayLength = Int32.MaxValue;
+            httpb.ReaderQuotas.MaxBytesPerRead = Int32.MaxValue;
+            httpb.ReaderQuotas.MaxNameTableCharCount = Int32.MaxValue;
+            ServiceEndpoint ep = host.AddServiceEndpoint(typeof(ObbeRix.IVeWebService), httpb, "");
+
+
+            ChannelFactory<ObbeRix.IVeWebService> cf = new ChannelFactory<ObbeRix.IVeWebService>(httpb, String.Format("http://{0}:{1}/VeWebService", machineName, conf.ServerPort.ToString()));
+            cf.Endpoint.Behaviors.Add(new WebHttpBehavior());
+            DispatcherSynchronizationBehavior dsb = new DispatcherSynchronizationBehavior(true, Int32.MaxValue);
+            cf.Endpoint.Behaviors.Add(dsb);
+
+            try {
+                ObbeRix.IVeWebService client = cf.CreateChannel();
+                for (int i = 0; i < host.Description.Behaviors.Count; i++) {
+                    if (host.Description.Behaviors[i].GetType() == typeof(ServiceBehaviorAttribute)) {
+                        ServiceBehaviorAttribute serviceBehavior = (ServiceBehaviorAttribute)host.Description.Behaviors[i];
+                        serviceBehavior.ConcurrencyMode = ConcurrencyMode.Multiple;          
+                        serviceBehavior.InstanceContextMode = InstanceContextMode.PerCall;
+                        serviceBehavior.IncludeExceptionDetailInFaults = true;
+                    }                
+                }
+                host.Open();
+
+
+
+                #region Parte JALRIDOR - Testar se existe update para fazer passar para seccao do SCM
+
+                if (conf.JalridorURL.Trim().Length > 0) {
+                    tmrUpdate = new System.Timers.Timer();                  
+                    tmrUpdate.AutoReset = true;                
+                    tmrUpdate.Interval = 60000d;
+                    tmrUpdate.Elapsed += new ElapsedEventHandler(tmrUpdate_Elapsed);
+                    tmrUpdate_Elapsed(null, null);
+                }
+                #endregion
+
+            }
+            catch (Exception e) {
+
+            }
+
+
+        }
+
+        void tmrUpdate_Elapsed(object sender, System.Timers.ElapsedEventArgs e) {
+            tmrUpdate.Stop();
+
+            try {
+                File.Delete(String.Format(@"{0}\{1}", conf.GetConfigDir(), ObbeRixCom.MainMod.SCMExitFileName));
+            }
+            catch { }
+
+
+            ObbeRixCom.wsActualizacoes.ActualizacoesSoapClient wsAct = ObbeRixCom.MainMod.BuildWsJalridorActualizacoesClient();
+
+            string srvName = @"VeWebService";
+            string fileName = @"SetupVeWebService-Silent.exe";
+            string fileNameFull = String.Format("{0}", fileName);
+
+            string appDir = String.Format(@"{0}\ServiceUpdate", conf.GetConfigDir());
+            if (!Directory.Exists(appDir)) {
+                Directory.CreateDirectory(appDir);
+            }
+
+            string fullFileReal = String.Format(@"{0}\{1}", appDir, fileName);
+
+
+            string srvLastDate = "";
+            string srvSetupVersion = "";
+            string srvParentVersion = "";
+
+
+            try {
+                DataTable verbaVersionsTable = wsAct.GetServiceVersions(UpdateServiceKey, srvName);
+                if (verbaVersionsTable.Rows.Count > 0) {
+                    srvSetupVersion = verbaVersionsTable.Rows[0]["ServiceVersion"].ToString();
+                    srvParentVersion = verbaVersionsTable.Rows[0]["ParentMinVersion"].ToString();
+                }
+
+            }
+            catch (Exception ex) {
+                ObbeRixCom.MainMod.WriteEventLog(ex, ObbeRixCom.MainMod.EventLogAppKey, "Update", "GetServiceVersion", EventLogEntryType.Error);
+                tmrUpdate.Start();
+                return;
+            }
+
+            string MinParentVersion = "";
+            string[] minParentArray = srvParentVersion.Split(new Char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
+            try {
+                for (int i = 0; i < minParentArray.Length; i++) {
+                    if (minParentArray[i].ToLower().StartsWith("vrb") && minParentArray[i].Contains(":")){
+                        MinParentVersion = minParentArray[i].Substring(minParentArray[i].IndexOf(":") + 1);
+                    }
+                }
+            }
+            catch (Exception ex) {
+                ObbeRixCom.MainMod.WriteEventLog(ex, ObbeRixCom.MainMod.EventLogAppKey, "Update", "ParseParentVersion", EventLogEntryType.Error);
+                tmrUpdate.Start();
+                return;
+            }
+
+
+            ObbeRix.VeWebService _ObbeRix = new ObbeRix.VeWebService();
+            string srv_version = _ObbeRix.ServiceVersion();
+
+            if (srv_version.CompareTo(srvSetupVersion) >= 0) {
+                tmrUpdate.Start();
+                return;
+            }
+
+            try {
+                srvLastDate = wsAct.GetFileDateTime(UpdateServiceKey, fileName);
+            }
+            catch (Exception ex) {
+                ObbeRixCom.MainMod.WriteEventLog(ex, ObbeRixCom.MainMod.EventLogAppKey, "Update", "GetServiceVersion", EventLogEntryType.Error);
+                tmrUpdate.Start();
+                return;
+            }
+
+            bool fileNotExistErDwnload = false;
+            if (!File.Exists(fullFileReal)) {
+                fileNotExistErDwnload = true;
+            }
+            else {
+                FileInfo fi = new FileInfo(fullFileReal);
+                string setupDate = fi.LastWriteTimeUtc.ToString("yyyy<@>MM<@>ddTHH<#>mm<#>ss");
+                setupDate = setupDate.Replace("<@>", "-");
+                setupDate = setupDate.Replace("<#>", ":");
+                if (setupDate.CompareTo(srvLastDate) < 0) {
+                    fileNotExistErDwnload = true;
+                }
+            }
+
+            if (fileNotExistErDwnload) {
+                //Apagado local
+                try {
+                    if (File.Exists(fullFileReal))
+                        try {
+                            File.Delete(fullFileReal);
+                        }
+                        catch {
+                            tmrUpdate.Start();
+                            return;
+                        }
+                    string fileDwnUrl = String.Format(@"{0}/{1}", conf.JalridorURL, fileName);
+                    WebClient client = new WebClient();
+                    client.DownloadFile(fileDwnUrl, fullFileReal);
+                    if (File.Exists(fullFileReal)) {
+                        //Data do file igual ao que esta no servidor
+                        DateTime fileDate = DateTime.MinValue;
+                        if (DateTime.TryParse(srvLastDate, out fileDate)) {
+                            File.SetLastWriteTimeUtc(fullFileReal, fileDate);
+                        }
+                    }
+                    else {
+                        tmrUpdate.Start();
+                        return;
+                    }
+                }
+                catch (Exception ex) {
+                    ObbeRixCom.MainMod.WriteEventLog(ex, ObbeRixCom.MainMod.EventLogAppKey, "Update", "DownloadFile", EventLogEntryType.Error);
+                    tmrUpdate.Start();
+                    return;
+                }
+            }
+            string empVersion = "";
+            bool isUpdated = false;
+            bool startUpdate = false;
+
+            for (int i = 0; i < conf.Empresas.Count; i++) {
+                SqlConnection con = new SqlConnection(ObbeRixCom.MainMod.ConnStrManual(conf.Server, String.Format("Verba{0}", conf.Empresas[i].Codigo), conf.Login, conf.Password));
+                SqlCommand cmd = new SqlCommand();
+                try {
+                    con.Open();
+
+                    cmd.Connection = con;
+                    cmd.CommandText = "Select Versao from Actualiza";
+                    string eVersao = cmd.ExecuteScalar().ToString();
+                    if (eVersao == null)
+                        eVersao = "";
+                    if (eVersao.Length == 12) {
+                        string eMaj = eVersao.Substring(0, 4);
+                        string eMin = eVersao.Substring(4, 4);
+                        string eBuild = eVersao.Substring(8, 4);
+                        eVersao = String.Format("{0}.{1}.{2}", ObbeRixCom.MainMod.drint(eMaj).ToString(), ObbeRixCom.MainMod.drint(eMin).ToString(), ObbeRixCom.MainMod.drint(eBuild).ToString());
+                        if (empVersion.Length == 0) {
+                            empVersion = eVersao;
+                        }
+                        else {
+                            if (eVersao.CompareTo(empVersion) < 0) {
+                                empVersion = eVersao;
+                            }
+                        }
+                    }
+                }
+                catch (Exception) {
+                }
+
+
+                cmd.Dispose();
+                if (con.State == ConnectionState.Open)
+                    con.Close();
+                con.Dispose();
+            }
+
+            if (empVersion.CompareTo(MinParentVersion) >= 0) {
+                startUpdate = true;
+            }
+            if (isUpdated) {
+                startUpdate = false;
+            }
+
+            if (startUpdate) {
+
+                Process[] pName = Process.GetProcessesByName("ObbeRixSCM");
+                if (pName.Length > 0) {
+                    try {
+                        File.Create(String.Format(@"{0}\{1}", conf.GetConfigDir(), ObbeRixCom.MainMod.SCMExitFileName));
+                        pName[0].WaitForExit(60000);
+                    }
+                    catch { 
+                        tmrUpdate.Start();
+                        return;
+                    }
+                }
+
+
+                try {
+                    System.Diagnostics.Process.Start(String.Format(@"{0}\WebServiceUpdater.exe", AppDomain.CurrentDomain.BaseDirectory), String.Format(@"VeWebService|{0}|{1}|{2}", fullFileReal, 30, 3));
+                }
+                catch (Exception ex) {
+                    ObbeRixCom.MainMod.WriteEventLog(ex, ObbeRixCom.MainMod.EventLogAppKey, "StartSetup", "Start", EventLogEntryType.Error);
+                    tmrUpdate.Start();
+                    return;
+                }
+                Stop();
+            }
+            tmrUpdate.Start();
+        }
+
+
+        protected override void OnStop() {
+            try {
+                tmrUpdate.Stop();
+            }
+            catch { }
+
+            try {
+                host.Close();
+            }
+            catch { 
+            
+            }
+
+        }
+
+    }
+}
