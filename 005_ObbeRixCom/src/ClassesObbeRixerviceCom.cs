@@ -142,7 +142,7 @@ namespace ObbeRixCom
             // The database file sits in the config directory given by MainMod under the name
             // ObbeRix.db.
             mConfigPath = GetConfigDir();
-            mConfigPath = string.Format(@"{0}\ObbeRix.db", mConfigPath);
+            mConfigPath = Path.Combine(mConfigPath, "ObbeRix.db");
             
             try
             {
