@@ -12,7 +12,7 @@ namespace ObbeRixCom
     /// <summary>
     /// Helpers shared by the service (004), its host (006) and the configuration program (007).
     /// </summary>
-    public static class MainMod
+    public static partial class MainMod
     {
         /// <summary>Key of the Blowfish encryption of the password kept in the config store.</summary>
         public const string benc = "ObbeRixCfg#2023";
