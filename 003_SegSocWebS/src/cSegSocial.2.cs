@@ -9,7 +9,6 @@ using System.Runtime.InteropServices;
 
 namespace SegSocWebS
 {
-    using DispId = global::System.Runtime.InteropServices.DispIdAttribute;
     using GuidAttribute = global::System.Runtime.InteropServices.GuidAttribute;
 
     /// <summary>

@@ -78,6 +78,7 @@ namespace SegSocWebS
             {
                 request.Url = "https://app.seg-social.pt/ws/idq/WsIdqQualificacoesTrabalhadoresVinculadosEE_Request";
             }
+            request.Url = MainMod.ServiceUrl(request.Url);
             System.Net.NetworkCredential networkCredential = new System.Net.NetworkCredential();
             networkCredential.UserName = nissEmpresa;
             networkCredential.Password = pwdEmpresa;
@@ -191,6 +192,7 @@ namespace SegSocWebS
             {
                 request.Url = "https://app.seg-social.pt/ws/idq/WsIdqQualificacoesTrabalhadoresVinculadosEE_Request";
             }
+            request.Url = MainMod.ServiceUrl(request.Url);
             System.Net.NetworkCredential networkCredential = new System.Net.NetworkCredential();
             networkCredential.UserName = nissEmpresa;
             networkCredential.Password = pwdEmpresa;
@@ -205,7 +207,7 @@ namespace SegSocWebS
                 // therefore leaves ok true alongside filled Error fields, with Empregados possibly
                 // partly filled.
                 sgs_Result.ok = true;
-                sgs_Result.estadoCodigo = response.result.estado.codigoEstado;
+                sgs_Result.estadoCodigo = MainMod.drint(response.result.estado.codigoEstado);
                 // The state timestamp is returned as text in ISO-like form without a zone.
                 sgs_Result.estadoData = response.result.estado.dataEstado.ToString("yyyy-MM-ddTHH:mm:ss");
                 sgs_Result.estadoMsg = response.result.estado.mensagemEstado;
@@ -367,6 +369,7 @@ namespace SegSocWebS
             {
                 reg.Url = "https://app.seg-social.pt/ws/idq/registarVinculoTCORegimeGeral";
             }
+            reg.Url = MainMod.ServiceUrl(reg.Url);
             System.Net.NetworkCredential networkCredential = new System.Net.NetworkCredential();
             networkCredential.UserName = nissEmpresa;
             networkCredential.Password = pwdEmpresa;
