@@ -390,7 +390,7 @@ namespace SqlServerStandIn
                         int b = k - 1;
                         if (b - 1 >= a && t[b - 1].Is("as")) b -= 2;
                         else if (b > a && t[b].Kind == TokKind.Ident && !Keywords.Contains(t[b].Text) && (t[b - 1].Kind == TokKind.RParen || t[b - 1].Kind == TokKind.Ident || t[b - 1].Kind == TokKind.String || t[b - 1].Kind == TokKind.Number)) b--;
-                        if (t.Skip(a).Take(b - a + 1).Any(x => x.Text == "*")) break;
+                        if (t[b].Text == "*" && (b == a || t[b - 1].Kind == TokKind.Dot)) break;
                         h.Add(b < a ? null : Stringy(a, b) ? "nvarchar" : ItemType(a, b));
                         a = k + 1;
                         if (k == e || t[k].Is("from")) break;
