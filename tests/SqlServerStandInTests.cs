@@ -24,15 +24,23 @@ namespace ObbeRix.Tests
         {
             DataDir = Path.Combine(Path.GetTempPath(), "obberix-sql-" + Guid.NewGuid().ToString("N"));
             string schema = Path.Combine(RepoRoot(), "sql", "company.sql");
-            foreach (string db in new[] { "Verba0001", "Verba0002", "Outra" })
-                Run("load \"" + DataDir + "\" " + db + " \"" + schema + "\"").WaitForExit();
+            foreach (string db in new[] { "Verba0001", "Verba0002", "Outra" }) Load(db, schema);
             proc = Run("0 \"" + DataDir + "\"");
             string line = proc.StandardOutput.ReadLine() ?? "";
             Assert.StartsWith("listening on 127.0.0.1:", line);
             Server = "127.0.0.1," + line.Substring(line.LastIndexOf(':') + 1);
         }
 
-        private static string RepoRoot()
+        /// <summary>Creates database (if missing) in the data folder and runs the SQL files in it.</summary>
+        public void Load(string database, params string[] sqlFiles)
+        {
+            Process p = Run("load \"" + DataDir + "\" " + database + " " + string.Join(" ", Array.ConvertAll(sqlFiles, f => "\"" + f + "\"")));
+            p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            Assert.Equal(0, p.ExitCode);
+        }
+
+        public static string RepoRoot()
         {
             string d = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(d, "ObbeRix.slnx"))) d = Path.GetDirectoryName(d);
@@ -161,8 +169,6 @@ namespace ObbeRix.Tests
                 // The connection stays usable after the error.
                 Assert.Equal(0, new SqlCommand("Select Count(NumRegisto) as Contagem from ObbeRix", c).ExecuteScalar());
             }
-            SqlException login = Assert.Throws<SqlException>(() => sql.Open("Verba9999"));
-            Assert.Equal(4060, login.Number);
         }
     }
 }

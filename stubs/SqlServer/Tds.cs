@@ -73,7 +73,8 @@ namespace SqlServerStandIn
         private readonly TcpClient client;
         private readonly NetworkStream ns;
         private SqliteDb db;
-        private string dbName = "master";
+        private string dbName = "master", loginDb = "master";
+        private bool reset;
         private int packetSize = 4096;
         private Dictionary<string, Dictionary<string, string>> schema;
 
@@ -95,6 +96,8 @@ namespace SqlServerStandIn
                 byte[] msg;
                 while ((msg = ReadMessage(out type)) != null)
                 {
+                    // A pooled connection handed out again: back to the login's database, as the server does.
+                    if (reset && !dbName.Equals(loginDb, StringComparison.OrdinalIgnoreCase)) Use(loginDb);
                     if (server.Log) Console.Error.WriteLine("<< type {0} len {1}: {2}", type, msg.Length, Hex(msg, 256));
                     switch (type)
                     {
@@ -152,6 +155,7 @@ namespace SqlServerStandIn
             {
                 if (!ReadFull(h, 8)) return null;
                 type = h[0];
+                if (m.Length == 0) reset = (h[1] & 0x18) != 0;
                 int len = (h[2] << 8) | h[3];
                 byte[] body = new byte[len - 8];
                 if (!ReadFull(body, body.Length)) return null;
@@ -220,7 +224,7 @@ namespace SqlServerStandIn
                 w.Done(0xFD, 0x02, 0, 0); Send(w); return;
             }
             if (database.Length == 0) database = "master";
-            try { Use(database); }
+            try { Use(database); loginDb = dbName; }
             catch (SqlError e) { w.Error(e); w.Done(0xFD, 0x02, 0, 0); Send(w); return; }
 
             w.EnvChange(1, dbName, "master");
@@ -301,6 +305,16 @@ namespace SqlServerStandIn
             byte done = rpc ? (byte)0xFF : (byte)0xFD;
             try
             {
+                System.Text.RegularExpressions.Match use = System.Text.RegularExpressions.Regex.Match(sql, @"^\s*use\s+\[?([^\]\s;]+)\]?\s*;?\s*$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                if (use.Success)
+                {
+                    string old = dbName;
+                    Use(use.Groups[1].Value);
+                    w.EnvChange(1, dbName, old);
+                    w.Done(done, (ushort)(rpc ? 1 : 0), 0, 0);
+                    if (rpc) { w.Byte(0x79); w.Int(0); w.Done(0xFE, 0, 0, 0); }
+                    return;
+                }
                 if (schema == null) schema = db.Schema();
                 TSql tr = new TSql(schema, args);
                 string lite = tr.Translate(sql);
