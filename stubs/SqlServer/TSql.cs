@@ -404,6 +404,19 @@ namespace SqlServerStandIn
         private string ItemType(int a, int b)
         {
             if (t[a].Is("count") || t[a].Is("length")) return "int";
+            object v;
+            if (a == b && t[a].Kind == TokKind.Param && args != null && args.TryGetValue(t[a].Text.TrimStart('@'), out v) && v != null)
+            {
+                if (v is decimal) return "decimal(38," + ((decimal.GetBits((decimal)v)[3] >> 16) & 0xFF) + ")";
+                if (v is DateTime) return "datetime";
+                if (v is bool) return "bit";
+                if (v is long) return "bigint";
+                if (v is int) return "int";
+                if (v is short) return "smallint";
+                if (v is byte) return "tinyint";
+                if (v is double || v is float) return "float";
+                if (v is byte[]) return "varbinary";
+            }
             for (int k = a; k <= b; k++)
                 if (t[k].Kind == TokKind.Ident && !Keywords.Contains(t[k].Text) && !(k + 1 < t.Count && t[k + 1].Kind == TokKind.LParen) && (k == 0 || t[k - 1].Kind != TokKind.Dot))
                 {

@@ -321,7 +321,7 @@ namespace SqlServerStandIn
                 if (server.Log) Console.Error.WriteLine("   sql: {0}", lite);
                 if (tr.UsesSysdatabases)
                 {
-                    db.Execute("create temp table if not exists sysdatabases (name text, dbid int); delete from temp.sysdatabases", null);
+                    db.Execute("create temp table if not exists sysdatabases (name text collate nocase, dbid int); delete from temp.sysdatabases", null);
                     List<string> names = server.Databases();
                     for (int i = 0; i < names.Count; i++)
                         db.Execute("insert into temp.sysdatabases values (@n, @i)", new Dictionary<string, object> { { "n", names[i] }, { "i", i + 1 } });
