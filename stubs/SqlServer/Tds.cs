@@ -47,7 +47,7 @@ namespace SqlServerStandIn
         public List<string> Databases()
         {
             List<string> l = new List<string> { "master", "tempdb", "model", "msdb" };
-            foreach (string f in Directory.GetFiles(DataDir, "*.db").OrderBy(x => x, StringComparer.OrdinalIgnoreCase))
+            foreach (string f in Directory.GetFiles(DataDir, "*.db").Where(x => x.EndsWith(".db", StringComparison.OrdinalIgnoreCase)).OrderBy(x => x, StringComparer.OrdinalIgnoreCase))
                 l.Add(Path.GetFileNameWithoutExtension(f));
             return l;
         }
@@ -300,9 +300,10 @@ namespace SqlServerStandIn
             Send(w);
         }
 
-        private void Execute(string sql, Dictionary<string, object> args, TdsWriter w, bool rpc)
+        private void Execute(string sql, Dictionary<string, object> args, TdsWriter reply, bool rpc)
         {
             byte done = rpc ? (byte)0xFF : (byte)0xFD;
+            TdsWriter w = new TdsWriter(); // goes out only whole, so an error never follows half a result
             try
             {
                 System.Text.RegularExpressions.Match use = System.Text.RegularExpressions.Regex.Match(sql, @"^\s*use\s+\[?([^\]\s;]+)\]?\s*;?\s*$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
@@ -313,6 +314,7 @@ namespace SqlServerStandIn
                     w.EnvChange(1, dbName, old);
                     w.Done(done, (ushort)(rpc ? 1 : 0), 0, 0);
                     if (rpc) { w.Byte(0x79); w.Int(0); w.Done(0xFE, 0, 0, 0); }
+                    reply.Bytes(w.ToArray());
                     return;
                 }
                 if (schema == null) schema = db.Schema();
@@ -343,12 +345,14 @@ namespace SqlServerStandIn
                 }
                 if (res.Count == 0 && !rpc) w.Done(0xFD, 0, 0, 0);
                 if (rpc) { w.Byte(0x79); w.Int(0); w.Done(0xFE, 0, 0, 0); }
+                reply.Bytes(w.ToArray());
             }
-            catch (SqlError e)
+            catch (Exception ex)
             {
-                w.Error(e);
-                w.Done(done, (ushort)(0x02 | (rpc ? 1 : 0)), 0, 0);
-                if (rpc) { w.Byte(0x79); w.Int(0); w.Done(0xFE, 0x02, 0, 0); }
+                SqlError e = ex as SqlError ?? new SqlError(50000, ex.Message);
+                reply.Error(e);
+                reply.Done(done, (ushort)(0x02 | (rpc ? 1 : 0)), 0, 0);
+                if (rpc) { reply.Byte(0x79); reply.Int(0); reply.Done(0xFE, 0x02, 0, 0); }
             }
         }
 
