@@ -41,6 +41,8 @@ namespace SqlServerStandIn
 
         /// <summary>Per statement, the declared type the SQL gives each leading select-list item (null: unknown).</summary>
         public List<List<string>> Hints = new List<List<string>>();
+        /// <summary>Per statement, which leading select-list items are expressions without a name (SQL Server names them "").</summary>
+        public List<List<bool>> Unnamed = new List<List<bool>>();
         public bool UsesSysdatabases;
 
         public TSql(Dictionary<string, Dictionary<string, string>> schema, IDictionary<string, object> args)
@@ -373,6 +375,7 @@ namespace SqlServerStandIn
                 int e = s;
                 while (e < t.Count && t[e].Kind != TokKind.Semi) e++;
                 List<string> h = new List<string>();
+                List<bool> u = new List<bool>();
                 if (s < e && t[s].Is("select"))
                 {
                     int a = s + 1;
@@ -392,11 +395,13 @@ namespace SqlServerStandIn
                         else if (b > a && t[b].Kind == TokKind.Ident && !Keywords.Contains(t[b].Text) && (t[b - 1].Kind == TokKind.RParen || t[b - 1].Kind == TokKind.Ident || t[b - 1].Kind == TokKind.String || t[b - 1].Kind == TokKind.Number)) b--;
                         if (t[b].Text == "*" && (b == a || t[b - 1].Kind == TokKind.Dot)) break;
                         h.Add(b < a ? null : Stringy(a, b) ? "nvarchar" : ItemType(a, b));
+                        u.Add(b == k - 1 && !(b == a && t[a].Kind == TokKind.Ident) && !(b == a + 2 && t[a + 1].Kind == TokKind.Dot));
                         a = k + 1;
                         if (k == e || t[k].Is("from")) break;
                     }
                 }
                 Hints.Add(h);
+                Unnamed.Add(u);
                 s = e + 1;
             }
         }

@@ -337,6 +337,9 @@ namespace SqlServerStandIn
                     List<string> hints = i < tr.Hints.Count ? tr.Hints[i] : null;
                     if (s.HasColumns)
                     {
+                        List<bool> unnamed = i < tr.Unnamed.Count ? tr.Unnamed[i] : null;
+                        for (int c = 0; unnamed != null && c < unnamed.Count && c < s.Names.Count; c++)
+                            if (unnamed[c]) s.Names[c] = "";
                         WriteResult(w, s, hints);
                         w.Done(done, (ushort)(0x10 | (i < res.Count - 1 || rpc ? 1 : 0)), 0xC1, s.Rows.Count);
                     }
