@@ -161,9 +161,6 @@ namespace BrimeVik
             marker.ToolTipMode = MarkerTooltipMode.OnMouseOver;
             marker.Tag = Tag;
 
-            // The same marker instance goes into both overlays, so RemoveMarca has to search and
-            // remove from each of them.
-            this.m_bordas.Markers.Add(marker);
             this.m_marks.Markers.Add(marker);
         }
 
