@@ -138,13 +138,12 @@ namespace BrimeVik
                 int colon = target.LastIndexOf(':');
                 string host = target.Substring(0, colon);
                 int port = int.Parse(target.Substring(colon + 1));
+                // Closing the client ends a connection attempt still pending after the time-out.
+                TcpClient client = new TcpClient();
                 Task<bool> connect = Task.Run(() =>
                 {
-                    using (TcpClient client = new TcpClient())
-                    {
-                        client.Connect(host, port);
-                        return true;
-                    }
+                    client.Connect(host, port);
+                    return true;
                 });
                 try
                 {
@@ -153,6 +152,10 @@ namespace BrimeVik
                 catch (AggregateException)
                 {
                     return false;
+                }
+                finally
+                {
+                    client.Close();
                 }
             }
         }
