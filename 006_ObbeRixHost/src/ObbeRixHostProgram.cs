@@ -121,7 +121,7 @@ namespace ObbeRixHost {
             tmrUpdate.Stop();
 
             try {
-                File.Delete(String.Format(@"{0}\{1}", conf.GetConfigDir(), ObbeRixCom.MainMod.SCMExitFileName));
+                File.Delete(Path.Combine(conf.GetConfigDir(), ObbeRixCom.MainMod.SCMExitFileName));
             }
             catch { }
 
@@ -132,12 +132,12 @@ namespace ObbeRixHost {
             string fileName = @"SetupVeWebService-Silent.exe";
             string fileNameFull = String.Format("{0}", fileName);
 
-            string appDir = String.Format(@"{0}\ServiceUpdate", conf.GetConfigDir());
+            string appDir = Path.Combine(conf.GetConfigDir(), "ServiceUpdate");
             if (!Directory.Exists(appDir)) {
                 Directory.CreateDirectory(appDir);
             }
 
-            string fullFileReal = String.Format(@"{0}\{1}", appDir, fileName);
+            string fullFileReal = Path.Combine(appDir, fileName);
 
 
             string srvLastDate = "";
@@ -262,7 +262,7 @@ namespace ObbeRixHost {
                             empVersion = eVersao;
                         }
                         else {
-                            if (eVersao.CompareTo(empVersion) < 0) {
+                            if (ObbeRixCom.MainMod.CompareVersions(eVersao, empVersion) < 0) {
                                 empVersion = eVersao;
                             }
                         }
@@ -278,7 +278,7 @@ namespace ObbeRixHost {
                 con.Dispose();
             }
 
-            if (empVersion.CompareTo(MinParentVersion) >= 0) {
+            if (ObbeRixCom.MainMod.CompareVersions(empVersion, MinParentVersion) >= 0) {
                 startUpdate = true;
             }
             if (isUpdated) {
@@ -290,7 +290,7 @@ namespace ObbeRixHost {
                 Process[] pName = Process.GetProcessesByName("ObbeRixSCM");
                 if (pName.Length > 0) {
                     try {
-                        File.Create(String.Format(@"{0}\{1}", conf.GetConfigDir(), ObbeRixCom.MainMod.SCMExitFileName));
+                        File.Create(Path.Combine(conf.GetConfigDir(), ObbeRixCom.MainMod.SCMExitFileName));
                         pName[0].WaitForExit(60000);
                     }
                     catch { 
@@ -301,7 +301,7 @@ namespace ObbeRixHost {
 
 
                 try {
-                    System.Diagnostics.Process.Start(String.Format(@"{0}\WebServiceUpdater.exe", AppDomain.CurrentDomain.BaseDirectory), String.Format(@"VeWebService|{0}|{1}|{2}", fullFileReal, 30, 3));
+                    System.Diagnostics.Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WebServiceUpdater.exe"), String.Format(@"VeWebService|{0}|{1}|{2}", fullFileReal, 30, 3));
                 }
                 catch (Exception ex) {
                     ObbeRixCom.MainMod.WriteEventLog(ex, ObbeRixCom.MainMod.EventLogAppKey, "StartSetup", "Start", EventLogEntryType.Error);
