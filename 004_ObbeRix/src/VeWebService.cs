@@ -2948,9 +2948,7 @@ namespace ObbeRix
         //invoice
         private VerbaService.cInvoice ConvertToVBInvoice(invoice i)
         {
-            // The COM object is created from its CLSID, so the class must be registered on the
-            // server. The same applies to tax, item, client and discount below.
-            VerbaService.cInvoice newInvoice = (VerbaService.cInvoice)Activator.CreateInstance(Type.GetTypeFromCLSID(new System.Guid("DE800BC1-63C4-4BD1-BCCC-35C0CDF1F6FC")));
+            VerbaService.cInvoice newInvoice = new VerbaService.cInvoice();
 
             newInvoice.Client = convertToVBClient(i.client);
             newInvoice.DueDate = date_toVBdate(i.due_date);
@@ -3030,7 +3028,7 @@ namespace ObbeRix
         private VerbaService.cTax ConvertToVBTax(tax t)
         {
             t = CheckTax(t);
-            VerbaService.cTax VBTax = (VerbaService.cTax)Activator.CreateInstance(Type.GetTypeFromCLSID(new System.Guid("5BE4F5F7-D208-4541-8459-98C0042B6C68")));
+            VerbaService.cTax VBTax = new VerbaService.cTax();
             VBTax.Id = ObbeRixCom.MainMod.checkString(t.id);
             VBTax.TaxDefault = ObbeRixCom.MainMod.checkString(t.default_tax);
             VBTax.TaxName = ObbeRixCom.MainMod.checkString(t.name);
@@ -3057,7 +3055,7 @@ namespace ObbeRix
         //Item
         private VerbaService.cItem convertToVBItem(item i)
         {
-            VerbaService.cItem VBItem = (VerbaService.cItem)Activator.CreateInstance(Type.GetTypeFromCLSID(new System.Guid("CB01C46F-8781-43F1-AB61-718D6C4B991E")));
+            VerbaService.cItem VBItem = new VerbaService.cItem();
             VBItem.Discount = ObbeRixCom.MainMod.drdecimal(i.discount);
             VBItem.Id = i.id;
             VBItem.ProductDescription = i.description;
@@ -3167,7 +3165,7 @@ namespace ObbeRix
         //Client
         private VerbaService.cClient convertToVBClient(client c)
         {
-            VerbaService.cClient newClient = (VerbaService.cClient)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("8C812718-34D8-4DB1-BFDA-D140B2DA6D63")));
+            VerbaService.cClient newClient = new VerbaService.cClient();
             // A missing preferred contact is replaced with an empty one before its fields are
             // read.
             if (c.preferred_contact == null) { c.preferred_contact = new preferred_contact(); }
@@ -3226,9 +3224,8 @@ namespace ObbeRix
 
         private VerbaService.cItemDiscount ConvertToVBDiscount(item_discountex disc)
         {
-            VerbaService.cItemDiscount result = (VerbaService.cItemDiscount)Activator.CreateInstance(Type.GetTypeFromCLSID(new System.Guid("8C000646-E133-4043-8BB8-5B72718A1041")));
-            // A null discount still produces a COM object, with the default values of Desc1 to
-            // Desc3.
+            VerbaService.cItemDiscount result = new VerbaService.cItemDiscount();
+            // A null discount still produces an object, with the default values of Desc1 to Desc3.
             if (disc != null)
             {
                 result.Desc1 = disc.disc_per_1;
