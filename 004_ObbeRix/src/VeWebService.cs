@@ -2322,7 +2322,7 @@ namespace ObbeRix
             { throw new WebFaultException(HttpStatusCode.Unauthorized); }
 
             // A GUID name keeps concurrent uploads from overwriting each other's temporary file.
-            string nPath = String.Format("{0}\\{1}.jpg", MainMod.getConfigPath(api_key), Guid.NewGuid().ToString());
+            string nPath = Path.Combine(MainMod.getConfigPath(api_key), Guid.NewGuid().ToString() + ".jpg");
 
             try
             {
@@ -2330,7 +2330,7 @@ namespace ObbeRix
                 ImageFormat Ima = FileG.RawFormat;
                 // PNG input is re-encoded as JPEG to match the .jpg name. Other formats are saved
                 // in their own format under that name.
-                if (Ima == ImageFormat.Png) { Ima = ImageFormat.Jpeg; }
+                if (Ima.Equals(ImageFormat.Png)) { Ima = ImageFormat.Jpeg; }
                 FileG.Save(nPath, Ima);
             }
             catch (Exception ex)
@@ -3186,9 +3186,8 @@ namespace ObbeRix
             newClient.pref_Phone = ObbeRixCom.MainMod.checkString(c.preferred_contact.phone);
             newClient.SendOptions = ObbeRixCom.MainMod.checkString(c.send_options);
             newClient.WebSite = ObbeRixCom.MainMod.checkString(c.website);
-            // Code is written twice. The client id is the value that ends up in Code, replacing
-            // the code set above.
-            newClient.Code = ObbeRixCom.MainMod.checkString(c.id);
+            // The client id, when there is one, is the value that ends up in Code.
+            if (ObbeRixCom.MainMod.checkString(c.id).Length > 0) { newClient.Code = ObbeRixCom.MainMod.checkString(c.id); }
             newClient.Login = MainMod.checkString(c.login);
 
             return newClient;

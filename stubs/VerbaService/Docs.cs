@@ -61,7 +61,7 @@ namespace VerbaService
                 if (error.Length == 0) { error = Compute(d, n); }
                 if (error.Length > 0) { return Store.Fail(new cInvoice(), error); }
                 if (n.IDate.Length == 0) { n.IDate = o != null ? o.IDate : Store.Today(); }
-                if (n.DueDate.Length == 0) { n.DueDate = n.IDate; }
+                if (n.DueDate.Length == 0) { n.DueDate = o != null ? o.DueDate : n.IDate; }
                 if (o == null)
                 {
                     d.LastDoc++;
@@ -134,18 +134,21 @@ namespace VerbaService
                 if (l.Quantity <= 0) { return "A quantidade da linha " + l.ProductName + " tem de ser positiva."; }
                 if (l.UnitPrice < 0) { return "O preço da linha " + l.ProductName + " não pode ser negativo."; }
                 l.Tax = Produtos.ResolveTax(d, l.Tax);
-                decimal gross = Math.Round(l.UnitPrice * l.Quantity, 2);
+                decimal gross = R(l.UnitPrice * l.Quantity);
                 decimal left = gross * (1 - l.Discount / 100);
                 if (l.Discount_Ex != null) { left = left * (1 - l.Discount_Ex.Desc1 / 100) * (1 - l.Discount_Ex.Desc2 / 100) * (1 - l.Discount_Ex.Desc3 / 100); }
-                l.SubTotal = Math.Round(left, 2);
+                l.SubTotal = R(left);
                 l.DiscountAmount = gross - l.SubTotal;
-                l.TaxAmount = Math.Round(l.SubTotal * l.Tax.TaxValue / 100, 2);
+                l.TaxAmount = R(l.SubTotal * l.Tax.TaxValue / 100);
                 l.Total = l.SubTotal + l.TaxAmount;
                 sum += gross; disc += l.DiscountAmount; net += l.SubTotal; tax += l.TaxAmount;
             }
             n.sum_valorIliq = sum; n.Discount = disc; n.before_taxes = net; n.taxes = tax; n.Total = net + tax;
             return "";
         }
+
+        /// <summary>Rounded to cents, always written with two decimals.</summary>
+        static decimal R(decimal v) { return Math.Round(v, 2, MidpointRounding.AwayFromZero) + 0.00m; }
 
         public cInvoice Doc_Get(ref string StoreId, ref string DbPath, ref string MasterLogo, ref string ExeVersion, ref string id, string SerieID)
         {

@@ -37,8 +37,9 @@ namespace VerbaService
                 if ((it.ProductDescription ?? "").Trim().Length > 0) { o.ProductDescription = it.ProductDescription; }
                 if ((it.Unit ?? "").Trim().Length > 0) { o.Unit = it.Unit; }
                 if (it.UnitPrice < 0) { return Store.Fail(new cItem(), "O preço não pode ser negativo."); }
-                o.UnitPrice = it.UnitPrice;
-                o.Weight = it.Weight;
+                // The service sends 0 for a number the request left out: 0 keeps the stored value.
+                if (it.UnitPrice != 0) { o.UnitPrice = it.UnitPrice; }
+                if (it.Weight != 0) { o.Weight = it.Weight; }
                 if (it.Tax != null && ((it.Tax.Id ?? "").Trim().Length > 0 || (it.Tax.TaxName ?? "").Trim().Length > 0)) { o.Tax = ResolveTax(d, it.Tax); }
                 return Store.Copy(o);
             });
