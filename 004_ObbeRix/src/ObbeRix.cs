@@ -593,10 +593,7 @@ namespace ObbeRix
     [System.Runtime.Serialization.DataContractAttribute(Namespace = "")]
     public class opt
     {
-        /// <summary>
-        /// The member gets an explicit Name rather than the field name.
-        /// </summary>
-        [System.Runtime.Serialization.DataMemberAttribute(IsRequired = false, Name = "")]
+        [System.Runtime.Serialization.DataMemberAttribute(IsRequired = false)]
         public string option = "";
 
         public opt() { }

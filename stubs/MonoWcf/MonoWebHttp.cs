@@ -64,6 +64,7 @@ namespace MonoWcf
                 Route r = routes.FirstOrDefault(x => x.Operation.Name == op.Name);
                 if (r != null) { op.Formatter = new Formatter(r, op.Formatter); }
             }
+            endpointDispatcher.DispatchRuntime.UnhandledDispatchOperation.Invoker = new NotFoundInvoker();
             endpointDispatcher.ChannelDispatcher.ErrorHandlers.Insert(0, new ErrorHandler());
         }
     }
@@ -120,6 +121,7 @@ namespace MonoWcf
     internal class Selector : IDispatchOperationSelector
     {
         internal const string BoundProperty = "MonoWcf.BoundVariables";
+        internal const string OtherMethodProperty = "MonoWcf.OtherMethod";
         readonly string basePath;
         readonly List<Route> routes;
 
@@ -147,7 +149,11 @@ namespace MonoWcf
                 Match m = r.Path.Match(path);
                 if (m.Success && (best == null || r.Literals > best.Literals)) { best = r; bestMatch = m; }
             }
-            if (best == null) { return ""; }
+            if (best == null)
+            {
+                if (routes.Any(r => r.Path.IsMatch(path))) { message.Properties[OtherMethodProperty] = true; }
+                return "";
+            }
             Dictionary<string, string> bound = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             for (int i = 0; i < best.PathVars.Count; i++) { bound[best.PathVars[i]] = Uri.UnescapeDataString(bestMatch.Groups[i + 1].Value); }
             foreach (string pair in to.Query.TrimStart('?').Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
@@ -160,6 +166,26 @@ namespace MonoWcf
             message.Properties[BoundProperty] = bound;
             return best.Operation.Name;
         }
+    }
+
+    /// <summary>
+    /// For a request no operation takes: 404, or 405 when the path is an operation's under another
+    /// method, as in .NET (Mono's own invoker throws outside the error handlers: an empty 200).
+    /// </summary>
+    internal class NotFoundInvoker : IOperationInvoker
+    {
+        public bool IsSynchronous { get { return true; } }
+        public object[] AllocateInputs() { return new object[1]; }
+
+        public object Invoke(object instance, object[] inputs, out object[] outputs)
+        {
+            Message m = inputs.Length > 0 ? inputs[0] as Message : null;
+            bool otherMethod = m != null && m.Properties.ContainsKey(Selector.OtherMethodProperty);
+            throw new TargetInvocationException(new WebFaultException(otherMethod ? HttpStatusCode.MethodNotAllowed : HttpStatusCode.NotFound));
+        }
+
+        public IAsyncResult InvokeBegin(object instance, object[] inputs, AsyncCallback callback, object state) { throw new NotSupportedException(); }
+        public object InvokeEnd(object instance, out object[] outputs, IAsyncResult result) { throw new NotSupportedException(); }
     }
 
     /// <summary>Reads the parameters from the URI and the body; the reply is left to Mono's own formatter.</summary>
@@ -175,7 +201,24 @@ namespace MonoWcf
             this.inner = inner;
         }
 
+        /// <summary>
+        /// Mono hands only TargetInvocationException to the error handlers; any other exception
+        /// here would end in an empty 200. A request that cannot be read answers 400, as in .NET.
+        /// </summary>
         public void DeserializeRequest(Message message, object[] parameters)
+        {
+            try
+            {
+                Deserialize(message, parameters);
+            }
+            catch (Exception ex)
+            {
+                if (ex is TargetInvocationException) { throw; }
+                throw new TargetInvocationException(ex);
+            }
+        }
+
+        void Deserialize(Message message, object[] parameters)
         {
             OperationContext oc = OperationContext.Current;
             if (oc != null && oc.Extensions.Find<WebOperationContext>() == null) { oc.Extensions.Add(new WebOperationContext(oc)); }
