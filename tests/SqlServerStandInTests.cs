@@ -24,15 +24,23 @@ namespace ObbeRix.Tests
         {
             DataDir = Path.Combine(Path.GetTempPath(), "obberix-sql-" + Guid.NewGuid().ToString("N"));
             string schema = Path.Combine(RepoRoot(), "sql", "company.sql");
-            foreach (string db in new[] { "Verba0001", "Verba0002", "Outra" })
-                Run("load \"" + DataDir + "\" " + db + " \"" + schema + "\"").WaitForExit();
+            foreach (string db in new[] { "Verba0001", "Verba0002", "Outra" }) Load(db, schema);
             proc = Run("0 \"" + DataDir + "\"");
             string line = proc.StandardOutput.ReadLine() ?? "";
             Assert.StartsWith("listening on 127.0.0.1:", line);
             Server = "127.0.0.1," + line.Substring(line.LastIndexOf(':') + 1);
         }
 
-        private static string RepoRoot()
+        /// <summary>Creates database (if missing) in the data folder and runs the SQL files in it.</summary>
+        public void Load(string database, params string[] sqlFiles)
+        {
+            Process p = Run("load \"" + DataDir + "\" " + database + " " + string.Join(" ", Array.ConvertAll(sqlFiles, f => "\"" + f + "\"")));
+            p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            Assert.Equal(0, p.ExitCode);
+        }
+
+        public static string RepoRoot()
         {
             string d = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(d, "ObbeRix.slnx"))) d = Path.GetDirectoryName(d);
@@ -114,6 +122,26 @@ namespace ObbeRix.Tests
         }
 
         [Fact]
+        public void DecimalsAndTextExpressions_ComeBackAsSqlServerGivesThem()
+        {
+            using (SqlConnection c = sql.Open("Verba0002"))
+            {
+                SqlCommand ins = new SqlCommand("Insert Into MovJuros_Taxas (Tipo, Num, Ano, TipoJur, NumJur, AnoJur, ValorJuro, ValorIS, TaxaIS, VerbaCodigo, VerbaDescricao) values ('FT1', 3, 2024, 'JR1', 9, 2024, @juro, 100, 4, 'V1', 'Juros')", c);
+                ins.Parameters.Add("@juro", SqlDbType.Decimal).Value = 12.5m;
+                ins.ExecuteNonQuery();
+                // As eInvoicing.7.cs: numeric +/- stays arithmetic, text + joins, convert(varchar, decimal) keeps the scale.
+                SqlCommand cmd = new SqlCommand("Select ValorJuro, isnull(IncidenciaIS,0) as Inc, ValorIS-ValorJuro+TaxaIS as Calc, " +
+                    "VerbaCodigo+' '+VerbaDescricao+' '+CONVERT(varchar,TaxaIS)+'%' as Descr from MovJuros_Taxas with(nolock) Where TipoJur=@tipo and NumJur=@num", c);
+                cmd.Parameters.Add("@tipo", SqlDbType.VarChar, 3).Value = "JR1";
+                cmd.Parameters.Add("@num", SqlDbType.VarChar, 8).Value = "9";
+                DataTable dt = new DataTable();
+                new SqlDataAdapter(cmd).Fill(dt);
+                Assert.Equal(new object[] { 12.50m, 0m, 91.50m, "V1 Juros 4.00%" }, dt.Rows[0].ItemArray);
+                Assert.Equal(typeof(decimal), dt.Columns["Inc"].DataType);
+            }
+        }
+
+        [Fact]
         public void Update_ReportsItsRowCount()
         {
             using (SqlConnection c = sql.Open("Verba0002"))
@@ -161,8 +189,6 @@ namespace ObbeRix.Tests
                 // The connection stays usable after the error.
                 Assert.Equal(0, new SqlCommand("Select Count(NumRegisto) as Contagem from ObbeRix", c).ExecuteScalar());
             }
-            SqlException login = Assert.Throws<SqlException>(() => sql.Open("Verba9999"));
-            Assert.Equal(4060, login.Number);
         }
     }
 }

@@ -47,7 +47,7 @@ namespace SqlServerStandIn
         public List<string> Databases()
         {
             List<string> l = new List<string> { "master", "tempdb", "model", "msdb" };
-            foreach (string f in Directory.GetFiles(DataDir, "*.db").OrderBy(x => x, StringComparer.OrdinalIgnoreCase))
+            foreach (string f in Directory.GetFiles(DataDir, "*.db").Where(x => x.EndsWith(".db", StringComparison.OrdinalIgnoreCase)).OrderBy(x => x, StringComparer.OrdinalIgnoreCase))
                 l.Add(Path.GetFileNameWithoutExtension(f));
             return l;
         }
@@ -73,7 +73,8 @@ namespace SqlServerStandIn
         private readonly TcpClient client;
         private readonly NetworkStream ns;
         private SqliteDb db;
-        private string dbName = "master";
+        private string dbName = "master", loginDb = "master";
+        private bool reset;
         private int packetSize = 4096;
         private Dictionary<string, Dictionary<string, string>> schema;
 
@@ -95,6 +96,8 @@ namespace SqlServerStandIn
                 byte[] msg;
                 while ((msg = ReadMessage(out type)) != null)
                 {
+                    // A pooled connection handed out again: back to the login's database, as the server does.
+                    if (reset && !dbName.Equals(loginDb, StringComparison.OrdinalIgnoreCase)) Use(loginDb);
                     if (server.Log) Console.Error.WriteLine("<< type {0} len {1}: {2}", type, msg.Length, Hex(msg, 256));
                     switch (type)
                     {
@@ -152,6 +155,7 @@ namespace SqlServerStandIn
             {
                 if (!ReadFull(h, 8)) return null;
                 type = h[0];
+                if (m.Length == 0) reset = (h[1] & 0x18) != 0;
                 int len = (h[2] << 8) | h[3];
                 byte[] body = new byte[len - 8];
                 if (!ReadFull(body, body.Length)) return null;
@@ -220,7 +224,7 @@ namespace SqlServerStandIn
                 w.Done(0xFD, 0x02, 0, 0); Send(w); return;
             }
             if (database.Length == 0) database = "master";
-            try { Use(database); }
+            try { Use(database); loginDb = dbName; }
             catch (SqlError e) { w.Error(e); w.Done(0xFD, 0x02, 0, 0); Send(w); return; }
 
             w.EnvChange(1, dbName, "master");
@@ -296,18 +300,30 @@ namespace SqlServerStandIn
             Send(w);
         }
 
-        private void Execute(string sql, Dictionary<string, object> args, TdsWriter w, bool rpc)
+        private void Execute(string sql, Dictionary<string, object> args, TdsWriter reply, bool rpc)
         {
             byte done = rpc ? (byte)0xFF : (byte)0xFD;
+            TdsWriter w = new TdsWriter(); // goes out only whole, so an error never follows half a result
             try
             {
+                System.Text.RegularExpressions.Match use = System.Text.RegularExpressions.Regex.Match(sql, @"^\s*use\s+\[?([^\]\s;]+)\]?\s*;?\s*$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                if (use.Success)
+                {
+                    string old = dbName;
+                    Use(use.Groups[1].Value);
+                    w.EnvChange(1, dbName, old);
+                    w.Done(done, (ushort)(rpc ? 1 : 0), 0, 0);
+                    if (rpc) { w.Byte(0x79); w.Int(0); w.Done(0xFE, 0, 0, 0); }
+                    reply.Bytes(w.ToArray());
+                    return;
+                }
                 if (schema == null) schema = db.Schema();
                 TSql tr = new TSql(schema, args);
                 string lite = tr.Translate(sql);
                 if (server.Log) Console.Error.WriteLine("   sql: {0}", lite);
                 if (tr.UsesSysdatabases)
                 {
-                    db.Execute("create temp table if not exists sysdatabases (name text, dbid int); delete from temp.sysdatabases", null);
+                    db.Execute("create temp table if not exists sysdatabases (name text collate nocase, dbid int); delete from temp.sysdatabases", null);
                     List<string> names = server.Databases();
                     for (int i = 0; i < names.Count; i++)
                         db.Execute("insert into temp.sysdatabases values (@n, @i)", new Dictionary<string, object> { { "n", names[i] }, { "i", i + 1 } });
@@ -321,6 +337,9 @@ namespace SqlServerStandIn
                     List<string> hints = i < tr.Hints.Count ? tr.Hints[i] : null;
                     if (s.HasColumns)
                     {
+                        List<bool> unnamed = i < tr.Unnamed.Count ? tr.Unnamed[i] : null;
+                        for (int c = 0; unnamed != null && c < unnamed.Count && c < s.Names.Count; c++)
+                            if (unnamed[c]) s.Names[c] = "";
                         WriteResult(w, s, hints);
                         w.Done(done, (ushort)(0x10 | (i < res.Count - 1 || rpc ? 1 : 0)), 0xC1, s.Rows.Count);
                     }
@@ -329,12 +348,14 @@ namespace SqlServerStandIn
                 }
                 if (res.Count == 0 && !rpc) w.Done(0xFD, 0, 0, 0);
                 if (rpc) { w.Byte(0x79); w.Int(0); w.Done(0xFE, 0, 0, 0); }
+                reply.Bytes(w.ToArray());
             }
-            catch (SqlError e)
+            catch (Exception ex)
             {
-                w.Error(e);
-                w.Done(done, (ushort)(0x02 | (rpc ? 1 : 0)), 0, 0);
-                if (rpc) { w.Byte(0x79); w.Int(0); w.Done(0xFE, 0x02, 0, 0); }
+                SqlError e = ex as SqlError ?? new SqlError(50000, ex.Message);
+                reply.Error(e);
+                reply.Done(done, (ushort)(0x02 | (rpc ? 1 : 0)), 0, 0);
+                if (rpc) { reply.Byte(0x79); reply.Int(0); reply.Done(0xFE, 0x02, 0, 0); }
             }
         }
 
