@@ -154,6 +154,7 @@ namespace ObbeRix.Tests
             Assert.Single(calls);
             Assert.EndsWith(string.Join("\t", "VeWebService", setup, SetupBytes.Length.ToString(), "30", "3"), calls[0]);
             Assert.Equal(CommunicationState.Closed, webHost.State);
+            Assert.False(timer.Enabled);
         }
 
         [Fact]

@@ -309,6 +309,7 @@ namespace ObbeRixHost {
                     return;
                 }
                 Stop();
+                return;
             }
             tmrUpdate.Start();
         }
