@@ -33,6 +33,8 @@ namespace VerbaService
             List<Tuple<cInvoice, decimal>> r = new List<Tuple<cInvoice, decimal>>();
             foreach (cInvoice x in d.Docs.Where(x => Store.Same(x.Client.Code, client) && (x.Status == "final" || x.Status == "settled")).OrderBy(x => x.IDate).ThenBy(x => int.Parse(x.Id)))
             {
+                // Settled by a change of state, without receipts: paid outside, nothing open.
+                if (x.Status == "settled" && !d.Docs.Any(r => r.typee == "receipt" && r.Related.Contains(x.Id))) { continue; }
                 string nature = Kinds[x.typee][2];
                 if (nature == "D") { r.Add(Tuple.Create(x, x.Total)); }
                 else if (nature == "C") { r.Add(Tuple.Create(x, -x.Total)); }
