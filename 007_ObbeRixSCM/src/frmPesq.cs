@@ -69,6 +69,7 @@ namespace ObbeRixSCM
         public bool Pesq(string Server, string Login, string Password, string Database, string Tabela, string CampoChave, string Colunas, TextBox txt, Label lbl, bool Lista)
         {
             List<string> Campos = new List<string>();
+            int Sel = -1;
             lvwPesq.ClearItems();
             foreach (string par in Colunas.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
             {
@@ -106,8 +107,8 @@ namespace ObbeRixSCM
                         int Linha = lvwPesq.AddNewItem(dr[CampoChave].ToString(), false);
                         foreach (string c in Campos)
                             lvwPesq.setColumnValue(Linha, c, dr[c].ToString().Trim());
-                        if (lvwPesq.getColumnValue(Linha, Campos[0], true).Equals(txt.Text.Trim()))
-                            lvwPesq.setSelectedItem(Linha);
+                        if (!Lista || lvwPesq.getColumnValue(Linha, Campos[0], true).Equals(txt.Text.Trim()))
+                            Sel = Linha;
                     }
                     dr.Close(); dr.Dispose();
                 }
@@ -118,16 +119,22 @@ namespace ObbeRixSCM
                 return false;
             }
 
-            if (Lista && ShowDialog() != DialogResult.OK)
-                return lbl.Text.Length > 0;
+            if (Lista)
+            {
+                if (Sel >= 0) lvwPesq.setSelectedItem(Sel);
+                if (ShowDialog() != DialogResult.OK)
+                    return lbl.Text.Length > 0;
+                Sel = lvwPesq.SelectedItems[0].Index;
+            }
 
-            if (lvwPesq.SelectedItems.Count == 0)
+            // The selection of a list that was never shown is not kept (Mono), so the row found
+            // is held in Sel.
+            if (Sel < 0)
             {
                 txt.Text = "";
                 lbl.Text = "";
                 return false;
             }
-            int Sel = lvwPesq.SelectedItems[0].Index;
             txt.Text = lvwPesq.getColumnValue(Sel, Campos[0], true);
             lbl.Text = Campos.Count > 1 ? lvwPesq.getColumnValue(Sel, Campos[1], true) : "";
             return true;
