@@ -62,9 +62,8 @@ namespace ObbeRix.Tests
             if (body != null) { data = Encoding.UTF8.GetBytes(body); }
             if (data != null || method == "POST" || method == "PUT")
             {
-                // Under Mono an empty body must not claim XML (the request is dropped) nor go without
-                // a content type (the listener throws).
-                rq.ContentType = data != null && data.Length > 0 ? contentType : "text/plain";
+                // An empty body goes without a content type (Mono's own listener ended the process on it).
+                if (data != null && data.Length > 0) { rq.ContentType = contentType; }
                 data = data ?? new byte[0];
                 rq.ContentLength = data.Length;
                 using (Stream s = rq.GetRequestStream()) { s.Write(data, 0, data.Length); }

@@ -2,7 +2,8 @@
 // - UriTemplate matching: Mono matches no template with a segment such as "{id}.xml", and picks the
 //   operation by URI only, not by HTTP method (GET and PUT on one template clash);
 // - RequestContext.RequestMessage.ToString(), which gives the request's XML body in .NET, throws;
-// - WebFaultException(<T>) answers (status code and detail body); other exceptions give an empty 200.
+// - WebFaultException(<T>) answers (status code and detail body); other exceptions give an empty 200;
+// - a POST without content type ends the process, an empty XML body drops the request.
 // Put [MonoWebHttp] on one method of the service class: after WebHttpBehavior it replaces the
 // endpoint's operation selector, the request formatters and the error handling. Compiled into
 // the service (004) together with WebFaultException.cs.
@@ -65,6 +66,13 @@ namespace MonoWcf
                 if (r != null) { op.Formatter = new Formatter(r, op.Formatter); }
             }
             endpointDispatcher.DispatchRuntime.UnhandledDispatchOperation.Invoker = new NotFoundInvoker();
+            IChannelListener listener = endpointDispatcher.ChannelDispatcher.Listener;
+            PropertyInfo pe = listener == null ? null : listener.GetType().GetProperty("MessageEncoder", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            if (pe != null && pe.CanWrite)
+            {
+                MessageEncoder enc = pe.GetValue(listener, null) as MessageEncoder;
+                if (enc != null && !(enc is BodyEncoder)) { pe.SetValue(listener, new BodyEncoder(enc), null); }
+            }
             endpointDispatcher.ChannelDispatcher.ErrorHandlers.Insert(0, new ErrorHandler());
         }
     }
@@ -165,6 +173,44 @@ namespace MonoWcf
             }
             message.Properties[BoundProperty] = bound;
             return best.Operation.Name;
+        }
+    }
+
+    /// <summary>
+    /// Mono's web encoder with the two requests it cannot take: a body with no content type (its
+    /// listener throws and the process ends) and an empty XML body (the request is dropped); both
+    /// are read as an empty raw body, as .NET reads them.
+    /// </summary>
+    internal class BodyEncoder : MessageEncoder
+    {
+        readonly MessageEncoder inner;
+
+        internal BodyEncoder(MessageEncoder inner) { this.inner = inner; }
+
+        public override string ContentType { get { return inner.ContentType; } }
+        public override string MediaType { get { return inner.MediaType; } }
+        public override MessageVersion MessageVersion { get { return inner.MessageVersion; } }
+        public override bool IsContentTypeSupported(string contentType) { return contentType == null || inner.IsContentTypeSupported(contentType); }
+
+        public override Message ReadMessage(Stream stream, int maxSizeOfHeaders, string contentType)
+        {
+            MemoryStream body = new MemoryStream();
+            if (stream != null) { stream.CopyTo(body); }
+            body.Position = 0;
+            if (contentType == null || body.Length == 0) { contentType = "application/octet-stream"; }
+            return inner.ReadMessage(body, maxSizeOfHeaders, contentType);
+        }
+
+        public override Message ReadMessage(ArraySegment<byte> buffer, BufferManager bufferManager, string contentType)
+        {
+            return ReadMessage(new MemoryStream(buffer.Array, buffer.Offset, buffer.Count), 64 * 1024, contentType);
+        }
+
+        public override void WriteMessage(Message message, Stream stream) { inner.WriteMessage(message, stream); }
+
+        public override ArraySegment<byte> WriteMessage(Message message, int maxMessageSize, BufferManager bufferManager, int messageOffset)
+        {
+            return inner.WriteMessage(message, maxMessageSize, bufferManager, messageOffset);
         }
     }
 
