@@ -138,6 +138,15 @@ namespace ObbeRix.Tests
             Assert.Equal(new byte[] { 0xFF, 0xD8 }, r.Raw.Take(2).ToArray());
             Assert.Equal(400, Call("POST", "/itempics/P1.xml", contentType: "image/png", data: new byte[] { 1, 2, 3 }).Status);
 
+            // Equivalent items are kept by the back office (its Equivalencias table), not through the service.
+            Call("POST", "/items.xml", "<item><id>P2</id><name>Caneta preta</name><unit_price>1.40</unit_price></item>");
+            string storeId = "", dbPath = "", logo = "", version = "";
+            MainMod.getConfig(Key, ref storeId, ref dbPath, ref logo, ref version);
+            string store = Path.Combine(dbPath, "VerbaStore.xml");
+            File.WriteAllText(store, File.ReadAllText(store).Replace("<Equivalencias />", "<Equivalencias><cEquivalencia Base=\"P1\" Equivalente=\"P2\" Ordem=\"1\" /></Equivalencias>"));
+            XElement eq = Call("GET", "/items_equiv.xml?BaseItemId=P1").Xml.Element("item_equiv");
+            Assert.Equal(new[] { "P1", "1", "P2" }, new[] { (string)eq.Element("id"), (string)eq.Element("interact"), (string)eq.Element("equivitems").Element("item_equiv_item").Element("id") });
+
             Assert.Equal(200, Call("DELETE", "/items/P1.xml").Status);
             Assert.Equal(404, Call("GET", "/items/P1.xml").Status);
             Assert.Equal(404, Call("GET", "/itempics/P1.xml").Status);
