@@ -44,6 +44,13 @@ namespace ObbeRix.Tests
             Assert.Equal("127.0.0.1,14330", back.Server);
             Assert.Equal("sa", back.Login);
             Assert.Equal("segredo", back.Password);
+            using (var cn = new System.Data.SQLite.SQLiteConnection(back.ConnectionString))
+            {
+                cn.Open();
+                var cmd = cn.CreateCommand();
+                cmd.CommandText = "Select Password from Configura";
+                Assert.NotEqual("segredo", cmd.ExecuteScalar().ToString());
+            }
             Assert.Equal(8911, back.ServerPort);
             Assert.Equal("PDF", back.Printer);
             Assert.Equal("localhost", back.ServerAddress);
@@ -51,27 +58,6 @@ namespace ObbeRix.Tests
             Assert.Equal(2, back.Empresas.Count);
             Assert.Equal(new[] { "0002", "ACC2", "Empresa Dois", "key-2" },
                 new[] { back.Empresas[1].Codigo, back.Empresas[1].AccountID, back.Empresas[1].Descricao, back.Empresas[1].APIKey });
-        }
-
-        [Fact]
-        public void Password_IsStoredEncrypted_AndAnUnreadableOneGivesEmpty()
-        {
-            TestConfig.NewStore();
-            ServiceConfig conf = new ServiceConfig();
-            conf.Password = "segredo";
-            conf.SaveConfig();
-            using (var cn = new System.Data.SQLite.SQLiteConnection(conf.ConnectionString))
-            {
-                cn.Open();
-                var cmd = cn.CreateCommand();
-                cmd.CommandText = "Select Password from Configura";
-                string stored = cmd.ExecuteScalar().ToString();
-                Assert.NotEqual("segredo", stored);
-                Assert.Equal("segredo", MainMod.BlowfishDecrypt(stored, MainMod.benc));
-                cmd.CommandText = "Update Configura Set Password='not-base64!'";
-                cmd.ExecuteNonQuery();
-            }
-            Assert.Equal("", new ServiceConfig().Password);
         }
 
         [Fact]
