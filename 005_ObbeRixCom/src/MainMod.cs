@@ -94,11 +94,8 @@ namespace ObbeRixCom
 
         public static int drint(object value)
         {
-            int result;
             if (value == null || value is DBNull) { return 0; }
-            if (value is bool) { return (bool)value ? 1 : 0; }
-            try { return Convert.ToInt32(value, CultureInfo.InvariantCulture); } catch { }
-            return int.TryParse(value.ToString().Trim(), NumberStyles.Any, CultureInfo.InvariantCulture, out result) ? result : 0;
+            try { return Convert.ToInt32(value, CultureInfo.InvariantCulture); } catch { return 0; }
         }
 
         public static decimal drdecimal(object value)
