@@ -274,13 +274,13 @@ namespace ObbeRix
 
             Docs vbDoc = new Docs();
             Array docs = vbDoc.Doc_Related(ref StoreId, ref DbPath, ref MasterLogo, ref ExeVersion, ref invoice_id);
-            if (docs == null)
-            {
-                throw new WebFaultException<XmlElement>(BuildErrors("Documento " + invoice_id + " não existe."), HttpStatusCode.NotFound);
-            }
             invoices l = new invoices();
             foreach (cInvoice d in docs)
             {
+                if (d.int_Error)
+                {
+                    throw new WebFaultException<XmlElement>(BuildErrors(d.int_ErrorDesc), HttpStatusCode.NotFound);
+                }
                 l.Add(ToInvoice(d, api_key));
             }
             return l;

@@ -59,8 +59,8 @@ namespace VerbaService
                 }
                 if (src.Items == null || src.Items.Count == 0) { return Store.Fail(new cInvoice(), "O documento não tem linhas."); }
                 cInvoice n = Store.Copy(src);
-                string error = ResolveClient(d, n);
-                if (error.Length == 0) { error = Compute(d, n); }
+                string error = Compute(d, n);
+                if (error.Length == 0) { error = ResolveClient(d, n); }
                 if (error.Length > 0) { return Store.Fail(new cInvoice(), error); }
                 if (n.IDate.Length == 0) { n.IDate = o != null ? o.IDate : Store.Today(); }
                 if (n.DueDate.Length == 0) { n.DueDate = o != null ? o.DueDate : n.IDate; }
@@ -249,14 +249,14 @@ namespace VerbaService
                 .OrderBy(x => int.Parse(x.Id, CultureInfo.InvariantCulture)).Select(Store.Copy).ToArray());
         }
 
-        /// <summary>The documents linked with this one: its receipts, or the documents a receipt pays.</summary>
+        /// <summary>The documents linked with this one: its receipts, or the documents a receipt pays (one entry with the error when it does not exist).</summary>
         public Array Doc_Related(ref string StoreId, ref string DbPath, ref string MasterLogo, ref string ExeVersion, ref string id)
         {
             string key = (id ?? "").Trim();
             return Store.Use(DbPath, false, d =>
             {
                 cInvoice o = d.Docs.FirstOrDefault(x => x.Id == key);
-                if (o == null) { return null; }
+                if (o == null) { return new[] { Store.Fail(new cInvoice(), "Documento " + key + " não existe.") }; }
                 return d.Docs.Where(x => o.Related.Contains(x.Id)).Select(Store.Copy).ToArray();
             });
         }

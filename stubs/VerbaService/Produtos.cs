@@ -29,6 +29,7 @@ namespace VerbaService
         public cItem Items_Update(ref string StoreId, ref string DbPath, ref string MasterLogo, ref string ExeVersion, ref cItem item)
         {
             cItem it = item;
+            if (it.UnitPrice < 0) { return Store.Fail(new cItem(), "O preço não pode ser negativo."); }
             return Store.Use(DbPath, true, d =>
             {
                 cItem o = d.Items.FirstOrDefault(x => Store.Same(x.Id, it.Id));
@@ -36,7 +37,6 @@ namespace VerbaService
                 if ((it.ProductName ?? "").Trim().Length > 0) { o.ProductName = it.ProductName; }
                 if ((it.ProductDescription ?? "").Trim().Length > 0) { o.ProductDescription = it.ProductDescription; }
                 if ((it.Unit ?? "").Trim().Length > 0) { o.Unit = it.Unit; }
-                if (it.UnitPrice < 0) { return Store.Fail(new cItem(), "O preço não pode ser negativo."); }
                 // The service sends 0 for a number the request left out: 0 keeps the stored value.
                 if (it.UnitPrice != 0) { o.UnitPrice = it.UnitPrice; }
                 if (it.Weight != 0) { o.Weight = it.Weight; }
