@@ -21,7 +21,6 @@ namespace VerbaService
         public List<cInvoice> Docs = new List<cInvoice>();
         public List<cTable> Tables = new List<cTable>();
         public List<cEquivalencia> Equivalencias = new List<cEquivalencia>();
-        public List<cTable> Series = new List<cTable>();
     }
 
     internal static class Store

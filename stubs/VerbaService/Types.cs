@@ -49,7 +49,6 @@ namespace VerbaService
     /// <summary>The lines of a document, as the COM interface exposes them.</summary>
     public interface _cItems : IEnumerable
     {
-        int Count { get; }
         void Add(ref string Id, ref string Name, ref string Description, ref decimal UnitPrice, ref decimal Quantity, ref string Unit, ref decimal Discount,
             ref cTax Tax, ref decimal SubTotal, ref decimal TaxAmount, ref decimal Total, ref string LineNote, ref cItemDiscount DiscountEx,
             ref bool LiquidPercent, ref int DiscountType, ref string TBDescription, ref string DiscountFixed);
@@ -137,7 +136,6 @@ namespace VerbaService
         public bool int_Error;
         public string int_ErrorDesc = "";
         public List<cEquivalentItemBase> Items = new List<cEquivalentItemBase>();
-        public int Count { get { return Items.Count; } }
         public IEnumerator GetEnumerator() { return Items.GetEnumerator(); }
     }
 
