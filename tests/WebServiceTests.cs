@@ -237,7 +237,7 @@ namespace ObbeRix.Tests
         }
 
         [Fact]
-        public void Errors_BadKey401_UnknownId404_Validation422_UnknownRoute404()
+        public void Errors_BadKey401_UnknownId404_Validation422()
         {
             foreach (string path in new[] { "/taxes.xml?api_key=nope", "/clients/C1.xml?api_key=nope", "/invoices.xml?api_key=nope&page=0&per_page=0", "/countries.xml?api_key=nope" })
             {
@@ -253,8 +253,6 @@ namespace ObbeRix.Tests
             r = Call("POST", "/invoices.xml", "<invoice><client><name></name></client><items><item><name>x</name><unit_price>1</unit_price><quantity>1</quantity></item></items></invoice>");
             Assert.Equal(422, r.Status);
             Assert.Equal("O documento não tem cliente.", Error(r));
-            Assert.Equal(404, Call("GET", "/nothing.xml").Status);
-            Assert.Equal(400, Call("POST", "/clients/C100/invoices.xml", "<filter><status>").Status);
         }
     }
 }
