@@ -151,8 +151,6 @@ namespace SqlServerStandIn
             return s.ToLowerInvariant();
         }
 
-        private static List<Tok> Toks(string sql) { return Tokenize(sql); }
-
         /// <summary>One-for-one rewrites: hints, prefixes, function names, parameter case.</summary>
         private void Simple()
         {
@@ -171,9 +169,9 @@ namespace SqlServerStandIn
                 else if (call && k.Is("substring")) t[i] = new Tok(TokKind.Ident, "substr");
                 else if (call && k.Is("len")) t[i] = new Tok(TokKind.Ident, "length");
                 else if (call && k.Is("scope_identity")) t[i] = new Tok(TokKind.Ident, "last_insert_rowid");
-                else if (k.Is("@@identity")) { t.RemoveAt(i); t.InsertRange(i, Toks("last_insert_rowid()")); }
+                else if (k.Is("@@identity")) { t.RemoveAt(i); t.InsertRange(i, Tokenize("last_insert_rowid()")); }
                 else if (call && k.Is("getdate") && i + 2 < t.Count && t[i + 2].Kind == TokKind.RParen)
-                { t.RemoveRange(i, 3); t.InsertRange(i, Toks("strftime('%Y-%m-%d %H:%M:%f','now','localtime')")); }
+                { t.RemoveRange(i, 3); t.InsertRange(i, Tokenize("strftime('%Y-%m-%d %H:%M:%f','now','localtime')")); }
                 else if (k.Kind == TokKind.Param) t[i] = new Tok(TokKind.Param, k.Text.ToLowerInvariant());
             }
         }
@@ -226,7 +224,7 @@ namespace SqlServerStandIn
             else if (type == "decimal" || type == "numeric" || type.Contains("money") || type == "float" || type == "real") rep = "cast(" + xs + " as real)";
             else rep = "(" + xs + ")";
             t.RemoveRange(i, close - i + 1);
-            t.InsertRange(i, Toks(rep));
+            t.InsertRange(i, Tokenize(rep));
         }
 
         /// <summary>select [distinct] top n … → select [distinct] … limit n (at the end of that select).</summary>
