@@ -4,7 +4,7 @@
 // statement, put into SQLite's dialect (TSql.cs), on one SQLite file per database (Sqlite.cs):
 // <data folder>/<Database>.db. Any login is accepted; with --password only that password is.
 //
-//   mono SqlServerStandIn.exe <port> <data folder> [--password P] [--log]
+//   mono SqlServerStandIn.exe <port> <data folder> [--password P]
 //       serves until killed; port 0 takes a free one. Prints "listening on 127.0.0.1:<port>".
 //   mono SqlServerStandIn.exe load <data folder> <Database> <file.sql>...
 //       creates <data folder>/<Database>.db if missing and runs the SQL files (SQLite dialect) in it.
@@ -30,19 +30,15 @@ namespace SqlServerStandIn
                 }
                 if (args.Length < 2)
                 {
-                    Console.Error.WriteLine("usage: SqlServerStandIn.exe <port> <data folder> [--password P] [--log]");
+                    Console.Error.WriteLine("usage: SqlServerStandIn.exe <port> <data folder> [--password P]");
                     Console.Error.WriteLine("       SqlServerStandIn.exe load <data folder> <Database> <file.sql>...");
                     return 2;
                 }
                 string password = null;
-                bool log = false;
                 for (int i = 2; i < args.Length; i++)
-                {
                     if (args[i] == "--password" && i + 1 < args.Length) password = args[++i];
-                    else if (args[i] == "--log") log = true;
-                }
                 Directory.CreateDirectory(args[1]);
-                TdsServer server = new TdsServer(int.Parse(args[0]), args[1], password, log);
+                TdsServer server = new TdsServer(int.Parse(args[0]), args[1], password);
                 int port = server.Start();
                 Console.WriteLine("listening on 127.0.0.1:{0}", port);
                 Console.Out.Flush();

@@ -19,12 +19,11 @@ namespace SqlServerStandIn
         private readonly TcpListener listener;
         public readonly string DataDir;
         public readonly string Password;
-        public readonly bool Log;
 
-        public TdsServer(int port, string dataDir, string password, bool log)
+        public TdsServer(int port, string dataDir, string password)
         {
             listener = new TcpListener(IPAddress.Loopback, port);
-            DataDir = dataDir; Password = password; Log = log;
+            DataDir = dataDir; Password = password;
         }
 
         public int Start()
@@ -98,7 +97,6 @@ namespace SqlServerStandIn
                 {
                     // A pooled connection handed out again: back to the login's database, as the server does.
                     if (reset && !dbName.Equals(loginDb, StringComparison.OrdinalIgnoreCase)) Use(loginDb);
-                    if (server.Log) Console.Error.WriteLine("<< type {0} len {1}: {2}", type, msg.Length, Hex(msg, 256));
                     switch (type)
                     {
                         case PKT_PRELOGIN: PreLogin(); break;
@@ -125,13 +123,6 @@ namespace SqlServerStandIn
                 if (db != null) db.Dispose();
                 client.Close();
             }
-        }
-
-        private static string Hex(byte[] b, int max)
-        {
-            StringBuilder s = new StringBuilder();
-            for (int i = 0; i < b.Length && i < max; i++) s.Append(b[i].ToString("x2"));
-            return s.ToString();
         }
 
         private bool ReadFull(byte[] b, int n)
@@ -167,7 +158,6 @@ namespace SqlServerStandIn
         private void Send(TdsWriter w)
         {
             byte[] data = w.ToArray();
-            if (server.Log) Console.Error.WriteLine(">> len {0}: {1}", data.Length, Hex(data, 256));
             int max = Math.Min(packetSize, 4096) - 8;
             int off = 0;
             byte id = 1;
@@ -294,7 +284,6 @@ namespace SqlServerStandIn
             {
                 Dictionary<string, object> args = new Dictionary<string, object>();
                 for (int i = 2; i < ps.Count; i++) args[ps[i].Key.TrimStart('@').ToLowerInvariant()] = ps[i].Value;
-                if (server.Log) Console.Error.WriteLine("   rpc {0}: {1} [{2}]", proc, ps[0].Value, string.Join(", ", args.Select(a => a.Key + "=" + a.Value)));
                 Execute(Convert.ToString(ps[0].Value), args, w, true);
             }
             Send(w);
@@ -320,7 +309,6 @@ namespace SqlServerStandIn
                 if (schema == null) schema = db.Schema();
                 TSql tr = new TSql(schema, args);
                 string lite = tr.Translate(sql);
-                if (server.Log) Console.Error.WriteLine("   sql: {0}", lite);
                 if (tr.UsesSysdatabases)
                 {
                     db.Execute("create temp table if not exists sysdatabases (name text collate nocase, dbid int); delete from temp.sysdatabases", null);
