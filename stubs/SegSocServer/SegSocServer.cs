@@ -189,7 +189,8 @@ namespace SegSocServer
             return DateTime.TryParse(v, CultureInfo.InvariantCulture, DateTimeStyles.None, out d) ? d : (DateTime?)null;
         }
 
-        static string Xml(DateTime d) { return d.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture); }
+        // xsd:dateTime with this machine's offset, so the client reads back the same local day.
+        static string Xml(DateTime d) { return DateTime.SpecifyKind(d, DateTimeKind.Local).ToString("yyyy-MM-ddTHH:mm:sszzz", CultureInfo.InvariantCulture); }
 
         static void Valida(Falha f, bool ok, string mensagem, XElement req, string campo)
         {
