@@ -160,9 +160,8 @@ namespace GMap.NET.WindowsForms
                     }
                     g.FillRectangle(empty, tile);
                     g.DrawRectangle(border, tile);
-                    string text = ShowTileGridLines ? string.Format("{0}\n{1}/{2}/{3}", EmptyTileText, z, x, y) : EmptyTileText;
-                    SizeF s = g.MeasureString(text, font, tile.Width);
-                    g.DrawString(text, font, Brushes.White, new RectangleF(tile.X, tile.Y + (tile.Height - s.Height) / 2, tile.Width, s.Height), center);
+                    SizeF s = g.MeasureString(EmptyTileText, font, tile.Width);
+                    g.DrawString(EmptyTileText, font, Brushes.White, new RectangleF(tile.X, tile.Y + (tile.Height - s.Height) / 2, tile.Width, s.Height), center);
                     return null;
                 });
                 g.DrawString(m_provider.Copyright, font, Brushes.Black, 4, Height - 16);
@@ -176,11 +175,6 @@ namespace GMap.NET.WindowsForms
                     foreach (GMapMarker m in o.Markers)
                         if (m.IsMouseOver && m.ToolTipMode == MarkerTooltipMode.OnMouseOver && !string.IsNullOrEmpty(m.ToolTipText) && m.ToolTip != null)
                             m.ToolTip.OnRender(g, m.ToolTipText, m.LocalArea(FromLatLngToLocal(m.Position)));
-            }
-            if (ShowCenter)
-            {
-                g.DrawLine(Pens.Red, Width / 2 - 5, Height / 2, Width / 2 + 5, Height / 2);
-                g.DrawLine(Pens.Red, Width / 2, Height / 2 - 5, Width / 2, Height / 2 + 5);
             }
             base.OnPaint(e);
         }
