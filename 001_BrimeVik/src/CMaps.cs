@@ -1,6 +1,7 @@
 using System;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using GMap.NET;
 using GMap.NET.MapProviders;
@@ -138,16 +139,23 @@ namespace BrimeVik
                 string host = target.Substring(0, colon);
                 int port = int.Parse(target.Substring(colon + 1));
                 // Closing the client ends a connection attempt still pending after the time-out.
-                using (TcpClient client = new TcpClient())
+                TcpClient client = new TcpClient();
+                Task<bool> connect = Task.Run(() =>
                 {
-                    try
-                    {
-                        return client.ConnectAsync(host, port).Wait(InternetCheckTimeout);
-                    }
-                    catch (AggregateException)
-                    {
-                        return false;
-                    }
+                    client.Connect(host, port);
+                    return true;
+                });
+                try
+                {
+                    return connect.Wait(InternetCheckTimeout) && connect.Result;
+                }
+                catch (AggregateException)
+                {
+                    return false;
+                }
+                finally
+                {
+                    client.Close();
                 }
             }
         }
