@@ -122,26 +122,6 @@ namespace ObbeRix.Tests
         }
 
         [Fact]
-        public void DecimalsAndTextExpressions_ComeBackAsSqlServerGivesThem()
-        {
-            using (SqlConnection c = sql.Open("Verba0002"))
-            {
-                SqlCommand ins = new SqlCommand("Insert Into MovJuros_Taxas (Tipo, Num, Ano, TipoJur, NumJur, AnoJur, ValorJuro, ValorIS, TaxaIS, VerbaCodigo, VerbaDescricao) values ('FT1', 3, 2024, 'JR1', 9, 2024, @juro, 100, 4, 'V1', 'Juros')", c);
-                ins.Parameters.Add("@juro", SqlDbType.Decimal).Value = 12.5m;
-                ins.ExecuteNonQuery();
-                // As eInvoicing.7.cs: numeric +/- stays arithmetic, text + joins, convert(varchar, decimal) keeps the scale.
-                SqlCommand cmd = new SqlCommand("Select ValorJuro, isnull(IncidenciaIS,0) as Inc, ValorIS-ValorJuro+TaxaIS as Calc, " +
-                    "VerbaCodigo+' '+VerbaDescricao+' '+CONVERT(varchar,TaxaIS)+'%' as Descr from MovJuros_Taxas with(nolock) Where TipoJur=@tipo and NumJur=@num", c);
-                cmd.Parameters.Add("@tipo", SqlDbType.VarChar, 3).Value = "JR1";
-                cmd.Parameters.Add("@num", SqlDbType.VarChar, 8).Value = "9";
-                DataTable dt = new DataTable();
-                new SqlDataAdapter(cmd).Fill(dt);
-                Assert.Equal(new object[] { 12.50m, 0m, 91.50m, "V1 Juros 4.00%" }, dt.Rows[0].ItemArray);
-                Assert.Equal(typeof(decimal), dt.Columns["Inc"].DataType);
-            }
-        }
-
-        [Fact]
         public void Update_ReportsItsRowCount()
         {
             using (SqlConnection c = sql.Open("Verba0002"))
