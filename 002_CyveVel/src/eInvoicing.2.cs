@@ -11,15 +11,10 @@ using System.Security.Cryptography;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Data.SqlClient;
-using HtmlAgilityPack;
 using System.Text;
-using O2S.Components.PDFRender4NET;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
-using Ionic.Zip;
-using ZXing;
-using ZXing.QrCode;
 
 namespace CyveVel
 {

@@ -14,7 +14,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Linq;
-using JalridorComUtils4_NET;
 using System.Net.NetworkInformation;
 using System.Net.Http;
 using System.Net.Http.Headers;

@@ -1,12 +1,3 @@
-using CyveVel.Comunicacao;
-using CyveVel.CriarXml;
-using CyveVel.Definicoes.FacturacaoElectronica;
-using CyveVel.Definicoes.FacturacaoElectronica.Constants;
-using CyveVel.Models;
-using CyveVel.Validacoes;
-using CyveVel.Webservice.Producao;
-using CyveVel.Webservice.Teste;
-using PortalSocial.IoC;
 using System;
 using System.Data;
 using System.Net.Http;
