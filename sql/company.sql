@@ -295,7 +295,7 @@ create table MovProduto (
   Tipo varchar(3) collate nocase,
   Numero int,
   Ano int,
-  Identifica int,
+  Identifica varchar(20) collate nocase,
   Codigo varchar(15) collate nocase,
   Descricao varchar(250) collate nocase,
   QuantNormal decimal(18,4),
@@ -326,7 +326,7 @@ create table MovProduto (
 
 create table MovProdutoOutrosDados (
   NumRegisto integer primary key autoincrement,
-  IdentificaMP int,
+  IdentificaMP varchar(20) collate nocase,
   Saft_SerialNumber varchar(100) collate nocase
 );
 
@@ -335,7 +335,7 @@ create table ImpostosMovProduto (
   Tipo varchar(3) collate nocase,
   Numero int,
   Ano int,
-  Identifica int,
+  Identifica varchar(20) collate nocase,
   CodigoImposto varchar(10) collate nocase,
   Imposto decimal(18,2),
   ValorIVA decimal(18,2),
