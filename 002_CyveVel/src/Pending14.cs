@@ -31,8 +31,12 @@ namespace CyveVel
         public bool PostDocument(string endpoint, string user, string pwd, string xmlFile, ref string documentId, ref string errorCode, ref string documentNumber) { throw new NotImplementedException(); }
     }
 
-    public class cILink
+    public static class cILink
     {
-        public string SendDocument(string endpoint, string authToken, string entityKey, string xmlFile) { throw new NotImplementedException(); }
+        public static ILink_Documento SendDocument(string endpoint, string authToken, string entityKey, string xmlFile) { throw new NotImplementedException(); }
     }
+
+    public class ILink_Documento { public bool success; public iLink_Response_Documento response; }
+
+    public class iLink_Response_Documento { public string id; public string[] errors; }
 }

@@ -49,7 +49,7 @@ namespace CyveVel
 
         /// <summary>
         /// The eSPap flow for iLink (kind 1 invoice, 2 debit note, 3 credit note): generates with
-        /// isIlink true, signs if asked, and sends through the iLink client.
+        /// isIlink true, signs if asked, and sends through cILink.
         /// </summary>
         private string Processa_iLink(int kind, string server, string db, string uid, string pwd, string pdffilename, string tipo, string numero, string ano, string xmlfilename, bool sendWS, string endPointAddress, string authToken, string entityKey, string sslpwd, bool assinaxml)
         {
@@ -100,7 +100,11 @@ namespace CyveVel
 
                     if (sendWS)
                     {
-                        RetVal = new cILink().SendDocument(endPointAddress, authToken, entityKey, xmlfilename);
+                        // Success returns the id the service issued; its errors come back as exp_ text.
+                        ILink_Documento r = cILink.SendDocument(endPointAddress, authToken, entityKey, xmlfilename);
+                        if (!r.success)
+                        { throw new Exception(string.Join("<@>", r.response.errors ?? new string[0])); }
+                        RetVal = r.response.id;
                     }
                 }
                 else

@@ -1,0 +1,134 @@
+using System;
+using System.Data.SqlClient;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using CyveVel;
+using Xunit;
+
+namespace ObbeRix.Tests
+{
+    /// <summary>
+    /// 002's eInvoicing against the SQL Server stand-in, with sql/einvoicing-sample.sql loaded in
+    /// Verba0001 (back-office mode) and Outra (the other mode).
+    /// </summary>
+    public class eInvoicingTests : IClassFixture<SqlServerStandIn>, IDisposable
+    {
+        static readonly XNamespace Cbc = "urn:oasis:names:specification:ubl:schema:xsd:CommonBasicComponents-2";
+        static readonly XNamespace Cac = "urn:oasis:names:specification:ubl:schema:xsd:CommonAggregateComponents-2";
+        readonly SqlServerStandIn sql;
+        readonly string dir = Path.Combine(Path.GetTempPath(), "einv-" + Guid.NewGuid().ToString("N"));
+        readonly string pdf;
+
+        public eInvoicingTests(SqlServerStandIn sql)
+        {
+            this.sql = sql;
+            Directory.CreateDirectory(dir);
+            pdf = Path.Combine(dir, "FT 1 é.pdf");
+            File.WriteAllBytes(pdf, new byte[] { 37, 80, 68, 70, 45, 49, 46, 52, 10 });
+            string sample = Path.Combine(SqlServerStandIn.RepoRoot(), "sql", "einvoicing-sample.sql");
+            foreach (string db in new[] { "Verba0001", "Outra" })
+            {
+                using (SqlConnection c = sql.Open(db))
+                {
+                    if (Convert.ToInt32(new SqlCommand("Select count(*) from MovCliente", c).ExecuteScalar()) > 0) continue;
+                }
+                SqlConnection.ClearAllPools();
+                sql.Load(db, sample);
+            }
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(dir, true);
+        }
+
+        string Xml(string name) { return Path.Combine(dir, name); }
+
+        static string[] Values(XElement e, XNamespace ns, string name)
+        {
+            return e.Descendants(ns + name).Select(x => x.Value).ToArray();
+        }
+
+        [Fact]
+        public void Invoice_HoldsPartiesLinesTaxesTotalsAndThePdf()
+        {
+            string r = new eInvoicing().Processa_Invoice_eSPap(sql.Server, "Verba0001", "sa", "x", pdf, "FT", "1", "2025", Xml("ft.xml"), false, "", "", "", "", false);
+            Assert.Equal("", r);
+            XElement x = XElement.Load(Xml("ft.xml"));
+            Assert.Equal("Invoice", x.Name.LocalName);
+            Assert.Equal("FT 2025/1", x.Element(Cbc + "ID").Value);
+            Assert.Equal("509999990", "" + x.Descendants(Cac + "AccountingSupplierParty").Descendants(Cbc + "CompanyID").First().Value.Substring(2));
+            Assert.Equal("Cliente Publico", x.Descendants(Cac + "AccountingCustomerParty").Descendants(Cbc + "RegistrationName").Single().Value);
+            XElement[] lines = x.Elements(Cac + "InvoiceLine").ToArray();
+            Assert.Equal(new[] { "100.00", "40.00" }, lines.Select(l => l.Element(Cbc + "LineExtensionAmount").Value));
+            Assert.Equal(new[] { "Papel A4", "Formacao" }, lines.Select(l => l.Descendants(Cbc + "Name").First().Value));
+            XElement[] subtotals = x.Element(Cac + "TaxTotal").Elements(Cac + "TaxSubtotal").ToArray();
+            Assert.Equal(new[] { "100.00", "23.00", "NOR", "23.00" }, subtotals[0].Descendants().Where(e => !e.HasElements).Take(4).Select(e => e.Value));
+            Assert.Equal(new[] { "40.00", "0.00", "ISE", "0.00", "M07", "Isento artigo 9.º do CIVA" }, subtotals[1].Descendants().Where(e => !e.HasElements).Take(6).Select(e => e.Value));
+            XElement total = x.Element(Cac + "LegalMonetaryTotal");
+            Assert.Equal(new[] { "140.00", "140.00", "163.00" }, new[] { "LineExtensionAmount", "TaxExclusiveAmount", "TaxInclusiveAmount" }.Select(n => total.Element(Cbc + n).Value));
+            XElement pdfElement = x.Descendants(Cbc + "EmbeddedDocumentBinaryObject").Single();
+            Assert.Equal(File.ReadAllBytes(pdf), Convert.FromBase64String(pdfElement.Value));
+            Assert.Equal("FT_1_e.pdf", pdfElement.Attribute("filename").Value);
+        }
+
+        [Fact]
+        public void DebitNote_OfTheOtherMode_RefersToTheInvoice()
+        {
+            string r = new eInvoicing().Processa_DebitNote_YetSpace(sql.Server, "Outra", "sa", "x", pdf, "ND", "1", "2025", Xml("nd.xml"), false, "", "", "", "", false);
+            Assert.Equal("", r);
+            XElement x = XElement.Load(Xml("nd.xml"));
+            Assert.Equal("ND 2025/1", x.Element(Cbc + "ID").Value);
+            Assert.Equal("FT 2025/1", x.Descendants(Cac + "BillingReference").Descendants(Cbc + "ID").Single().Value);
+            Assert.Equal("12.30", x.Element(Cac + "LegalMonetaryTotal").Element(Cbc + "PayableAmount").Value);
+            // Only the other mode reads the customer's contact.
+            Assert.Contains("Ana", Values(x.Element(Cac + "AccountingCustomerParty"), Cbc, "Name"));
+            // YetSpace strips the byte order mark.
+            Assert.Equal((byte)'<', File.ReadAllBytes(Xml("nd.xml"))[0]);
+        }
+
+        [Fact]
+        public void CreditNote_TakesTheDeliveryAddressThatEInvConfigNames()
+        {
+            string r = new eInvoicing().Processa_CreditNote_iLink(sql.Server, "Verba0001", "sa", "x", pdf, "NC", "1", "2025", Xml("nc2.xml"), false, "", "", "", "", false);
+            Assert.Equal("", r);
+            XElement x = XElement.Load(Xml("nc2.xml"));
+            Assert.Equal("CreditNote", x.Name.LocalName);
+            Assert.Equal("FT 2025/1", x.Descendants(Cac + "InvoiceDocumentReference").Single().Element(Cbc + "ID").Value);
+            Assert.Equal("61.50", x.Element(Cac + "LegalMonetaryTotal").Element(Cbc + "PayableAmount").Value);
+            // TipoMoradaNotaCredito 2: the loading address.
+            Assert.Equal("Armazem Empresa 4", x.Descendants(Cac + "DeliveryAddress").Single().Element(Cbc + "StreetName").Value);
+
+            using (SqlConnection c = sql.Open("Outra")) new SqlCommand("Update eInv_Config set TipoMoradaNotaCredito = 1", c).ExecuteNonQuery();
+            try
+            {
+                Assert.Equal("", new eInvoicing().Processa_CreditNote_Saphety2(sql.Server, "Outra", "sa", "x", pdf, "NC", "1", "2025", Xml("nc1.xml"), false, "", "", "", ""));
+                // 1: the customer's own address.
+                Assert.Equal("Avenida Dois 2", XElement.Load(Xml("nc1.xml")).Descendants(Cac + "DeliveryAddress").Single().Element(Cbc + "StreetName").Value);
+            }
+            finally
+            {
+                using (SqlConnection c = sql.Open("Outra")) new SqlCommand("Update eInv_Config set TipoMoradaNotaCredito = 2", c).ExecuteNonQuery();
+            }
+        }
+
+        [Fact]
+        public void Errors_ComeBackAsExpText()
+        {
+            eInvoicing e = new eInvoicing();
+            Assert.Equal("exp_Não existem registos!", e.Processa_Invoice_Saphety(sql.Server, "Verba0001", "sa", "x", pdf, "FT", "99", "2025", Xml("none.xml"), false, "", "", "", "", "", false));
+            Assert.False(File.Exists(Xml("none.xml")));
+
+            using (SqlConnection c = sql.Open("Verba0001")) new SqlCommand("Update MovCliente set Contribuinte = '' where Tipo = 'ND'", c).ExecuteNonQuery();
+            try
+            {
+                Assert.Equal("exp_Campos obrigatórios por preencher: AccountingCustomerParty_ID", e.Processa_DebitNote_eSPap(sql.Server, "Verba0001", "sa", "x", pdf, "ND", "1", "2025", Xml("nd.xml"), false, "", "", "", "", false));
+            }
+            finally
+            {
+                using (SqlConnection c = sql.Open("Verba0001")) new SqlCommand("Update MovCliente set Contribuinte = '600000001' where Tipo = 'ND'", c).ExecuteNonQuery();
+            }
+        }
+    }
+}
