@@ -102,8 +102,6 @@ namespace ObbeRixSCM
             this.Controls.Add(this.lvwEmpresas);
             this.butNova = AddButton("butNova", "Nova", 498, 206, new System.EventHandler(this.butNova_Click));
             this.butAlterar = AddButton("butAlterar", "Alterar", 498, 242, new System.EventHandler(this.butAlterar_Click));
-            this.butIniciar = AddButton("butIniciar", "Iniciar Serviço", 12, 416, new System.EventHandler(this.butIniciar_Click));
-            this.butParar = AddButton("butParar", "Parar Serviço", 128, 416, new System.EventHandler(this.butParar_Click));
             this.butGuardar = AddButton("butGuardar", "Guardar", 498, 416, new System.EventHandler(this.butGuardar_Click));
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
             this.MaximizeBox = false;
@@ -126,8 +124,6 @@ namespace ObbeRixSCM
         private ObbeRixCom.eListView lvwEmpresas;
         private System.Windows.Forms.Button butNova;
         private System.Windows.Forms.Button butAlterar;
-        private System.Windows.Forms.Button butIniciar;
-        private System.Windows.Forms.Button butParar;
         private System.Windows.Forms.Button butGuardar;
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.ServiceProcess;
 using System.Windows.Forms;
 
 using ObbeRixCom;
@@ -8,13 +7,12 @@ using ObbeRixCom;
 namespace ObbeRixSCM
 {
     /// <summary>
-    /// Main window: the service settings and the companies of the config store, the company
-    /// dialog (frmEmpresa) and the start and stop of the service. It closes when the host writes
-    /// the exit file (MainMod.SCMExitFileName) before an update.
+    /// Main window: the service settings and the companies of the config store and the company
+    /// dialog (frmEmpresa). It closes when the host writes the exit file (MainMod.SCMExitFileName)
+    /// before an update.
     /// </summary>
     public partial class frmMain : Form
     {
-        private const string ServiceName = "VeWebService";
         private ServiceConfig conf;
         private FileSystemWatcher fswExit;
 
@@ -90,45 +88,6 @@ namespace ObbeRixSCM
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, "Ocorreu uma excepção", MessageBoxButtons.OK, MessageBoxIcon.Error);
-            }
-        }
-
-        private void butIniciar_Click(object sender, EventArgs e)
-        {
-            ControlaServico(true);
-        }
-
-        private void butParar_Click(object sender, EventArgs e)
-        {
-            ControlaServico(false);
-        }
-
-        /// <summary>
-        /// Starts or stops the service through the service manager and waits for it. Where there
-        /// is none (Mono), the failure is shown.
-        /// </summary>
-        private void ControlaServico(bool Iniciar)
-        {
-            try
-            {
-                using (ServiceController sc = new ServiceController(ServiceName))
-                {
-                    if (Iniciar)
-                    {
-                        sc.Start();
-                        sc.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
-                    }
-                    else
-                    {
-                        sc.Stop();
-                        sc.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
-                    }
-                }
-                MessageBox.Show(Iniciar ? "Serviço iniciado." : "Serviço parado.", ServiceName, MessageBoxButtons.OK, MessageBoxIcon.Information);
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show(ex.Message, ServiceName, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
     }
