@@ -131,7 +131,8 @@ namespace CyveVel
                 {
                     return Fail(EInvoiceHttp.ErrorList(r, status), status == HttpStatusCode.Unauthorized ? 221 : 232);
                 }
-                return Fail(new string[0], 0);
+                SetResults(new string[0], new ListQueuedMessageIds_MessageId[0]);
+                return 0;
             }
             catch (Exception ex)
             {
