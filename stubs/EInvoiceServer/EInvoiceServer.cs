@@ -187,7 +187,8 @@ namespace EInvoiceServer
             d.Number = (string)root.Element(Cbc + "ID") ?? "";
             if (d.Number.Trim().Length == 0) { d.Errors.Add("The document has no number (cbc:ID)."); }
             string expected = documentType == "DEBIT_NOTE" ? "DebitNote" : documentType == "CREDIT_NOTE" ? "CreditNote" : "Invoice";
-            if (documentType.Length > 0 && kind != expected)
+            // A CIUS-PT debit note is an Invoice (eInvoicing writes it so).
+            if (documentType.Length > 0 && kind != expected && !(documentType == "DEBIT_NOTE" && kind == "Invoice"))
             {
                 d.Errors.Add(string.Format("The document is a {0}, not a {1}.", kind, documentType));
             }
