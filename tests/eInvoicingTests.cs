@@ -12,17 +12,19 @@ namespace ObbeRix.Tests
     /// 002's eInvoicing against the SQL Server stand-in, with sql/einvoicing-sample.sql loaded in
     /// Verba0001 (back-office mode) and Outra (the other mode).
     /// </summary>
-    public class eInvoicingTests : IClassFixture<SqlServerStandIn>, IDisposable
+    public class eInvoicingTests : IClassFixture<SqlServerStandIn>, IClassFixture<EInvoiceServerFixture>, IDisposable
     {
         static readonly XNamespace Cbc = "urn:oasis:names:specification:ubl:schema:xsd:CommonBasicComponents-2";
         static readonly XNamespace Cac = "urn:oasis:names:specification:ubl:schema:xsd:CommonAggregateComponents-2";
         readonly SqlServerStandIn sql;
+        readonly string url;
         readonly string dir = Path.Combine(Path.GetTempPath(), "einv-" + Guid.NewGuid().ToString("N"));
         readonly string pdf;
 
-        public eInvoicingTests(SqlServerStandIn sql)
+        public eInvoicingTests(SqlServerStandIn sql, EInvoiceServerFixture services)
         {
             this.sql = sql;
+            url = services.Url;
             Directory.CreateDirectory(dir);
             pdf = Path.Combine(dir, "FT 1 é.pdf");
             File.WriteAllBytes(pdf, new byte[] { 37, 80, 68, 70, 45, 49, 46, 52, 10 });
@@ -53,8 +55,9 @@ namespace ObbeRix.Tests
         [Fact]
         public void Invoice_HoldsPartiesLinesTaxesTotalsAndThePdf()
         {
-            string r = new eInvoicing().Processa_Invoice_eSPap(sql.Server, "Verba0001", "sa", "x", pdf, "FT", "1", "2025", Xml("ft.xml"), false, "", "", "", "", false);
-            Assert.Equal("", r);
+            string r = new eInvoicing().Processa_Invoice_eSPap(sql.Server, "Verba0001", "sa", "x", pdf, "FT", "1", "2025", Xml("ft.xml"), true, url + "/espap", "demo", "segredo", "", false);
+            // eSPap's empty reply (accepted) comes back as exp_ and the message id.
+            Assert.StartsWith("exp_espap-", r);
             XElement x = XElement.Load(Xml("ft.xml"));
             Assert.Equal("Invoice", x.Name.LocalName);
             Assert.Equal("FT 2025/1", x.Element(Cbc + "ID").Value);
@@ -76,8 +79,8 @@ namespace ObbeRix.Tests
         [Fact]
         public void DebitNote_OfTheOtherMode_RefersToTheInvoice()
         {
-            string r = new eInvoicing().Processa_DebitNote_YetSpace(sql.Server, "Outra", "sa", "x", pdf, "ND", "1", "2025", Xml("nd.xml"), false, "", "", "", "", false);
-            Assert.Equal("", r);
+            string r = new eInvoicing().Processa_DebitNote_YetSpace(sql.Server, "Outra", "sa", "x", pdf, "ND", "1", "2025", Xml("nd.xml"), true, url + "/yetspace", "demo", "segredo", "", false);
+            Assert.StartsWith("yetspace-", r);
             XElement x = XElement.Load(Xml("nd.xml"));
             Assert.Equal("ND 2025/1", x.Element(Cbc + "ID").Value);
             Assert.Equal("FT 2025/1", x.Descendants(Cac + "BillingReference").Descendants(Cbc + "ID").Single().Value);
@@ -91,8 +94,8 @@ namespace ObbeRix.Tests
         [Fact]
         public void CreditNote_TakesTheDeliveryAddressThatEInvConfigNames()
         {
-            string r = new eInvoicing().Processa_CreditNote_iLink(sql.Server, "Verba0001", "sa", "x", pdf, "NC", "1", "2025", Xml("nc2.xml"), false, "", "", "", "", false);
-            Assert.Equal("", r);
+            string r = new eInvoicing().Processa_CreditNote_iLink(sql.Server, "Verba0001", "sa", "x", pdf, "NC", "1", "2025", Xml("nc2.xml"), true, url + "/ilink", "demo", "segredo", "", false);
+            Assert.StartsWith("ilink-", r);
             XElement x = XElement.Load(Xml("nc2.xml"));
             Assert.Equal("CreditNote", x.Name.LocalName);
             Assert.Equal("FT 2025/1", x.Descendants(Cac + "InvoiceDocumentReference").Single().Element(Cbc + "ID").Value);
@@ -103,7 +106,7 @@ namespace ObbeRix.Tests
             using (SqlConnection c = sql.Open("Outra")) new SqlCommand("Update eInv_Config set TipoMoradaNotaCredito = 1", c).ExecuteNonQuery();
             try
             {
-                Assert.Equal("", new eInvoicing().Processa_CreditNote_Saphety2(sql.Server, "Outra", "sa", "x", pdf, "NC", "1", "2025", Xml("nc1.xml"), false, "", "", "", ""));
+                Assert.StartsWith("saphety2-", new eInvoicing().Processa_CreditNote_Saphety2(sql.Server, "Outra", "sa", "x", pdf, "NC", "1", "2025", Xml("nc1.xml"), true, url + "/saphety2", "demo", "segredo", ""));
                 // 1: the customer's own address.
                 Assert.Equal("Avenida Dois 2", XElement.Load(Xml("nc1.xml")).Descendants(Cac + "DeliveryAddress").Single().Element(Cbc + "StreetName").Value);
             }
@@ -111,6 +114,17 @@ namespace ObbeRix.Tests
             {
                 using (SqlConnection c = sql.Open("Outra")) new SqlCommand("Update eInv_Config set TipoMoradaNotaCredito = 2", c).ExecuteNonQuery();
             }
+        }
+
+        [Fact]
+        public void Saphety_QueuesTheInvoiceForItsReceiver()
+        {
+            Assert.Equal("", new eInvoicing().Processa_Invoice_Saphety(sql.Server, "Verba0001", "sa", "x", pdf, "FT", "1", "2025", Xml("ft.xml"), true, url + "/saphety", "demo", "segredo", "other", "", false));
+            cSaphetyCommunication receiver = new cSaphetyCommunication();
+            Assert.Equal(1, receiver.ListQueuedMessageIds(url + "/saphety", "other", "chave2"));
+            string id = receiver.MessagesIdsDescriptionA2()[1, 0], docID = "", docData = "", code = "", text = "";
+            receiver.GetMessageData(url + "/saphety", "other", "chave2", id, "demo", ref docID, ref docData, ref code, ref text);
+            Assert.Equal(XElement.Load(Xml("ft.xml")).ToString(), XElement.Parse(docData).ToString());
         }
 
         [Fact]
@@ -129,6 +143,19 @@ namespace ObbeRix.Tests
             {
                 using (SqlConnection c = sql.Open("Verba0001")) new SqlCommand("Update MovCliente set Contribuinte = '600000001' where Tipo = 'ND'", c).ExecuteNonQuery();
             }
+
+            // The service rejects a document whose lines do not add up to its total.
+            using (SqlConnection c = sql.Open("Verba0001")) new SqlCommand("Update MovCliente set Valor = 150 where Tipo = 'ND'", c).ExecuteNonQuery();
+            try
+            {
+                Assert.Equal("exp_The lines add up to 10.00, not to the LineExtensionAmount 150.00.", e.Processa_DebitNote_YetSpace(sql.Server, "Verba0001", "sa", "x", pdf, "ND", "1", "2025", Xml("nd.xml"), true, url + "/yetspace", "demo", "segredo", "", false));
+                Assert.StartsWith("exp_The lines add up to 10.00", e.Processa_DebitNote_iLink(sql.Server, "Verba0001", "sa", "x", pdf, "ND", "1", "2025", Xml("nd.xml"), true, url + "/ilink", "demo", "segredo", "", false));
+            }
+            finally
+            {
+                using (SqlConnection c = sql.Open("Verba0001")) new SqlCommand("Update MovCliente set Valor = 10 where Tipo = 'ND'", c).ExecuteNonQuery();
+            }
+            Assert.Equal("exp_Invalid credentials.", e.Processa_Invoice_Saphety2(sql.Server, "Verba0001", "sa", "x", pdf, "FT", "1", "2025", Xml("ft.xml"), true, url + "/saphety2", "demo", "wrong", ""));
         }
     }
 }
