@@ -2,7 +2,6 @@ using System;
 
 using Org.BouncyCastle.X509;
 using System.Runtime.InteropServices;
-using O2S.Components.PDFRender4NET;
 
 namespace CyveVel
 {

@@ -350,7 +350,7 @@ namespace CyveVel
             string strPath = Uri.UnescapeDataString(uri.Path);
 
             string strFolder = Path.GetDirectoryName(strPath);
-            strFolder = string.Format("{0}\\{1}", strFolder, "CyveVelProcessDocs.exe");
+            strFolder = Path.Combine(strFolder, "CyveVelProcessDocs.exe");
                         
             ProcessStartInfo pi = new ProcessStartInfo(strFolder, to64);
             pi.CreateNoWindow = true;
@@ -379,7 +379,7 @@ namespace CyveVel
             
             bgArgs ex = (bgArgs)e.Argument;
             string path = ex.path;
-            string fName = string.Format("{0}\\barcoderesult.txt", path);
+            string fName = Path.Combine(path, "barcoderesult.txt");
             
             // Polls every 250 ms until the helper exits. A cancel request kills the helper and
             // stops waiting. Its results are still read.

@@ -186,7 +186,7 @@ namespace CyveVel
                     obj.DateMod = File.GetLastWriteTime(fName).ToString("g");
                     // A new GUID folder for each file keeps the helper outputs apart, even for
                     // files with the same name.
-                    obj.TempPath = string.Format("{0}\\{1}", mTempPath, Guid.NewGuid().ToString());
+                    obj.TempPath = Path.Combine(mTempPath, Guid.NewGuid().ToString());
 
                     mFileList.Add(fName, obj);
                     bool inserted = false;
@@ -478,7 +478,7 @@ namespace CyveVel
                 okExt = true;
             }
             // The file must still exist when the event is handled.
-            if (!File.Exists(fn))
+            if (!File.Exists(e.FullPath))
             {
                 okExt = false;
             }

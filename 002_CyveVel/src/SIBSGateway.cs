@@ -140,7 +140,8 @@ namespace CyveVel
         private int m_TerminalID = 0;
         private string m_ClientID = "<CLIENT_ID>";
         private string m_Bearer_Token = "<BEARER_TOKEN>";
-        private string m_endpoint = "https://spg.qly.site1.sibs.pt";
+        // The setting SIBS_URL (scheme and host, e.g. http://127.0.0.1:8920) replaces the fixed address.
+        private string m_endpoint = string.IsNullOrEmpty(Environment.GetEnvironmentVariable("SIBS_URL")) ? "https://spg.qly.site1.sibs.pt" : Environment.GetEnvironmentVariable("SIBS_URL").TrimEnd('/');
         private string m_sqlserver = "";
         private string m_sqldatabase = "";
         private string m_sqllogin = "";
@@ -349,6 +350,9 @@ namespace CyveVel
 
         [DispId(3)]
         void Init(string SQLServer, string SQLDatabase, string SQLLogin, string SQLPwd);
+
+        [DispId(4)]
+        void Checkout(string Tipo, string Numero, string Ano, double valor);
 
 
     }
