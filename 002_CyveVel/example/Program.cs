@@ -28,7 +28,7 @@ public static class Program
             case "make": MakeFiles(args[1]); return 0;
             case "pdf": return Pdf(args[1], args.Length > 2 ? int.Parse(args[2]) : 0);
             case "qr": return Qr(args[1], args.Length > 2 ? int.Parse(args[2]) : 15);
-            //VIEWER
+            case "viewer": return Viewer(args[1], args.Length > 2 ? int.Parse(args[2]) : 0);
             case "checkout":
                 new cSIBSGateway().Checkout(args[1], args[2], args[3], double.Parse(args[4], System.Globalization.CultureInfo.InvariantCulture));
                 Console.WriteLine("checkout sent");
@@ -124,4 +124,31 @@ public static class Program
         return 0;
     }
 
+
+    private static int Viewer(string folder, int seconds)
+    {
+        Form form = new Form { Text = "CyveVel file viewer", Width = 900, Height = 600 };
+        FileViewer viewer = new FileViewer { Dock = DockStyle.Fill };
+        form.Controls.Add(viewer);
+        viewer.EventSource.FileSelected += f => Console.WriteLine("FileSelected " + f);
+        viewer.EventSource.AfterFileChecked += (int i, ref bool c) => Console.WriteLine("AfterFileChecked {0} {1}", i, c);
+        viewer.EventSource.OneFileProcessed += (i, f) => Console.WriteLine("OneFileProcessed {0} {1}", i, f);
+        form.Shown += (s, e) =>
+        {
+            viewer.InitialDir = folder;
+            Console.WriteLine("FileCount=" + viewer.FileCount);
+            if (viewer.FileCount == 0) return;
+            viewer.SelectFile(0);
+            viewer.SetFileChecked(0, true);
+        };
+        if (seconds > 0)
+        {
+            System.Windows.Forms.Timer t = new System.Windows.Forms.Timer { Interval = seconds * 1000 };
+            t.Tick += (s, e) => form.Close();
+            t.Start();
+        }
+        Application.Run(form);
+        viewer.Terminate();
+        return 0;
+    }
 }
