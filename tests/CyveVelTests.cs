@@ -1,0 +1,197 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using CyveVel;
+using Xunit;
+
+namespace ObbeRix.Tests
+{
+    /// <summary>A folder with the example's files: fatura.pdf (2 pages, QR codes FT 2024/1 and
+    /// FT 2024/2), recibo.png (RC 2024/7), semcodigos.pdf (no code), naopdf.pdf (no PDF).</summary>
+    public class CyveVelFiles : IDisposable
+    {
+        public readonly string Dir = Path.Combine(Path.GetTempPath(), "cyvevel-" + Guid.NewGuid().ToString("N"));
+        public CyveVelFiles() { Program.MakeFiles(Dir); }
+        public string this[string name] { get { return Path.Combine(Dir, name); } }
+        public void Dispose() { Directory.Delete(Dir, true); }
+    }
+
+    public class CyveVelTests : IClassFixture<CyveVelFiles>
+    {
+        private readonly CyveVelFiles files;
+        public CyveVelTests(CyveVelFiles files) { this.files = files; }
+
+        private static void WaitFor(Func<bool> done)
+        {
+            DateTime limit = DateTime.Now.AddSeconds(60);
+            while (!done() && DateTime.Now < limit) { Application.DoEvents(); Thread.Sleep(50); }
+            Assert.True(done(), "timed out");
+        }
+
+        [Fact]
+        public void EPDFContents_GivesPagesTextsInMmImagesAndPageBitmap()
+        {
+            using (EPDFContents pdf = new EPDFContents())
+            {
+                pdf.ImgRenderQuality = 72;
+                pdf.PdfFile = files["fatura.pdf"];
+                Assert.Equal(2, pdf.PageCount);
+                EPDFPage page = pdf.GetPage(1);
+                Assert.Equal(new[] { "Documento", " fatura", " pag", " 2", "Total", " 123,45" }, page.TextObjects.Select(t => t.TextContent));
+                // Title baseline at 780 of 842 points: 62 points from the top = 21.87 mm.
+                Assert.Equal(21.87, page.TextObjects[0].PosY);
+                Assert.True(page.TextObjects[4].PosX_Ini >= 141.1 && page.TextObjects[4].PosX_Fim > page.TextObjects[4].PosX_Ini);
+                EPDFImgObject img = Assert.Single(page.Images);
+                Assert.Equal(17.64, img.PosX);          // 50 points
+                Assert.Equal(120.65, img.PosY);         // 842 - 500 points
+                Assert.Equal("png", img.FileExtension);
+                using (Bitmap b = img.Bitmap) Assert.Equal(200, b.Width);
+                using (Bitmap b = pdf.GetPageBitmap(1)) Assert.Equal(new Size(595, 842), b.Size);
+            }
+        }
+
+        [Fact]
+        public void EPDFContents_FileThatIsNoPdfOrMissing_LeavesPageCountAtMinusOne()
+        {
+            foreach (string f in new[] { files["naopdf.pdf"], files["missing.pdf"] })
+            {
+                EPDFContents pdf = new EPDFContents();
+                pdf.PdfFile = f;
+                Assert.Equal(-1, pdf.PageCount);
+                Assert.Empty(pdf.Pages);
+            }
+        }
+
+        [Fact]
+        public void QR_VbFileList_ReadsEachFilesCodesAndPages_AndFollowsTheFolder()
+        {
+            string dir = Path.Combine(files.Dir, "qr");
+            Directory.CreateDirectory(dir);
+            foreach (string f in new[] { "fatura.pdf", "recibo.png", "semcodigos.pdf", "naopdf.pdf" }) File.Copy(files[f], Path.Combine(dir, f));
+            QR_VbFileList list = new QR_VbFileList();
+            ConcurrentQueue<string> events = new ConcurrentQueue<string>();
+            list.FileAdded += f => events.Enqueue("added " + Path.GetFileName(f));
+            list.FileProcessed += f => events.Enqueue("processed " + Path.GetFileName(f));
+            list.FileRemoved += f => events.Enqueue("removed " + Path.GetFileName(f));
+            Assert.True(list.SetPath(dir));
+            Assert.Equal(4, list.FileCount);
+            WaitFor(() => list.GetKeys().All(k => list.GetElementByKey(k).State > 0));
+
+            QR_VbFile fatura = list.GetElementByKey(Path.Combine(dir, "fatura.pdf"));
+            Assert.Equal("FT 2024/1[NEW_BAR_CODE]FT 2024/2[NEW_BAR_CODE]", fatura.QRCodes);
+            Assert.Equal(1, fatura.State);
+            Assert.Equal(2, fatura.GetPageFiles().Length);
+            QR_VbFile recibo = list.GetElementByKey(Path.Combine(dir, "recibo.png"));
+            Assert.Equal("RC 2024/7[NEW_BAR_CODE]", recibo.QRCodes);
+            QR_VbFile semCodigos = list.GetElementByKey(Path.Combine(dir, "semcodigos.pdf"));
+            Assert.Equal(Tuple.Create(2, "", 1), Tuple.Create(semCodigos.State, semCodigos.QRCodes, semCodigos.GetPageFiles().Length));
+            QR_VbFile naoPdf = list.GetElementByKey(Path.Combine(dir, "naopdf.pdf"));
+            Assert.Equal(Tuple.Create(2, "", 0), Tuple.Create(naoPdf.State, naoPdf.QRCodes, naoPdf.GetPageFiles().Length));
+            Assert.Contains("added fatura.pdf", events);
+            Assert.Contains("processed naopdf.pdf", events);
+
+            list.SetFSWEvents(true);
+            File.Copy(files["recibo.png"], Path.Combine(dir, "Novo.png"));
+            WaitFor(() => events.Contains("processed Novo.png"));
+            Assert.Contains("added Novo.png", events);
+            Assert.Equal("RC 2024/7[NEW_BAR_CODE]", list.GetElementByKey(Path.Combine(dir, "Novo.png")).QRCodes);
+            File.Delete(Path.Combine(dir, "fatura.pdf"));
+            WaitFor(() => events.Contains("removed fatura.pdf"));
+            Assert.Null(list.GetElementByKey(Path.Combine(dir, "fatura.pdf")));
+            list.SetFSWEvents(false);
+            list.ClearList();
+        }
+
+        [Fact]
+        public void FileViewer_ListsPreviewsPagesAndZooms_AndRaisesItsEvents()
+        {
+            Form form = new Form { Width = 900, Height = 600 };
+            FileViewer viewer = new FileViewer { Dock = DockStyle.Fill };
+            form.Controls.Add(viewer);
+            List<string> events = new List<string>();
+            viewer.EventSource.FileSelected += f => events.Add("selected " + Path.GetFileName(f));
+            viewer.EventSource.AfterFileChecked += (int i, ref bool c) => { events.Add("checked " + i + " " + c); c = false; };
+            try
+            {
+                form.Show();
+                viewer.InitialDir = files.Dir;
+                Assert.Equal(new[] { "fatura.pdf", "naopdf.pdf", "recibo.png", "semcodigos.pdf" },
+                    Enumerable.Range(0, viewer.FileCount).Select(viewer.GetFileName));
+                WaitFor(() => !viewer.HasPendingWorkers() && viewer.GetFileState(0) == "1");
+                viewer.SelectFile(0);
+                Assert.Equal(0, viewer.CurrentFile);
+                Assert.Equal(new[] { "selected fatura.pdf" }, events);
+
+                FilePreviewer preview = Ui.Get<FilePreviewer>(viewer, "preview");
+                Assert.Equal(2, preview.ImageList.Count);
+                Assert.Equal("2", Ui.Get<TextBox>(preview, "txtPageCount").Text);
+                Assert.True(viewer.CurrentWidth > 0);
+                Ui.Get<Button>(preview, "butNextPage").PerformClick();
+                Assert.Equal("2", Ui.Get<TextBox>(preview, "txtCurrentPage").Text);
+                PictureBox pic = Ui.Get<PictureBox>(preview, "picPreview");
+                int width = pic.Width;
+                Ui.Get<Button>(preview, "butZoomMais").PerformClick();
+                Assert.True(pic.Width > width);
+
+                viewer.ProcessBarCodesInDocument(false);
+                Assert.Equal(new[] { "FT 2024/1", "FT 2024/2" },
+                    Enumerable.Range(0, viewer.BarCodeContents.Count).Select(i => viewer.BarCodeContents.GetBarCode(i).BarcodeContent));
+
+                viewer.SetFileChecked(2, true);
+                Assert.Contains("checked 2 True", events);
+                Assert.False(viewer.IsFileChecked(2));   // the handler handed back false
+            }
+            finally
+            {
+                viewer.Terminate();
+                form.Close();
+            }
+        }
+    }
+
+    public class SIBSGatewayTests : IClassFixture<SqlServerStandIn>
+    {
+        private readonly SqlServerStandIn sql;
+        public SIBSGatewayTests(SqlServerStandIn sql) { this.sql = sql; }
+
+        [Fact]
+        public void Checkout_SendsThePayment_ThatTheGatewayRecords_OnlyWithTheRightToken()
+        {
+            SIBSServer.Server good = SIBSServer.Server.Start(0, "<BEARER_TOKEN>", "<CLIENT_ID>");
+            SIBSServer.Server other = SIBSServer.Server.Start(0, "another token", "<CLIENT_ID>");
+            try
+            {
+                Environment.SetEnvironmentVariable("SIBS_URL", "http://127.0.0.1:" + good.Port);
+                new cSIBSGateway().Checkout("FT", "123", "2024", 99.5);
+                SIBSServer.Payment p = Assert.Single(good.Payments);
+                Assert.Equal("FT2024/123", p.MerchantTransactionId);
+                Assert.Equal(99.5m, p.Amount);
+                Assert.Equal("EUR", p.Currency);
+                Assert.Equal("CARD,MBWAY,REFERENCE", p.PaymentMethods);
+                Assert.False(string.IsNullOrEmpty(p.TransactionId));
+
+                Environment.SetEnvironmentVariable("SIBS_URL", "http://127.0.0.1:" + other.Port);
+                new cSIBSGateway().Checkout("FT", "124", "2024", 10);
+                Assert.Empty(other.Payments);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SIBS_URL", null);
+                good.Stop();
+                other.Stop();
+            }
+        }
+
+        [Fact]
+        public void ActDB_TrueForTheServer_FalseForAWrongOne()
+        {
+            Assert.True(new cSIBSGateway().ActDB(sql.Server, "Verba0001", "sa", "x"));
+            Assert.False(new cSIBSGateway().ActDB("127.0.0.1,1", "Verba0001", "sa", "x"));
+        }
+    }
+}
