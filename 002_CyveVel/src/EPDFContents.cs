@@ -210,7 +210,7 @@ namespace CyveVel
         }
         public int GetPageBitmapPointer(int page)
         {
-            return Pages[0].PageBitmap.GetHbitmap().ToInt32();
+            return Pages[page].PageBitmap.GetHbitmap().ToInt32();
         }
         public double Convert_Pix_Mm(int inPix)
         {
