@@ -1,7 +1,10 @@
 using System;
+using System.Data;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography.Xml;
+using System.Xml;
 using System.Xml.Linq;
 using CyveVel;
 using Xunit;
@@ -125,6 +128,28 @@ namespace ObbeRix.Tests
             string id = receiver.MessagesIdsDescriptionA2()[1, 0], docID = "", docData = "", code = "", text = "";
             receiver.GetMessageData(url + "/saphety", "other", "chave2", id, "demo", ref docID, ref docData, ref code, ref text);
             Assert.Equal(XElement.Load(Xml("ft.xml")).ToString(), XElement.Parse(docData).ToString());
+        }
+
+        [Fact]
+        public void SignedInvoice_ReachesTheServiceWithASignatureThatVerifies()
+        {
+            using (SqlConnection c = sql.Open("Outra"))
+            {
+                SqlCommand cmd = new SqlCommand("Delete from ECU4_Sign_Settings; Insert Into ECU4_Sign_Settings (OpcaoID, Descricao, PFX, PFX_Pwd) values ('', 'Geral', @pfx, 'segredo')", c);
+                cmd.Parameters.Add("@pfx", SqlDbType.VarBinary, -1).Value = File.ReadAllBytes(Path.Combine(SqlServerStandIn.RepoRoot(), "tests", "einvoicing-sign.pfx"));
+                cmd.ExecuteNonQuery();
+            }
+            Assert.Equal("", new eInvoicing().Processa_Invoice_Saphety(sql.Server, "Outra", "sa", "x", pdf, "FT", "1", "2025", Xml("fts.xml"), true, url + "/saphety", "demo", "segredo", "demo", "", true));
+            cSaphetyCommunication receiver = new cSaphetyCommunication();
+            Assert.Equal(1, receiver.ListQueuedMessageIds(url + "/saphety", "demo", "segredo"));
+            string id = receiver.MessagesIdsDescriptionA2()[1, 0], docID = "", docData = "", code = "", text = "";
+            receiver.GetMessageData(url + "/saphety", "demo", "segredo", id, "demo", ref docID, ref docData, ref code, ref text);
+            XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
+            doc.LoadXml(docData);
+            SignedXml signed = new SignedXml(doc);
+            signed.LoadXml((XmlElement)doc.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl)[0]);
+            Assert.True(signed.CheckSignature());
+            Assert.Equal("FT 2025/1", doc.DocumentElement["cbc:ID"].InnerText);
         }
 
         [Fact]
