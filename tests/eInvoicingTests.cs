@@ -82,7 +82,10 @@ namespace ObbeRix.Tests
         [Fact]
         public void DebitNote_OfTheOtherMode_RefersToTheInvoice()
         {
-            string r = new eInvoicing().Processa_DebitNote_YetSpace(sql.Server, "Outra", "sa", "x", pdf, "ND", "1", "2025", Xml("nd.xml"), true, url + "/yetspace", "demo", "segredo", "", false);
+            // One instance serves a back-office database, then another.
+            eInvoicing e = new eInvoicing();
+            Assert.Equal("", e.Processa_DebitNote_YetSpace(sql.Server, "Verba0001", "sa", "x", pdf, "ND", "1", "2025", Xml("ndv.xml"), false, "", "", "", "", false));
+            string r = e.Processa_DebitNote_YetSpace(sql.Server, "Outra", "sa", "x", pdf, "ND", "1", "2025", Xml("nd.xml"), true, url + "/yetspace", "demo", "segredo", "", false);
             Assert.StartsWith("yetspace-", r);
             XElement x = XElement.Load(Xml("nd.xml"));
             Assert.Equal("ND 2025/1", x.Element(Cbc + "ID").Value);

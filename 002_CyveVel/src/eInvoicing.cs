@@ -29,12 +29,7 @@ namespace CyveVel
             string RetVal = "";
             // A null db throws here, before the try, so the COM client gets an exception instead
             // of exp_ text. The match is case-insensitive after trimming, so " VerbaX" matches.
-            // This only ever sets the flag to true, so it stays true for later calls on the same
-            // instance.
-            if (db.ToLower().Trim().StartsWith("verba"))
-            {
-                isVerba = true;
-            }
+            isVerba = db.ToLower().Trim().StartsWith("verba");
             string strSql = getSQLStatement();
 
             // The connection is created outside the try. A malformed connection string throws from
@@ -120,10 +115,7 @@ namespace CyveVel
         public string Processa_DebitNote_eSPap(string server, string db, string uid, string pwd, string pdffilename, string tipo, string numero, string ano, string xmlfilename, bool sendWS, string endPointAddress, string wsuid, string wspwd, string sslpwd, bool assinaxml)
         {
             string RetVal = "";
-            if (db.ToLower().Trim().StartsWith("verba"))
-            {
-                isVerba = true;
-            }
+            isVerba = db.ToLower().Trim().StartsWith("verba");
             string strSql = getSQLStatement();
 
             conn = new SqlConnection();
@@ -193,9 +185,7 @@ namespace CyveVel
         public string Processa_CreditNote_eSPap(string server, string db, string uid, string pwd, string pdffilename, string tipo, string numero, string ano, string xmlfilename, bool sendWS, string endPointAddress, string wsuid, string wspwd, string sslpwd, bool assinaxml)
         {
             string RetVal = "";
-            if (db.ToLower().Trim().StartsWith("verba")) {
-                isVerba = true;
-            }
+            isVerba = db.ToLower().Trim().StartsWith("verba");
             conn = new SqlConnection();
             conn.ConnectionString = MainMod.ConnStrManual(server, db, uid, pwd);
             try {
@@ -284,10 +274,7 @@ namespace CyveVel
         public string Processa_Invoice_Saphety(string server, string db, string uid, string pwd, string pdffilename, string tipo, string numero, string ano, string xmlfilename, bool sendWS, string endPointAddress, string authToken, string entityKey, string Saphety_Receiver, string sslpwd, bool assinaxml)
         {
             string RetVal = "";
-            if (db.ToLower().Trim().StartsWith("verba"))
-            {
-                isVerba = true;
-            }
+            isVerba = db.ToLower().Trim().StartsWith("verba");
             string strSql = getSQLStatement();
 
             conn = new SqlConnection();
@@ -369,10 +356,7 @@ namespace CyveVel
         public string Processa_DebitNote_Saphety(string server, string db, string uid, string pwd, string pdffilename, string tipo, string numero, string ano, string xmlfilename, bool sendWS, string endPointAddress, string authToken, string entityKey, string Saphety_Receiver, string sslpwd, bool assinaxml)
         {
             string RetVal = "";
-            if (db.ToLower().Trim().StartsWith("verba"))
-            {
-                isVerba = true;
-            }
+            isVerba = db.ToLower().Trim().StartsWith("verba");
             string strSql = getSQLStatement();
 
             conn = new SqlConnection();
@@ -449,10 +433,7 @@ namespace CyveVel
         public string Processa_CreditNote_Saphety(string server, string db, string uid, string pwd, string pdffilename, string tipo, string numero, string ano, string xmlfilename, bool sendWS, string endPointAddress, string authToken, string entityKey, string Saphety_Receiver, string sslpwd, bool assinaxml)
         {
             string RetVal = "";
-            if (db.ToLower().Trim().StartsWith("verba"))
-            {
-                isVerba = true;
-            }
+            isVerba = db.ToLower().Trim().StartsWith("verba");
             conn = new SqlConnection();
             conn.ConnectionString = MainMod.ConnStrManual(server, db, uid, pwd);
             try
@@ -549,10 +530,7 @@ namespace CyveVel
         public string Processa_Invoice_Saphety2(string server, string db, string uid, string pwd, string pdffilename, string tipo, string numero, string ano, string xmlfilename, bool sendWS, string endPointAddress, string username, string password, string sslpwd)
         {
             string RetVal = "";
-            if (db.ToLower().Trim().StartsWith("verba"))
-            {
-                isVerba = true;
-            }
+            isVerba = db.ToLower().Trim().StartsWith("verba");
             string strSql = getSQLStatement();
 
             conn = new SqlConnection();
@@ -644,10 +622,7 @@ namespace CyveVel
         public string Processa_DebitNote_Saphety2(string server, string db, string uid, string pwd, string pdffilename, string tipo, string numero, string ano, string xmlfilename, bool sendWS, string endPointAddress, string username, string password, string sslpwd)
         {
             string RetVal = "";
-            if (db.ToLower().Trim().StartsWith("verba"))
-            {
-                isVerba = true;
-            }
+            isVerba = db.ToLower().Trim().StartsWith("verba");
             string strSql = getSQLStatement();
 
             conn = new SqlConnection();
@@ -721,10 +696,7 @@ namespace CyveVel
         public string Processa_CreditNote_Saphety2(string server, string db, string uid, string pwd, string pdffilename, string tipo, string numero, string ano, string xmlfilename, bool sendWS, string endPointAddress, string username, string password, string sslpwd)
         {
             string RetVal = "";
-            if (db.ToLower().Trim().StartsWith("verba"))
-            {
-                isVerba = true;
-            }
+            isVerba = db.ToLower().Trim().StartsWith("verba");
             conn = new SqlConnection();
             conn.ConnectionString = MainMod.ConnStrManual(server, db, uid, pwd);
             try
@@ -823,10 +795,7 @@ namespace CyveVel
         public string Processa_Invoice_YetSpace(string server, string db, string uid, string pwd, string pdffilename, string tipo, string numero, string ano, string xmlfilename, bool sendWS, string endPointAddress, string username, string password, string sslpwd, bool assinaxml)
         {
             string RetVal = "";
-            if (db.ToLower().Trim().StartsWith("verba"))
-            {
-                isVerba = true;
-            }
+            isVerba = db.ToLower().Trim().StartsWith("verba");
             string strSql = getSQLStatement();
 
             conn = new SqlConnection();
@@ -903,10 +872,7 @@ namespace CyveVel
         public string Processa_DebitNote_YetSpace(string server, string db, string uid, string pwd, string pdffilename, string tipo, string numero, string ano, string xmlfilename, bool sendWS, string endPointAddress, string username, string password, string sslpwd, bool assinaxml)
         {
             string RetVal = "";
-            if (db.ToLower().Trim().StartsWith("verba"))
-            {
-                isVerba = true;
-            }
+            isVerba = db.ToLower().Trim().StartsWith("verba");
             string strSql = getSQLStatement();
 
             conn = new SqlConnection();
@@ -983,10 +949,7 @@ namespace CyveVel
         public string Processa_CreditNote_YetSpace(string server, string db, string uid, string pwd, string pdffilename, string tipo, string numero, string ano, string xmlfilename, bool sendWS, string endPointAddress, string username, string password, string sslpwd, bool assinaxml)
         {
             string RetVal = "";
-            if (db.ToLower().Trim().StartsWith("verba"))
-            {
-                isVerba = true;
-            }
+            isVerba = db.ToLower().Trim().StartsWith("verba");
             conn = new SqlConnection();
             conn.ConnectionString = MainMod.ConnStrManual(server, db, uid, pwd);
             try

@@ -54,10 +54,7 @@ namespace CyveVel
         private string Processa_iLink(int kind, string server, string db, string uid, string pwd, string pdffilename, string tipo, string numero, string ano, string xmlfilename, bool sendWS, string endPointAddress, string authToken, string entityKey, string sslpwd, bool assinaxml)
         {
             string RetVal = "";
-            if (db.ToLower().Trim().StartsWith("verba"))
-            {
-                isVerba = true;
-            }
+            isVerba = db.ToLower().Trim().StartsWith("verba");
             conn = new SqlConnection();
             conn.ConnectionString = MainMod.ConnStrManual(server, db, uid, pwd);
             try
