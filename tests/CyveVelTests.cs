@@ -96,10 +96,10 @@ namespace ObbeRix.Tests
             Assert.Contains("processed naopdf.pdf", events);
 
             list.SetFSWEvents(true);
-            File.Copy(files["recibo.png"], Path.Combine(dir, "Novo.png"));
-            WaitFor(() => events.Contains("processed Novo.png"));
-            Assert.Contains("added Novo.png", events);
-            Assert.Equal("RC 2024/7[NEW_BAR_CODE]", list.GetElementByKey(Path.Combine(dir, "Novo.png")).QRCodes);
+            // Several files at once: the watcher may raise their events together.
+            foreach (string f in new[] { "fatura.pdf", "recibo.png", "semcodigos.pdf", "naopdf.pdf" }) File.Copy(files[f], Path.Combine(dir, "Novo" + f));
+            WaitFor(() => new[] { "Novofatura.pdf", "Novorecibo.png", "Novosemcodigos.pdf", "Novonaopdf.pdf" }.All(f => events.Contains("added " + f) && events.Contains("processed " + f)));
+            Assert.Equal("RC 2024/7[NEW_BAR_CODE]", list.GetElementByKey(Path.Combine(dir, "Novorecibo.png")).QRCodes);
             File.Delete(Path.Combine(dir, "fatura.pdf"));
             WaitFor(() => events.Contains("removed fatura.pdf"));
             Assert.Null(list.GetElementByKey(Path.Combine(dir, "fatura.pdf")));

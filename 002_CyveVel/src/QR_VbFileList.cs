@@ -4,6 +4,7 @@ using System.Linq;
 using System.IO;
 using System.Windows.Forms;
 
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 namespace CyveVel
@@ -158,6 +159,7 @@ namespace CyveVel
             return true;    
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void AddItemToList(string fName)
         {
             
@@ -280,6 +282,7 @@ namespace CyveVel
         /// An added entry goes to the added queue and a change goes to the processed queue. Only
         /// the processed queue is drained here.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         internal void Que_AddElement(string itemProc, bool changed)
         {
             bool inserted = false;
@@ -391,6 +394,7 @@ namespace CyveVel
             catch { }
         }
         
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void fswChange_Renamed(object sender, RenamedEventArgs e)
         {
            System.Diagnostics.Debug.Print("fswChange_Renamed");
@@ -405,6 +409,7 @@ namespace CyveVel
             AddItemToList(e.FullPath);
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void fswChange_Deleted(object sender, FileSystemEventArgs e)
         {     
             try
