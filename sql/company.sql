@@ -131,6 +131,24 @@ create table ECU4_Sign_Documentos (
   Filename varchar(260) collate nocase
 );
 
+-- Signing settings of cSign (002): the row with an empty OpcaoID holds the company's
+-- certificate; each other row, one document option's stamp (Configura).
+create table ECU4_Sign_Settings (
+  NumRegisto integer primary key autoincrement,
+  OpcaoID varchar(10) collate nocase,
+  AppID varchar(20) collate nocase,
+  Descricao varchar(100) collate nocase,
+  Assina bit,
+  Carimbo bit,
+  Carimbo_X int,
+  Carimbo_Y int,
+  Carimbo_Imprime bit,
+  PFX varbinary,
+  PFX_Pwd varchar(100) collate nocase,
+  PFX_Reason varchar(100) collate nocase,
+  PFX_Location varchar(100) collate nocase
+);
+
 create table eInv_Config (
   NumRegisto integer primary key autoincrement,
   TipoMoradaNotaCredito int

@@ -3,6 +3,7 @@ using System.Data.SqlClient;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.IO.Compression;
 
 namespace CyveVel
 {
@@ -42,6 +43,22 @@ namespace CyveVel
         public static string File2Base64(string path)
         {
             return Convert.ToBase64String(File.ReadAllBytes(path));
+        }
+
+        /// <summary>Writes a blob (byte[]) to a file; null or DBNull gives an empty file.</summary>
+        public static void BlobToFile(object blob, string path)
+        {
+            File.WriteAllBytes(path, blob as byte[] ?? new byte[0]);
+        }
+
+        /// <summary>Writes a gzip-compressed blob (as cSign stores it, Zip 1) to a file, uncompressed.</summary>
+        public static void BlobZippedToFile(object blob, string path)
+        {
+            using (GZipStream gz = new GZipStream(new MemoryStream(blob as byte[] ?? new byte[0]), CompressionMode.Decompress))
+            using (FileStream fs = File.Create(path))
+            {
+                gz.CopyTo(fs);
+            }
         }
     }
 }

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using CyveVel.Properties;
+using ObbeRixCom;
 
 namespace CyveVel {
     /// <summary>
@@ -61,6 +62,9 @@ namespace CyveVel {
         private void cSignArquivo_Load(object sender, System.EventArgs e) {
             cmbOpcaoID.Lista = "TODOS:TODOS;" + mv_Sign.ListaOpcaoID();
             eselTipoEntidade.Lista = "TODOS:TODOS;" + mv_Sign.ListaEntidade_Tipo();
+            // Both lists start on TODOS, as LoadRegistos reads no filter from it.
+            cmbOpcaoID.Chave = "TODOS";
+            eselTipoEntidade.Chave = "TODOS";
             //
             lvwTabela.AppendColumn("Datasys", "Data Arquivo", 130, HorizontalAlignment.Left, ColumnType.colDateTime, 0, "");
             lvwTabela.AppendColumn("OpcaoID", "Tipo Doc.", 100, HorizontalAlignment.Left, ColumnType.colDefValues, 0, mv_Sign.ListaOpcaoID());
@@ -626,7 +630,7 @@ namespace CyveVel {
                                 // exists it tries "doc_1.pdf", then "doc_2.pdf". The base is
                                 // always the stored name, so suffixes never pile up as "doc_1_2".
                                 while (true) {
-                                    filename1 = string.Format("{0}\\{1}", folderDlg.SelectedPath, filename);
+                                    filename1 = Path.Combine(folderDlg.SelectedPath, filename);
                                     fi = new FileInfo(filename1);
                                     if (fi.Exists == false) {
                                         break;

@@ -1,3 +1,5 @@
+using ObbeRixCom;
+
 namespace CyveVel
 {
     partial class ePesqDinamic
@@ -30,7 +32,7 @@ namespace CyveVel
         {
             this.components = new System.ComponentModel.Container();
             this.txtPesq = new System.Windows.Forms.TextBox();
-            this.lvwLista = new CyveVel.eListView();
+            this.lvwLista = new ObbeRixCom.eListView();
             this.SuspendLayout();
             // 
             // txtPesq
