@@ -330,6 +330,7 @@ namespace CyveVel
                 sap.SetCrypto(st.GetKey(alias).Key, st.GetCertificateChain(alias).Select(e => e.Certificate).ToArray(), null, PdfSignatureAppearance.WincerSigned);
                 sap.Reason = reason;
                 sap.Location = location;
+                sap.Acro6Layers = true;
                 int pagina = 1;
                 float x = -1, y = -1;
                 iTextSharp.text.Rectangle pag = rd.GetPageSize(1);
