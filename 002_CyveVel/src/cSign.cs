@@ -174,7 +174,7 @@ namespace CyveVel
                 DataTable dt = Le(conn, "Select OpcaoID, Descricao, Assina, Carimbo, Carimbo_X, Carimbo_Y, Carimbo_Imprime from ECU4_Sign_Settings Where OpcaoID<>@opcaoid Order by OpcaoID");
                 f.Text = "Configuração da assinatura digital";
                 f.StartPosition = FormStartPosition.CenterParent;
-                f.Size = new System.Drawing.Size(560, 360);
+                f.Size = new System.Drawing.Size(720, 360);
                 FlowLayoutPanel pan = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoScroll = true };
                 cSignConfigura1_Carimbo[] linhas = new cSignConfigura1_Carimbo[dt.Rows.Count];
                 for (int i = 0; i < linhas.Length; i++)
