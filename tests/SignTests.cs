@@ -20,7 +20,7 @@ namespace ObbeRix.Tests
 {
     /// <summary>
     /// cSign as a COM host and e-invoicing use it, over the SQL Server stand-in, with a certificate
-    /// made by 002_CyveVel/example/make-cert.sh and moved by ActDB from its old table; the archive
+    /// made by 002_CyveVel/example/SignExample/make-cert.sh and moved by ActDB from its old table; the archive
     /// and settings windows are driven as a user does.
     /// </summary>
     [Collection("config store")]
@@ -41,7 +41,7 @@ namespace ObbeRix.Tests
         {
             string d = Path.Combine(Path.GetTempPath(), "obberix-cert-" + Guid.NewGuid().ToString("N"));
             Process p = Process.Start(new ProcessStartInfo("bash", string.Format("\"{0}\" \"{1}\" segredo",
-                Path.Combine(SqlServerStandIn.RepoRoot(), "002_CyveVel", "example", "make-cert.sh"), d)) { UseShellExecute = false });
+                Path.Combine(SqlServerStandIn.RepoRoot(), "002_CyveVel", "example", "SignExample", "make-cert.sh"), d)) { UseShellExecute = false });
             p.WaitForExit();
             Assert.Equal(0, p.ExitCode);
             return d;
@@ -117,13 +117,21 @@ namespace ObbeRix.Tests
                     Button b = f.Controls.OfType<Button>().FirstOrDefault(x => x.Text == "Yes" || x.Text == "OK");
                     f.BeginInvoke((Action)(() =>
                     {
+                        WindowsFormsSynchronizationContext.AutoInstall = true;
                         try { if (tipo == "MessageBoxForm" || tipo == "DialogForm") b.PerformClick(); else onDialog(f); }
                         catch (Exception ex) { falha = falha ?? ex; f.Close(); }
                     }));
                 }
             };
+            // While the window is made, the background loads of ePesqDinamic take a context that
+            // ends them on the thread pool: Mono's WinForms context posts to the thread that first
+            // made it (an earlier test's), and xunit's waits for a free test thread.
+            SynchronizationContext antes = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            WindowsFormsSynchronizationContext.AutoInstall = false;
             t.Start();
-            try { act(); } finally { t.Stop(); t.Dispose(); }
+            try { act(); }
+            finally { t.Stop(); t.Dispose(); WindowsFormsSynchronizationContext.AutoInstall = true; SynchronizationContext.SetSynchronizationContext(antes); }
             if (falha != null) throw new Exception("dialog: " + falha.Message, falha);
             return msgs;
         }
@@ -149,7 +157,8 @@ namespace ObbeRix.Tests
         private static string Escolhe(Form f, string pesq, string text)
         {
             ePesqDinamic p = Ui.Get<ePesqDinamic>(f, pesq);
-            while (Ui.Get<System.ComponentModel.BackgroundWorker>(p, "bgwGetData").IsBusy) { Application.DoEvents(); Thread.Sleep(20); }
+            DateTime limite = DateTime.Now.AddSeconds(20);
+            while (Ui.Get<System.ComponentModel.BackgroundWorker>(p, "bgwGetData").IsBusy && DateTime.Now < limite) { Application.DoEvents(); Thread.Sleep(20); }
             Ui.Get<TextBox>(p, "txtPesq").Text = text;
             Call(p, "txtPesq_KeyUp", null, new KeyEventArgs(Keys.A));
             Assert.Equal(1, p.Listview.Items.Count);
