@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography.Xml;
@@ -136,10 +137,14 @@ namespace ObbeRix.Tests
         [Fact]
         public void SignedInvoice_ReachesTheServiceWithASignatureThatVerifies()
         {
+            // A test certificate, as cSign's example makes it.
+            Process p = Process.Start(new ProcessStartInfo("bash", string.Format("\"{0}\" \"{1}\" segredo",
+                Path.Combine(SqlServerStandIn.RepoRoot(), "002_CyveVel", "example", "SignExample", "make-cert.sh"), dir)) { UseShellExecute = false });
+            p.WaitForExit();
             using (SqlConnection c = sql.Open("Outra"))
             {
                 SqlCommand cmd = new SqlCommand("Delete from ECU4_Sign_Settings; Insert Into ECU4_Sign_Settings (OpcaoID, Descricao, PFX, PFX_Pwd) values ('', 'Geral', @pfx, 'segredo')", c);
-                cmd.Parameters.Add("@pfx", SqlDbType.VarBinary, -1).Value = File.ReadAllBytes(Path.Combine(SqlServerStandIn.RepoRoot(), "tests", "einvoicing-sign.pfx"));
+                cmd.Parameters.Add("@pfx", SqlDbType.VarBinary, -1).Value = File.ReadAllBytes(Path.Combine(dir, "cert.pfx"));
                 cmd.ExecuteNonQuery();
             }
             Assert.Equal("", new eInvoicing().Processa_Invoice_Saphety(sql.Server, "Outra", "sa", "x", pdf, "FT", "1", "2025", Xml("fts.xml"), true, url + "/saphety", "demo", "segredo", "demo", "", true));
