@@ -7,15 +7,13 @@ using CyveVel;
 // Calls the method by name, as a COM host does through IDispatch, and prints what it returns.
 static class eInvoicingExample
 {
-    static int Main(string[] a)
+    static void Main(string[] a)
     {
         MethodInfo m = typeof(IeInvoicing).GetMethod(a[0]);
         ParameterInfo[] p = m.GetParameters();
         object[] args = new object[p.Length];
         for (int i = 0; i < p.Length; i++)
             args[i] = p[i].ParameterType == typeof(bool) ? (object)bool.Parse(a[i + 1]) : a[i + 1];
-        string r = (string)m.Invoke(new eInvoicing(), args);
-        Console.WriteLine(r);
-        return r.StartsWith("exp_") ? 1 : 0;
+        Console.WriteLine(m.Invoke(new eInvoicing(), args));
     }
 }
