@@ -94,5 +94,30 @@ namespace CyveVel
         {
             return string.Join("; ", ErrorList(reply, status));
         }
+
+        /// <summary>
+        /// The status the service holds for id, with the errors it found in that document in
+        /// errors; null when the call failed, with its errors in errors.
+        /// </summary>
+        public static ILink_Documento Status(string endpoint, string operation, string username, string password, string id, ref string errors)
+        {
+            try
+            {
+                HttpStatusCode status;
+                ILink_Documento r = EInvoiceHttp.Call(EInvoiceHttp.Url(endpoint, operation, "id", id), username, password, null, out status);
+                if (!r.success)
+                {
+                    errors = EInvoiceHttp.Errors(r, status);
+                    return null;
+                }
+                errors = r.response.errors == null ? "" : string.Join("; ", r.response.errors);
+                return r;
+            }
+            catch (Exception ex)
+            {
+                errors = ex.Message;
+                return null;
+            }
+        }
     }
 }

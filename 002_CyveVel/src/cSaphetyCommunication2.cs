@@ -39,7 +39,7 @@ namespace CyveVel
 
         public bool getRequestStatus(string endpoint, string username, string password, string requestid, ref string requeststatus, ref string documentid, ref string errors)
         {
-            ILink_Documento r = Status(endpoint, "getRequestStatus", username, password, requestid, ref errors);
+            ILink_Documento r = EInvoiceHttp.Status(endpoint, "getRequestStatus", username, password, requestid, ref errors);
             if (r == null) { return false; }
             requeststatus = r.response.status;
             documentid = r.response.id;
@@ -48,35 +48,10 @@ namespace CyveVel
 
         public bool getDocumentStatus(string endpoint, string username, string password, string documentid, ref string documentstatus, ref string errors)
         {
-            ILink_Documento r = Status(endpoint, "getDocumentStatus", username, password, documentid, ref errors);
+            ILink_Documento r = EInvoiceHttp.Status(endpoint, "getDocumentStatus", username, password, documentid, ref errors);
             if (r == null) { return false; }
             documentstatus = r.response.status;
             return true;
-        }
-
-        /// <summary>
-        /// The status the service holds for id, with the errors it found in that document in
-        /// errors; null when the call failed, with its errors in errors.
-        /// </summary>
-        private ILink_Documento Status(string endpoint, string operation, string username, string password, string id, ref string errors)
-        {
-            try
-            {
-                HttpStatusCode status;
-                ILink_Documento r = EInvoiceHttp.Call(EInvoiceHttp.Url(endpoint, operation, "id", id), username, password, null, out status);
-                if (!r.success)
-                {
-                    errors = EInvoiceHttp.Errors(r, status);
-                    return null;
-                }
-                errors = r.response.errors == null ? "" : string.Join("; ", r.response.errors);
-                return r;
-            }
-            catch (Exception ex)
-            {
-                errors = ex.Message;
-                return null;
-            }
         }
 
         public String ListaStatus()

@@ -45,24 +45,10 @@ namespace CyveVel
         /// </summary>
         public bool getTransactionStatus(string endpoint, string username, string password, string requestid, ref string requeststatus, ref string errors)
         {
-            try
-            {
-                HttpStatusCode status;
-                ILink_Documento r = EInvoiceHttp.Call(EInvoiceHttp.Url(endpoint, "getTransactionStatus", "id", requestid), username, password, null, out status);
-                if (!r.success)
-                {
-                    errors = EInvoiceHttp.Errors(r, status);
-                    return false;
-                }
-                requeststatus = r.response.status;
-                errors = r.response.errors == null ? "" : string.Join("; ", r.response.errors);
-                return true;
-            }
-            catch (Exception ex)
-            {
-                errors = ex.Message;
-                return false;
-            }
+            ILink_Documento r = EInvoiceHttp.Status(endpoint, "getTransactionStatus", username, password, requestid, ref errors);
+            if (r == null) { return false; }
+            requeststatus = r.response.status;
+            return true;
         }
 
         public string ListaStatus()
