@@ -7,6 +7,9 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using CyveVel;
+using UglyToad.PdfPig.Core;
+using UglyToad.PdfPig.Fonts.Standard14Fonts;
+using UglyToad.PdfPig.Writer;
 using Xunit;
 
 namespace ObbeRix.Tests
@@ -33,6 +36,21 @@ namespace ObbeRix.Tests
             Assert.True(done(), "timed out");
         }
 
+        /// <summary>A4 PDF whose pages hold 25 lines "page n Q86af12aa" in Helvetica Bold 10 (which
+        /// other barcode formats misread), the last page also the QR code.</summary>
+        private static byte[] LinesPdf(int pages, string code)
+        {
+            PdfDocumentBuilder builder = new PdfDocumentBuilder();
+            PdfDocumentBuilder.AddedFont font = builder.AddStandard14Font(Standard14Font.HelveticaBold);
+            for (int p = 1; p <= pages; p++)
+            {
+                PdfPageBuilder page = builder.AddPage(595, 842);
+                for (int l = 0; l < 25; l++) page.AddText("page " + l + " Q86af12aa", 10, new PdfPoint(50, 820 - l * 13), font);
+                if (p == pages) page.AddPng(Program.QrPng(code), new PdfRectangle(350, 50, 550, 250));
+            }
+            return builder.Build();
+        }
+
         [Fact]
         public void EPDFContents_GivesPagesTextsInMmImagesAndPageBitmap()
         {
@@ -56,7 +74,7 @@ namespace ObbeRix.Tests
         }
 
         [Fact]
-        public void EPDFContents_FileThatIsNoPdfOrMissing_LeavesPageCountAtMinusOne()
+        public void EPDFContents_FileThatIsNoPdfOrMissing_LeavesPageCountAtMinusOne_APageThatCantBeRead_ListsEachPageOnce()
         {
             foreach (string f in new[] { files["naopdf.pdf"], files["missing.pdf"] })
             {
@@ -64,6 +82,20 @@ namespace ObbeRix.Tests
                 pdf.PdfFile = f;
                 Assert.Equal(-1, pdf.PageCount);
                 Assert.Empty(pdf.Pages);
+            }
+            // Page 3's image marked JBIG2 (same length, so the offsets hold): no reader here decodes
+            // it, so every attempt fails on that page.
+            string jbig2 = files["jbig2.pdf"];
+            System.Text.Encoding latin1 = System.Text.Encoding.GetEncoding(28591);
+            File.WriteAllBytes(jbig2, latin1.GetBytes(latin1.GetString(LinesPdf(3, "JB 1")).Replace("/Filter /FlateDecode", "/Filter /JBIG2Decode")));
+            using (EPDFContents pdf = new EPDFContents())
+            {
+                pdf.PdfFile = jbig2;
+                Assert.Equal(3, pdf.PageCount);
+                Assert.Equal(new[] { 0, 1, 2 }, pdf.Pages.Select(p => p.PageNumber));
+                List<string> texts = pdf.GetPage(0).TextObjects.Select(t => t.TextContent + "@" + t.PosY + "," + t.PosX_Ini).ToList();
+                Assert.Equal(75, texts.Distinct().Count());
+                Assert.Equal(75, texts.Count);
             }
         }
 
@@ -73,13 +105,16 @@ namespace ObbeRix.Tests
             string dir = Path.Combine(files.Dir, "qr");
             Directory.CreateDirectory(dir);
             foreach (string f in new[] { "fatura.pdf", "recibo.png", "semcodigos.pdf", "naopdf.pdf" }) File.Copy(files[f], Path.Combine(dir, f));
+            // Extensions in upper and mixed case; text lines beside the QR code.
+            File.WriteAllBytes(Path.Combine(dir, "LINHAS.PDF"), LinesPdf(1, "LN 1"));
+            File.Copy(files["recibo.png"], Path.Combine(dir, "Scan.Png"));
             QR_VbFileList list = new QR_VbFileList();
             ConcurrentQueue<string> events = new ConcurrentQueue<string>();
             list.FileAdded += f => events.Enqueue("added " + Path.GetFileName(f));
             list.FileProcessed += f => events.Enqueue("processed " + Path.GetFileName(f));
             list.FileRemoved += f => events.Enqueue("removed " + Path.GetFileName(f));
             Assert.True(list.SetPath(dir));
-            Assert.Equal(4, list.FileCount);
+            Assert.Equal(6, list.FileCount);
             WaitFor(() => list.GetKeys().All(k => list.GetElementByKey(k).State > 0));
 
             QR_VbFile fatura = list.GetElementByKey(Path.Combine(dir, "fatura.pdf"));
@@ -88,6 +123,8 @@ namespace ObbeRix.Tests
             Assert.Equal(2, fatura.GetPageFiles().Length);
             QR_VbFile recibo = list.GetElementByKey(Path.Combine(dir, "recibo.png"));
             Assert.Equal("RC 2024/7[NEW_BAR_CODE]", recibo.QRCodes);
+            Assert.Equal("RC 2024/7[NEW_BAR_CODE]", list.GetElementByKey(Path.Combine(dir, "Scan.Png")).QRCodes);
+            Assert.Equal("LN 1[NEW_BAR_CODE]", list.GetElementByKey(Path.Combine(dir, "LINHAS.PDF")).QRCodes);
             QR_VbFile semCodigos = list.GetElementByKey(Path.Combine(dir, "semcodigos.pdf"));
             Assert.Equal(Tuple.Create(2, "", 1), Tuple.Create(semCodigos.State, semCodigos.QRCodes, semCodigos.GetPageFiles().Length));
             QR_VbFile naoPdf = list.GetElementByKey(Path.Combine(dir, "naopdf.pdf"));

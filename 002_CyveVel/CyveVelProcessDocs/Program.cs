@@ -13,7 +13,7 @@ namespace CyveVelProcessDocs
     /// Started by QR_VbFile with one argument, the Base64 of the UTF-8 text "file&lt;|&gt;folder".
     /// Writes one pag*.png per page of the file in the folder (PDF pages drawn at 192 dpi by
     /// poppler's pdftoppm, image files frame by frame), then barcoderesult.txt with the codes read
-    /// on those pages, one a line. A file that can't be read gives no pages and no codes.
+    /// on those pages, one a line (QR codes only). A file that can't be read gives no pages and no codes.
     /// </summary>
     internal static class Program
     {
@@ -48,6 +48,7 @@ namespace CyveVelProcessDocs
                 Array.Sort(pages, StringComparer.Ordinal);
                 BarcodeReader reader = new BarcodeReader { AutoRotate = true };
                 reader.Options.TryHarder = true;
+                reader.Options.PossibleFormats = new List<BarcodeFormat> { BarcodeFormat.QR_CODE };
                 foreach (string page in pages)
                 {
                     using (Bitmap b = new Bitmap(page))

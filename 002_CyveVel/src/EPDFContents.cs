@@ -64,8 +64,8 @@ namespace CyveVel
             PdfDocument pdfDoc = null;
 
             int tentativas = 0;
-            // Up to four attempts are made; a missing file ends the loop at once and leaves
-            // PageCount at -1.
+            // Up to four attempts are made, each from an empty Pages; a missing file ends the
+            // loop at once and leaves PageCount at -1.
             while (true)
             {
                 // A full forced collection runs before every attempt, including the first.
@@ -78,6 +78,8 @@ namespace CyveVel
                     pdfReader = new PdfReader(mPdfFile);
                     pdfDoc = new PdfDocument(pdfReader);
                     mPageCount = pdfDoc.GetNumberOfPages();
+                    Pages.ForEach(p => p.Dispose());
+                    Pages.Clear();
 
                     // PDF page numbers start at 1, while Pages and PageNumber start at 0.
                     for (int i = 1; i <= pdfDoc.GetNumberOfPages(); i++)

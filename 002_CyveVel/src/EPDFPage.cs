@@ -65,10 +65,10 @@ namespace CyveVel
     }
 
     /// <summary>
-    /// A piece of text of a page with its place in mm: PosX_Ini/PosX_Fim its left and right ends,
-    /// PosY down from the top of the page, PosX where it stands (its left end, or its right end
-    /// when it is right-aligned with a neighbour of its column, mDoAlign). Ordered top to bottom,
-    /// then left to right.
+    /// A piece of text of a page with its place in mm: PosX_Ini/PosX_Fim the left and right ends
+    /// of its last letter, PosY that letter's top down from the top of the page, PosX where it
+    /// stands (PosX_Ini, or PosX_Fim when it is right-aligned with a neighbour of its column,
+    /// mDoAlign). Ordered top to bottom, then left to right.
     /// </summary>
     public class EPDFTextObject : IComparable
     {

@@ -128,17 +128,9 @@ namespace CyveVel
             string[] pfiles;
             try
             {
-                // Each extension is searched on its own and the results are sorted, so files are
-                // added in path order. AddItemToList checks the extension again.
-                pfiles = Directory.GetFiles(mPath, "*.pdf");
-                files.AddRange(pfiles);
-                pfiles = Directory.GetFiles(mPath, "*.png");
-                files.AddRange(pfiles);
-                pfiles = Directory.GetFiles(mPath, "*.jpg");
-                files.AddRange(pfiles);
-                pfiles = Directory.GetFiles(mPath, "*.tiff");
-                files.AddRange(pfiles);
-                pfiles = Directory.GetFiles(mPath, "*.bmp");
+                // Every file is listed and the results are sorted, so files are added in path
+                // order. AddItemToList keeps those of the five extensions, in any case.
+                pfiles = Directory.GetFiles(mPath);
                 files.AddRange(pfiles);
                 
                 files.Sort();
