@@ -79,6 +79,15 @@ namespace ObbeRix.Tests
             }
         }
 
+        /// <summary>A wrapped request body: the operation's element with one child per name and value.</summary>
+        static string Passwords(string operation, params string[] nameValues)
+        {
+            XNamespace ns = "http://tempuri.org/";
+            XElement e = new XElement(ns + operation);
+            for (int i = 0; i < nameValues.Length; i += 2) { e.Add(new XElement(ns + nameValues[i], nameValues[i + 1])); }
+            return e.ToString();
+        }
+
         static string Error(Reply r)
         {
             return (string)r.Xml.Element("error");
@@ -109,10 +118,12 @@ namespace ObbeRix.Tests
             Assert.Equal("C100", Call("GET", "/clients/find-by-name.xml?client_name=Ana").Xml.Element("code").Value);
             Assert.Equal("Ana Lopes", Call("GET", "/clients/find-by-code.xml?client_code=C100")["name"]);
 
-            Assert.Equal(200, Call("POST", "/clients/password.xml?clientid=C100&oldpassword=&newpassword=s3gredo").Status);
-            Assert.Equal(401, Call("POST", "/clients/password.xml?clientid=C100&oldpassword=bad&newpassword=x").Status);
-            Assert.Equal("C100", Call("GET", "/clients/password.xml?login=ana&password=s3gredo")["code"]);
-            Assert.Equal(401, Call("GET", "/clients/password.xml?login=ana&password=wrong").Status);
+            // The passwords go in the body (wrapped by the operation's name), not in the URL.
+            Assert.Equal(200, Call("PUT", "/clients/password.xml?clientid=C100", Passwords("clients_changepassword", "oldpassword", "", "newpassword", "s3gredo")).Status);
+            Assert.Equal(401, Call("PUT", "/clients/password.xml?clientid=C100", Passwords("clients_changepassword", "oldpassword", "bad", "newpassword", "x")).Status);
+            Assert.Equal("C100", Call("POST", "/clients/password.xml?login=ana", Passwords("clients_validatepassword", "clientpassword", "s3gredo"))["code"]);
+            Assert.Equal(401, Call("POST", "/clients/password.xml?login=ana", Passwords("clients_validatepassword", "clientpassword", "wrong")).Status);
+            Assert.Equal(404, Call("GET", "/clients/password.xml?login=ana&password=s3gredo").Status);
         }
 
         [Fact]

@@ -86,17 +86,17 @@ namespace ObbeRix
 
 
         [OperationContract]
-        [WebInvoke(Method = "GET",
-        UriTemplate = "/clients/password.xml?api_key={api_key}&login={clientlogin}&password={clientpassword}",
+        [WebInvoke(Method = "POST",
+        UriTemplate = "/clients/password.xml?api_key={api_key}&login={clientlogin}",
         RequestFormat = WebMessageFormat.Xml,
-        BodyStyle = WebMessageBodyStyle.Bare)]
+        BodyStyle = WebMessageBodyStyle.WrappedRequest)]
         client clients_validatepassword(string api_key, string clientlogin, string clientpassword);
 
         [OperationContract]
-        [WebInvoke(Method = "POST",
-        UriTemplate = "/clients/password.xml?api_key={api_key}&clientid={clientid}&oldpassword={oldpassword}&newpassword={newpassword}",
+        [WebInvoke(Method = "PUT",
+        UriTemplate = "/clients/password.xml?api_key={api_key}&clientid={clientid}",
         RequestFormat = WebMessageFormat.Xml,
-        BodyStyle = WebMessageBodyStyle.Bare)]
+        BodyStyle = WebMessageBodyStyle.WrappedRequest)]
         void clients_changepassword(string api_key, string clientid, string oldpassword, string newpassword);
 
 

@@ -897,9 +897,8 @@ namespace ObbeRix
             }
             else
             {
-                int code = 0;
-                // If the text starts with neither prefix, code stays 0 and the fault is thrown
-                // with status 0.
+                // If the text starts with neither prefix, the fault is thrown with status 422.
+                int code = 422;
                 if (result.ToLower().StartsWith("401"))
                 {
                     code = 401;
@@ -1451,9 +1450,7 @@ namespace ObbeRix
         public simplified_invoice simplifiedinvoice_update(String api_key, String simplified_invoice_id, simplified_invoice tempinvoice)
         {
             invoice tempinvoice1 = tempinvoice;
-            // This is the type value passed for simplified invoice updates, while creation uses
-            // "simplifiedinvoice".
-            tempinvoice1.type = "invoicereceipt";
+            tempinvoice1.type = "simplifiedinvoice";
             invoice newinvoice = invoice_update(api_key, simplified_invoice_id, tempinvoice1);
             return Invoice_To_SimplifiedInvoice(newinvoice);
         }
@@ -2326,12 +2323,14 @@ namespace ObbeRix
 
             try
             {
-                Bitmap FileG = new Bitmap(fileContents);
-                ImageFormat Ima = FileG.RawFormat;
-                // PNG input is re-encoded as JPEG to match the .jpg name. Other formats are saved
-                // in their own format under that name.
-                if (Ima.Equals(ImageFormat.Png)) { Ima = ImageFormat.Jpeg; }
-                FileG.Save(nPath, Ima);
+                using (Bitmap FileG = new Bitmap(fileContents))
+                {
+                    ImageFormat Ima = FileG.RawFormat;
+                    // PNG input is re-encoded as JPEG to match the .jpg name. Other formats are saved
+                    // in their own format under that name.
+                    if (Ima.Equals(ImageFormat.Png)) { Ima = ImageFormat.Jpeg; }
+                    FileG.Save(nPath, Ima);
+                }
             }
             catch (Exception ex)
             {

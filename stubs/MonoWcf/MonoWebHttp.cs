@@ -57,7 +57,8 @@ namespace MonoWcf
                 WebGetAttribute wg = od.Behaviors.Find<WebGetAttribute>();
                 string template = wi != null ? wi.UriTemplate : wg != null ? wg.UriTemplate : null;
                 string method = wi != null ? (wi.Method ?? "POST") : "GET";
-                routes.Add(new Route(od, method, template ?? od.Name));
+                WebMessageBodyStyle style = wi != null ? wi.BodyStyle : wg != null ? wg.BodyStyle : WebMessageBodyStyle.Bare;
+                routes.Add(new Route(od, method, template ?? od.Name, style == WebMessageBodyStyle.Wrapped || style == WebMessageBodyStyle.WrappedRequest));
             }
             endpointDispatcher.DispatchRuntime.OperationSelector = new Selector(endpointDispatcher.EndpointAddress.Uri, routes);
             foreach (DispatchOperation op in endpointDispatcher.DispatchRuntime.Operations)
@@ -86,11 +87,14 @@ namespace MonoWcf
         internal readonly List<string> PathVars = new List<string>();
         internal readonly Dictionary<string, string> QueryVars = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         internal readonly int Literals;
+        /// <summary>The body's parameters are the children, by name, of one wrapper element.</summary>
+        internal readonly bool Wrapped;
 
-        internal Route(OperationDescription od, string method, string template)
+        internal Route(OperationDescription od, string method, string template, bool wrapped)
         {
             Operation = od;
             Method = method;
+            Wrapped = wrapped;
             int q = template.IndexOf('?');
             string path = (q >= 0 ? template.Substring(0, q) : template).Trim('/');
             StringBuilder rx = new StringBuilder("^");
@@ -295,6 +299,8 @@ namespace MonoWcf
                 {
                     using (XmlReader xr = XmlReader.Create(new StringReader(text), new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null }))
                     {
+                        xr.MoveToContent();
+                        if (route.Wrapped && !xr.ReadToDescendant(part.Name, xr.NamespaceURI)) { continue; }
                         parameters[i] = new DataContractSerializer(part.Type).ReadObject(xr, false);
                     }
                 }
