@@ -84,13 +84,14 @@ namespace ObbeRix.Tests
         /// Saves the config store (SQL stand-in, two companies, update URL on the given port) and
         /// runs one update check on a host whose web host is built but not opened.
         /// </summary>
-        private void RunCheck(int updatesPort)
+        private void RunCheck(int updatesPort, params string[] moreCompanies)
         {
             ServiceConfig conf = new ServiceConfig();
             conf.Server = sql.Server; conf.Login = "sa"; conf.Password = "any";
             conf.JalridorURL = string.Format("http://127.0.0.1:{0}/downloads", updatesPort);
             conf.Empresas.Add(new Empresa("0001", "A1", "Empresa Um", "k1"));
             conf.Empresas.Add(new Empresa("0002", "A2", "Empresa Dois", "k2"));
+            foreach (string codigo in moreCompanies) conf.Empresas.Add(new Empresa(codigo, "A" + codigo, "Empresa " + codigo, "k" + codigo));
             conf.SaveConfig();
 
             Type hostType = Assembly.Load("ObbeRixHost").GetType("ObbeRixHost.ObbeRixHost", true);
@@ -182,6 +183,46 @@ namespace ObbeRix.Tests
 
             Assert.False(File.Exists(ExitFile));
             AssertKeepsRunning();
+        }
+
+        [Fact]
+        public void CompanyDatabaseUnreadable_DoesNotStartTheUpdate_AndKeepsRunning()
+        {
+            Offer("20991231", "1.0.432");
+            Companies("000100001000", "000100000432");
+
+            RunCheck(StartUpdates(), "0003"); // no database Verba0003
+
+            AssertKeepsRunning();
+        }
+
+        /// <summary>
+        /// OnStart opens the service and leaves the update check to run on its own (here against a
+        /// server that never answers); a second host on the same port fails to start and logs why.
+        /// </summary>
+        [Fact]
+        public void OnStart_DoesNotWaitForTheUpdateCheck_AndFailsWhenThePortIsTaken()
+        {
+            TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            ServiceConfig conf = new ServiceConfig();
+            conf.ServerPort = FreePort();
+            conf.JalridorURL = string.Format("http://127.0.0.1:{0}/downloads", ((IPEndPoint)silent.LocalEndpoint).Port);
+            conf.SaveConfig();
+            Type hostType = Assembly.Load("ObbeRixHost").GetType("ObbeRixHost.ObbeRixHost", true);
+            BindingFlags f = BindingFlags.Instance | BindingFlags.NonPublic;
+            object first = Activator.CreateInstance(hostType, true), second = Activator.CreateInstance(hostType, true);
+            string log = Path.Combine(dir, "ObbeRix", MainMod.EventLogAppKey + ".log");
+
+            Stopwatch sw = Stopwatch.StartNew();
+            hostType.GetMethod("OnStart", f).Invoke(first, new object[] { new string[0] });
+            Assert.InRange(sw.ElapsedMilliseconds, 10000, 15000);
+            Assert.ThrowsAny<Exception>(() => hostType.GetMethod("OnStart", f).Invoke(second, new object[] { new string[0] }));
+            Assert.Contains("OnStart.Open", File.ReadAllText(log));
+
+            silent.Stop();
+            for (int i = 0; i < 100 && !File.ReadAllText(log).Contains("Update.GetServiceVersion"); i++) Thread.Sleep(100);
+            hostType.GetMethod("OnStop", f).Invoke(first, null);
         }
 
         [Fact]

@@ -105,13 +105,14 @@ namespace ObbeRixHost {
                     tmrUpdate.AutoReset = true;                
                     tmrUpdate.Interval = 60000d;
                     tmrUpdate.Elapsed += new ElapsedEventHandler(tmrUpdate_Elapsed);
-                    tmrUpdate_Elapsed(null, null);
+                    System.Threading.Tasks.Task.Run(() => tmrUpdate_Elapsed(null, null));
                 }
                 #endregion
 
             }
             catch (Exception e) {
-
+                ObbeRixCom.MainMod.WriteEventLog(e, ObbeRixCom.MainMod.EventLogAppKey, "OnStart", "Open", EventLogEntryType.Error);
+                throw;
             }
 
 
@@ -269,6 +270,8 @@ namespace ObbeRixHost {
                     }
                 }
                 catch (Exception) {
+                    // A company whose version cannot be read counts as the lowest version.
+                    empVersion = "0.0.0";
                 }
 
 
