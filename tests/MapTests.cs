@@ -164,8 +164,10 @@ namespace ObbeRix.Tests
             m_map.AddMarca(38.7223, -9.1393, "Sede", "a", "R");
             m_map.AddMarca(38.7223, -9.1393, "Sede 2", "b", "G");
             m_map.AddMarca(38.7100, -9.1600, "Loja", "a", "X");
+            m_map.AddMarca(38.7500, -9.2000, "Sem tag", null, "R");
 
             m_map.RemoveMarca(38.7223, -9.1393, "a");
+            m_map.RemoveMarca(38.7500, -9.2000, null);
 
             Assert.Equal(2, Map.Overlays.Sum(o => o.Markers.Count));
             Mouse("OnMouseClick", MouseButtons.Left, 1, OnMarker(38.7223, -9.1393));

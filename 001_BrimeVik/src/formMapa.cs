@@ -189,7 +189,7 @@ namespace BrimeVik
             {
                 GMapMarker existingMarker = source.Markers[i];
 
-                if (existingMarker.Position.Lat == lat && existingMarker.Position.Lng == lng && existingMarker.Tag.ToString() == Tag)
+                if (existingMarker.Position.Lat == lat && existingMarker.Position.Lng == lng && Equals(existingMarker.Tag, Tag))
                 {
                     return i;
                 }
