@@ -124,6 +124,28 @@ namespace ObbeRix.Tests
         }
 
         [Fact]
+        public void EmptyCertificationNote_GivesEachDocumentWithoutItsNotes()
+        {
+            using (SqlConnection c = sql.Open("Verba0001")) new SqlCommand("Update MovCliente set NotaCertificacao = ''", c).ExecuteNonQuery();
+            try
+            {
+                eInvoicing e = new eInvoicing();
+                Assert.Equal("", e.Processa_Invoice_eSPap(sql.Server, "Verba0001", "sa", "x", pdf, "FT", "1", "2025", Xml("ft.xml"), false, "", "", "", "", false));
+                Assert.Equal("", e.Processa_DebitNote_eSPap(sql.Server, "Verba0001", "sa", "x", pdf, "ND", "1", "2025", Xml("nd.xml"), false, "", "", "", "", false));
+                Assert.Equal("", e.Processa_CreditNote_iLink(sql.Server, "Verba0001", "sa", "x", pdf, "NC", "1", "2025", Xml("nc.xml"), false, "", "", "", "", false));
+                foreach (string f in new[] { "ft.xml", "nd.xml", "nc.xml" })
+                {
+                    Assert.DoesNotContain(Values(XElement.Load(Xml(f)), Cbc, "Note"), n => n.Contains("ATCERTIFIEDPROGRAM"));
+                }
+            }
+            finally
+            {
+                // The sample's notes: the hash's first four characters, then the program's certificate.
+                using (SqlConnection c = sql.Open("Verba0001")) new SqlCommand("Update MovCliente set NotaCertificacao = substring(Hash, 1, 4) + '-Processado por programa certificado n.º 9999/AT'", c).ExecuteNonQuery();
+            }
+        }
+
+        [Fact]
         public void Saphety_QueuesTheInvoiceForItsReceiver()
         {
             Assert.Equal("", new eInvoicing().Processa_Invoice_Saphety(sql.Server, "Verba0001", "sa", "x", pdf, "FT", "1", "2025", Xml("ft.xml"), true, url + "/saphety", "demo", "segredo", "other", "", false));

@@ -199,11 +199,11 @@ namespace CyveVel
                 myInvoice.AppendChild(nSub);
             }
 
-            if (!isVazio(row["NotaCertificacao"].ToString().Substring(0, 4)))
+            if (!isVazio(row["NotaCertificacao"].ToString().Substring(0, Math.Min(4, row["NotaCertificacao"].ToString().Length))))
             {
                 // The hash note carries the first four characters of NotaCertificacao.
                 nSub = XMLDoc.CreateElement("cbc", "Note", cbc);
-                nSub.InnerText = string.Format("#HASHCODE@ATCERTIFIEDPROGRAM#{0}#", row["NotaCertificacao"].ToString().Substring(0, 4));
+                nSub.InnerText = string.Format("#HASHCODE@ATCERTIFIEDPROGRAM#{0}#", row["NotaCertificacao"].ToString().Substring(0, Math.Min(4, row["NotaCertificacao"].ToString().Length)));
                 myInvoice.AppendChild(nSub);
             }
 

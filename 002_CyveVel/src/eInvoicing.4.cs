@@ -157,10 +157,10 @@ namespace CyveVel
                 root.AppendChild(element1);
             }
 
-            if (!isVazio(first_row["NotaCertificacao"].ToString().Substring(0, 4)))
+            if (!isVazio(first_row["NotaCertificacao"].ToString().Substring(0, Math.Min(4, first_row["NotaCertificacao"].ToString().Length))))
             {
                 element1 = doc.CreateElement("cbc", "Note", cbc);
-                element1.InnerText = $"#HASHCODE@ATCERTIFIEDPROGRAM#{first_row["NotaCertificacao"].ToString().Substring(0, 4)}#";
+                element1.InnerText = $"#HASHCODE@ATCERTIFIEDPROGRAM#{first_row["NotaCertificacao"].ToString().Substring(0, Math.Min(4, first_row["NotaCertificacao"].ToString().Length))}#";
                 root.AppendChild(element1);
             }
 

@@ -133,13 +133,12 @@ namespace CyveVel
                 fatura.AppendChild(child);
             }
 
-            // This requires NotaCertificacao to hold at least four characters. Substring throws
-            // ArgumentOutOfRangeException for anything shorter, including an empty value, before
-            // the emptiness check on the next block runs.
-            if (!isVazio(dr["NotaCertificacao"].ToString().Substring(0, 4)))
+            // The hash note carries the first four characters of NotaCertificacao (fewer when it
+            // is shorter); an empty value writes no note.
+            if (!isVazio(dr["NotaCertificacao"].ToString().Substring(0, Math.Min(4, dr["NotaCertificacao"].ToString().Length))))
             {
                 child = xml.CreateElement("cbc", "Note", xmlns_cbc);
-                child.InnerText = "#HASHCODE@ATCERTIFIEDPROGRAM#" + dr["NotaCertificacao"].ToString().Substring(0, 4) + "#";
+                child.InnerText = "#HASHCODE@ATCERTIFIEDPROGRAM#" + dr["NotaCertificacao"].ToString().Substring(0, Math.Min(4, dr["NotaCertificacao"].ToString().Length)) + "#";
                 fatura.AppendChild(child);
             }
             if (!isVazio(dr["NotaCertificacao"]))
