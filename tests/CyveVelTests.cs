@@ -204,7 +204,9 @@ namespace ObbeRix.Tests
             try
             {
                 Environment.SetEnvironmentVariable("SIBS_URL", "http://127.0.0.1:" + good.Port);
-                new cSIBSGateway().Checkout("FT", "123", "2024", 99.5);
+                // As a COM caller reaches it, through the dispatch interface.
+                ISIBSGateway gateway = new cSIBSGateway();
+                Assert.True(gateway.Checkout("FT", "123", "2024", 99.5));
                 SIBSServer.Payment p = Assert.Single(good.Payments);
                 Assert.Equal("FT2024/123", p.MerchantTransactionId);
                 Assert.Equal(99.5m, p.Amount);
@@ -213,8 +215,10 @@ namespace ObbeRix.Tests
                 Assert.False(string.IsNullOrEmpty(p.TransactionId));
 
                 Environment.SetEnvironmentVariable("SIBS_URL", "http://127.0.0.1:" + other.Port);
-                new cSIBSGateway().Checkout("FT", "124", "2024", 10);
+                Assert.False(new cSIBSGateway().Checkout("FT", "124", "2024", 10));
                 Assert.Empty(other.Payments);
+                Environment.SetEnvironmentVariable("SIBS_URL", "http://127.0.0.1:1");
+                Assert.False(new cSIBSGateway().Checkout("FT", "125", "2024", 10));
             }
             finally
             {

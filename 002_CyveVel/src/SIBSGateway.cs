@@ -202,7 +202,7 @@ namespace CyveVel
            
             return result;
         }
-        public void Checkout(string Tipo, string Numero, string Ano, double valor)
+        public bool Checkout(string Tipo, string Numero, string Ano, double valor)
         {
             bool result = false;
             // Builds the id as Tipo + Ano + "/" + Numero with no padding or checks. For example
@@ -300,6 +300,7 @@ namespace CyveVel
 
                         if (responses.Result.StatusCode == System.Net.HttpStatusCode.OK)
                         {
+                            result = true;
                         }
                         else
                         {
@@ -311,8 +312,7 @@ namespace CyveVel
                 catch (Exception Exceptionthat)
                 {
                     // The rethrow lands in the outer catch, so every failure ends there and
-                    // Checkout never throws to its caller. Checkout returns void, so the caller
-                    // gets no success or failure signal.
+                    // Checkout never throws to its caller; it returns false.
                     throw Exceptionthat;
                 }
 
@@ -320,6 +320,7 @@ namespace CyveVel
             }
             catch (Exception Exceptionthat)
             {
+                MainMod.WriteEventLog(Exceptionthat, "JalridorComUtils4_SIBSGateway", "Checkout", "client.SendAsync", System.Diagnostics.EventLogEntryType.Error);
                 result = false;
             }
 
@@ -328,6 +329,7 @@ namespace CyveVel
              
             }
 
+            return result;
 
         }
 
@@ -350,6 +352,9 @@ namespace CyveVel
 
         [DispId(3)]
         void Init(string SQLServer, string SQLDatabase, string SQLLogin, string SQLPwd);
+
+        [DispId(4)]
+        bool Checkout(string Tipo, string Numero, string Ano, double valor);
 
 
     }

@@ -30,8 +30,7 @@ public static class Program
             case "qr": return Qr(args[1], args.Length > 2 ? int.Parse(args[2]) : 15);
             case "viewer": return Viewer(args[1], args.Length > 2 ? int.Parse(args[2]) : 0);
             case "checkout":
-                new cSIBSGateway().Checkout(args[1], args[2], args[3], double.Parse(args[4], System.Globalization.CultureInfo.InvariantCulture));
-                Console.WriteLine("checkout sent");
+                Console.WriteLine("Checkout=" + new cSIBSGateway().Checkout(args[1], args[2], args[3], double.Parse(args[4], System.Globalization.CultureInfo.InvariantCulture)));
                 return 0;
             case "actdb":
                 Console.WriteLine("ActDB=" + new cSIBSGateway().ActDB(args[1], args[2], args[3], args[4]));
