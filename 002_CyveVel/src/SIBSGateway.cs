@@ -294,7 +294,9 @@ namespace CyveVel
                     request.Headers.Add("X-IBM-Client-Id", m_ClientID);
                     // Enviar a request
 
+                    using (client)
                     using (var responses = client.SendAsync(request))
+                    using (responses.Result)
                     {
                         var res = responses.Result.Content.ReadAsStringAsync();
 
