@@ -202,7 +202,7 @@ namespace CyveVel
            
             return result;
         }
-        public void Checkout(string Tipo, string Numero, string Ano, double valor)
+        public bool Checkout(string Tipo, string Numero, string Ano, double valor)
         {
             bool result = false;
             // Builds the id as Tipo + Ano + "/" + Numero with no padding or checks. For example
@@ -294,12 +294,15 @@ namespace CyveVel
                     request.Headers.Add("X-IBM-Client-Id", m_ClientID);
                     // Enviar a request
 
+                    using (client)
                     using (var responses = client.SendAsync(request))
+                    using (responses.Result)
                     {
                         var res = responses.Result.Content.ReadAsStringAsync();
 
                         if (responses.Result.StatusCode == System.Net.HttpStatusCode.OK)
                         {
+                            result = true;
                         }
                         else
                         {
@@ -311,8 +314,7 @@ namespace CyveVel
                 catch (Exception Exceptionthat)
                 {
                     // The rethrow lands in the outer catch, so every failure ends there and
-                    // Checkout never throws to its caller. Checkout returns void, so the caller
-                    // gets no success or failure signal.
+                    // Checkout never throws to its caller; it returns false.
                     throw Exceptionthat;
                 }
 
@@ -320,6 +322,7 @@ namespace CyveVel
             }
             catch (Exception Exceptionthat)
             {
+                MainMod.WriteEventLog(Exceptionthat, "JalridorComUtils4_SIBSGateway", "Checkout", "client.SendAsync", System.Diagnostics.EventLogEntryType.Error);
                 result = false;
             }
 
@@ -328,6 +331,7 @@ namespace CyveVel
              
             }
 
+            return result;
 
         }
 
@@ -350,6 +354,9 @@ namespace CyveVel
 
         [DispId(3)]
         void Init(string SQLServer, string SQLDatabase, string SQLLogin, string SQLPwd);
+
+        [DispId(4)]
+        bool Checkout(string Tipo, string Numero, string Ano, double valor);
 
 
     }
