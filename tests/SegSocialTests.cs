@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using SegSocWebS;
 using Xunit;
 
@@ -78,8 +79,11 @@ namespace ObbeRix.Tests
             // More records than the employer's maxRegistos: the reply carries them as ficheiroDados.
             cSegSocial ss = new cSegSocial();
             string chave = ss.PedidoQualifTrab(true, Niss, Pwd, "2018-01-01", "2023-01-01", "").ChavePedido;
+            string[] antes = Directory.GetFiles(Path.GetTempPath(), "tmp*");
             SegSocPedidoQualifTrabReturnDados d = ss.getDadosPedidoQualifTrab(true, Niss, Pwd, chave);
             Assert.True(d.ok, d.ErrorDetail);
+            // No temporary file of the call stays behind.
+            Assert.Empty(Directory.GetFiles(Path.GetTempPath(), "tmp*").Except(antes).Where(f => f.EndsWith("_segsoc.xml") || new FileInfo(f).Length == 0));
             Assert.Equal(3, d.getCountEmpregados());
             SegSocEmpregado e = d.getEmpregado(1);
             Assert.Equal("Bruno Costa Pereira", e.NomeEmpregado);
@@ -88,6 +92,14 @@ namespace ObbeRix.Tests
             Assert.Equal("Avenida dos Aliados 20, 4000-064 Porto", e.getEstabelecimento(0).EstabMorada);
             Assert.Equal(34.75, e.getPeriodoTaxa(0).TaxaTotal);
             Assert.Equal("", d.getEmpregado(0).getEstabelecimento(1).DataFim);
+
+            // A data file whose worker lacks nomePS: the error reaches the caller and the file is deleted.
+            string f = Path.GetTempFileName();
+            File.WriteAllText(f, "<qualificacoesTrabalhadores><trabalhadoresQualificacoes><dataEntradaRegistoEE>2018-01-02</dataEntradaRegistoEE><dataFimQlf/>"
+                + "<dataInicioQlf>2018-01-02</dataInicioQlf><dataNascimentoTrabalhador>1985-04-12</dataNascimentoTrabalhador><nissEE>2000000001</nissEE>"
+                + "<nissPS>12345678901</nissPS><tipoQlf>A01</tipoQlf></trabalhadoresQualificacoes></qualificacoesTrabalhadores>");
+            Assert.Throws<NullReferenceException>(() => ss.ProcessaResultFicheiro(f));
+            Assert.False(File.Exists(f));
         }
 
         [Fact]

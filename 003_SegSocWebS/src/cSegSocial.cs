@@ -203,26 +203,25 @@ namespace SegSocWebS
             try
             {
                 response = request.getDados(dados);
-                // ok is set before the result is read. An exception while mapping the fields
-                // therefore leaves ok true alongside filled Error fields, with Empregados possibly
-                // partly filled.
-                sgs_Result.ok = true;
+                // ok is set only after the result is read. An exception while mapping the fields
+                // leaves ok false alongside filled Error fields, with Empregados possibly partly
+                // filled.
                 sgs_Result.estadoCodigo = MainMod.drint(response.result.estado.codigoEstado);
                 // The state timestamp is returned as text in ISO-like form without a zone.
                 sgs_Result.estadoData = response.result.estado.dataEstado.ToString("yyyy-MM-ddTHH:mm:ss");
                 sgs_Result.estadoMsg = response.result.estado.mensagemEstado;
                 if (response.result.ficheiroDados != null)
                 {
-                    // GetTempFileName creates an empty file. The data is written to a second file
-                    // whose name adds the "_segsoc.xml" suffix to that path.
+                    // GetTempFileName creates an empty file, deleted at once. The data is written to
+                    // a second file whose name adds the "_segsoc.xml" suffix to that path.
                     str = System.IO.Path.GetTempFileName();
+                    System.IO.File.Delete(str);
                     str = string.Format("{0}_segsoc.xml", str);
                     System.IO.FileStream stream = System.IO.File.Open(str, System.IO.FileMode.Create);
                     stream.Write(response.result.ficheiroDados, 0, response.result.ficheiroDados.Length);
                     stream.Close();
                     stream.Dispose();
-                    // ProcessaResultFicheiro deletes the file it read only after parsing it
-                    // successfully.
+                    // ProcessaResultFicheiro deletes the file it read, and passes on a parse error.
                     sgs_Result.Empregados = this.ProcessaResultFicheiro(str);
                 }
                 else
@@ -263,6 +262,7 @@ namespace SegSocWebS
                         sgs_Result.Empregados.Add(item);
                     }
                 }
+                sgs_Result.ok = true;
             }
             catch (Exception exception)
             {
@@ -452,8 +452,8 @@ namespace SegSocWebS
         }
 
         /// <summary>
-        /// Any parse error is swallowed. The method then returns the workers read so far, possibly
-        /// none, and the file is not deleted.
+        /// The file is deleted once read. A parse error is thrown to the caller after the file is
+        /// deleted.
         /// </summary>
         public System.Collections.Generic.List<SegSocEmpregado> ProcessaResultFicheiro(string filename)
         {
@@ -549,6 +549,8 @@ namespace SegSocWebS
             }
             catch (Exception)
             {
+                System.IO.File.Delete(filename);
+                throw;
             }
             return list;
         }
