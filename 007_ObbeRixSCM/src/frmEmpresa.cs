@@ -131,17 +131,7 @@ namespace ObbeRixSCM
                     eselCodigo.Focus();
                     return;
                 }
-                else
-                {
-                    Linha = mLvwEmpresas.AddNewItem(eselCodigo.Chave);
-                    mLvwEmpresas.setColumnValue(Linha, "Codigo", eselCodigo.Chave);                    
-                }
             }
-            else
-                Linha = mLvwEmpresas.SelectedItems[0].Index;
-
-            mLvwEmpresas.setColumnValue(Linha, "Descricao", txtDescricao.Text);
-            mLvwEmpresas.setColumnValue(Linha, "APIKey", txtAPIKey.Text);            
 
             SqlConnection Conn = new SqlConnection(MainMod.ConnStrManual(mServer, $"Verba{eselCodigo.Chave}", mLogin, mPassword));
 
@@ -256,8 +246,19 @@ namespace ObbeRixSCM
                 return;
             }
 
-            // OK is set only after the write succeeds. If it fails, the dialog stays open with the
-            // user's values.
+            // The list row and OK are set only after the write succeeds. If it fails, the dialog
+            // stays open with the user's values and the list is unchanged.
+            if (mModo.Equals("N"))
+            {
+                Linha = mLvwEmpresas.AddNewItem(eselCodigo.Chave);
+                mLvwEmpresas.setColumnValue(Linha, "Codigo", eselCodigo.Chave);                    
+            }
+            else
+                Linha = mLvwEmpresas.SelectedItems[0].Index;
+
+            mLvwEmpresas.setColumnValue(Linha, "Descricao", txtDescricao.Text);
+            mLvwEmpresas.setColumnValue(Linha, "APIKey", txtAPIKey.Text);            
+
             DialogResult = DialogResult.OK;
             Close();
         }
