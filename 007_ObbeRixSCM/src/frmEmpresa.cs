@@ -242,6 +242,7 @@ namespace ObbeRixSCM
             }
             catch (Exception ex)
             {
+                Conn.Close(); Conn.Dispose();
                 MessageBox.Show(ex.Message, "Ocorreu uma excepção", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
@@ -410,6 +411,7 @@ namespace ObbeRixSCM
                 }
                 catch (Exception ex)
                 {
+                    Conn.Close(); Conn.Dispose();
                     MessageBox.Show(ex.Message, "Falha na ligação à Base de Dados!", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
 
