@@ -262,6 +262,8 @@ namespace ObbeRixCom
             }
             catch (Exception ex)
             {
+                sqLiteconn.Close();
+                sqLiteconn.Dispose();
                 throw ex;
             }
             sqLiteconn.Close();
@@ -277,13 +279,14 @@ namespace ObbeRixCom
             // follows the database.
             mEmpresas = new List<Empresa>();
             SQLiteConnection sqLiteconn = new SQLiteConnection(mConnectionString);
+            SQLiteDataReader reader = null;
             try
             {
                 sqLiteconn.Open();
                 SQLiteCommand cmdSqlite = new SQLiteCommand();
                 cmdSqlite.Connection = sqLiteconn;
                 cmdSqlite.CommandText = "Select * from Configura";
-                SQLiteDataReader reader = cmdSqlite.ExecuteReader();
+                reader = cmdSqlite.ExecuteReader();
                 if (reader.Read()==true)
                 {
                     mPassaConfig = true;
@@ -326,6 +329,10 @@ namespace ObbeRixCom
             }
             catch (Exception ex)
             {
+                // The reader goes first: closing the connection alone leaves an open reader's lock on the file.
+                if (reader != null) { reader.Dispose(); }
+                sqLiteconn.Close();
+                sqLiteconn.Dispose();
                 throw ex;
             }
             sqLiteconn.Close();
