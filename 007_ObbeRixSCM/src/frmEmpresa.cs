@@ -131,17 +131,7 @@ namespace ObbeRixSCM
                     eselCodigo.Focus();
                     return;
                 }
-                else
-                {
-                    Linha = mLvwEmpresas.AddNewItem(eselCodigo.Chave);
-                    mLvwEmpresas.setColumnValue(Linha, "Codigo", eselCodigo.Chave);                    
-                }
             }
-            else
-                Linha = mLvwEmpresas.SelectedItems[0].Index;
-
-            mLvwEmpresas.setColumnValue(Linha, "Descricao", txtDescricao.Text);
-            mLvwEmpresas.setColumnValue(Linha, "APIKey", txtAPIKey.Text);            
 
             SqlConnection Conn = new SqlConnection(MainMod.ConnStrManual(mServer, $"Verba{eselCodigo.Chave}", mLogin, mPassword));
 
@@ -252,12 +242,24 @@ namespace ObbeRixSCM
             }
             catch (Exception ex)
             {
+                Conn.Close(); Conn.Dispose();
                 MessageBox.Show(ex.Message, "Ocorreu uma excepção", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
 
-            // OK is set only after the write succeeds. If it fails, the dialog stays open with the
-            // user's values.
+            // The list row and OK are set only after the write succeeds. If it fails, the dialog
+            // stays open with the user's values and the list is unchanged.
+            if (mModo.Equals("N"))
+            {
+                Linha = mLvwEmpresas.AddNewItem(eselCodigo.Chave);
+                mLvwEmpresas.setColumnValue(Linha, "Codigo", eselCodigo.Chave);                    
+            }
+            else
+                Linha = mLvwEmpresas.SelectedItems[0].Index;
+
+            mLvwEmpresas.setColumnValue(Linha, "Descricao", txtDescricao.Text);
+            mLvwEmpresas.setColumnValue(Linha, "APIKey", txtAPIKey.Text);            
+
             DialogResult = DialogResult.OK;
             Close();
         }
@@ -409,6 +411,7 @@ namespace ObbeRixSCM
                 }
                 catch (Exception ex)
                 {
+                    Conn.Close(); Conn.Dispose();
                     MessageBox.Show(ex.Message, "Falha na ligação à Base de Dados!", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
 
