@@ -196,6 +196,7 @@ namespace CyveVel
                 }
                 catch (Exception)
                 {
+                    if (pdfReader != null) pdfReader.Close();
                     pdfReader = null;
                     pdfDoc = null;
 
