@@ -90,6 +90,7 @@ namespace CyveVel {
                     String fileExtension = refPdfImage.IdentifyImageFileExtension();
                     using (MemoryStream ms = new MemoryStream()) {
                         ms.Write(tempBytes, 0, tempBytes.Length);
+                        ms.Position = 0;
                         EPDFImgObject o = new EPDFImgObject();
                         // The bytes are decoded by System.Drawing and saved to a new temporary
                         // file. The caller owns that file through TempPath.
