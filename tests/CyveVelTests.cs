@@ -179,6 +179,16 @@ namespace ObbeRix.Tests
                 Assert.Equal(new[] { "FT 2024/1", "FT 2024/2" },
                     Enumerable.Range(0, viewer.BarCodeContents.Count).Select(i => viewer.BarCodeContents.GetBarCode(i).BarcodeContent));
 
+                // A page arrives while page 2 is shown; then one that can't be read is the last.
+                File.Copy(preview.ImageList[1], Path.Combine(preview.WatchPath, "pag8.png"));
+                WaitFor(() => preview.ImageList.Count == 3);
+                Assert.Equal("2", Ui.Get<TextBox>(preview, "txtCurrentPage").Text);
+                File.WriteAllText(Path.Combine(preview.WatchPath, "pag9.png"), "not yet an image");
+                WaitFor(() => preview.ImageList.Count == 4);
+                Ui.Get<Button>(preview, "butLastPage").PerformClick();
+                pic = Ui.Get<PictureBox>(preview, "picPreview");
+                using (Bitmap b = new Bitmap(pic.Width, pic.Height)) pic.DrawToBitmap(b, new Rectangle(0, 0, pic.Width, pic.Height));
+
                 viewer.SetFileChecked(2, true);
                 Assert.Contains("checked 2 True", events);
                 Assert.False(viewer.IsFileChecked(2));   // the handler handed back false

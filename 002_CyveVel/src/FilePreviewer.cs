@@ -193,13 +193,14 @@ namespace CyveVel
             butFirstPage.Enabled = butPrevPage.Enabled;
             butLastPage.Enabled = butNextPage.Enabled;
 
-            // The old image is disposed before the new Bitmap is created, so the file is never
-            // held by two Bitmaps at once.
+            // The old image is disposed and taken out of the box before the new Bitmap is created,
+            // so the file is never held by two Bitmaps at once.
             if (picPreview.Image != null) picPreview.Image.Dispose();
+            picPreview.Image = null;
             int i = 0;
             // A page file may still be being written when the watcher fires. The loop retries up
             // to 6 times, 250 ms apart, re-reading the folder each time, and gives up after about
-            // 1.5 s, leaving the image disposed.
+            // 1.5 s, leaving the box without an image.
             while (true)
             {
                 try
@@ -576,10 +577,10 @@ namespace CyveVel
                 mImageList.AddRange(fileEntries);
                 mImageList.Sort();
                 txtPageCount.Text = mImageList.Count.ToString();
-                // Every refresh resets the page box to 1, but leaves mActiveImgIndex as it is.
-                txtCurrentPage.Text = "1";
                 if (bLoadPreview)
                     LoadPreview();
+                // The page box shows the page on display, which SetImage keeps within the list.
+                txtCurrentPage.Text = Convert.ToString(mActiveImgIndex + 1);
             }
             else
             {
