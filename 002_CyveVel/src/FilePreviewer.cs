@@ -19,6 +19,7 @@ namespace CyveVel
         private double mImg100 = 0d;
         private bool mCtrlKey = false;
         private bool mShiftKey = false;
+        private Cursor mZoomCursor = null;
         private String mWatchPath = "";
         private Point firstPoint;
 
@@ -74,9 +75,10 @@ namespace CyveVel
             if (e.KeyCode == Keys.ControlKey || e.KeyCode == Keys.LControlKey || e.KeyCode == Keys.RControlKey)
             {
                 mCtrlKey = true;
-                // A new Cursor is built from the Zoom resource on every Ctrl KeyDown, and
-                // auto-repeat fires KeyDown many times while the key is held.
-                this.Cursor = new Cursor(new MemoryStream(Properties.Resources.Zoom));
+                // The Cursor is built from the Zoom resource on the first Ctrl KeyDown and kept,
+                // as auto-repeat fires KeyDown many times while the key is held.
+                if (mZoomCursor == null) mZoomCursor = new Cursor(new MemoryStream(Properties.Resources.Zoom));
+                this.Cursor = mZoomCursor;
             }
             else if (e.KeyCode == Keys.ShiftKey || e.KeyCode == Keys.LShiftKey || e.KeyCode == Keys.RShiftKey)
             {
@@ -176,8 +178,8 @@ namespace CyveVel
         }
 
         /// <summary>
-        /// mImageList must not be null when this runs, and an empty list still leaves the index at
-        /// 0, so the indexer throws inside the retry loop.
+        /// mImageList must not be null when this runs. An empty list leaves the index at 0 and the
+        /// box without an image.
         /// </summary>
         private void SetImage(bool ApplyZoom)
         {
@@ -201,7 +203,7 @@ namespace CyveVel
             // A page file may still be being written when the watcher fires. The loop retries up
             // to 6 times, 250 ms apart, re-reading the folder each time, and gives up after about
             // 1.5 s, leaving the box without an image.
-            while (true)
+            while (mImageList.Count > 0)
             {
                 try
                 {
