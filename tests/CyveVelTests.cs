@@ -140,6 +140,13 @@ namespace ObbeRix.Tests
             File.Delete(Path.Combine(dir, "fatura.pdf"));
             WaitFor(() => events.Contains("removed fatura.pdf"));
             Assert.Null(list.GetElementByKey(Path.Combine(dir, "fatura.pdf")));
+            // The list is walked while the watcher adds and removes files.
+            DateTime end = DateTime.Now.AddSeconds(2);
+            Thread files10 = new Thread(() => { for (int n = 0; DateTime.Now < end; n++) { string f = Path.Combine(dir, "w" + n % 10 + ".bmp"); if (File.Exists(f)) File.Delete(f); else File.WriteAllText(f, "x"); Thread.Sleep(5); } });
+            files10.Start();
+            while (DateTime.Now < end)
+                foreach (string k in list.GetKeys()) list.GetElementByKey(k);
+            files10.Join();
             list.SetFSWEvents(false);
             list.ClearList();
         }

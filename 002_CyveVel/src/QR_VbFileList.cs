@@ -57,6 +57,7 @@ namespace CyveVel
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void ClearList()
         {
             if (mFileList.Count > 0)
@@ -87,6 +88,7 @@ namespace CyveVel
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public QR_VbFile GetElementByKey(string fileName)
         {
             if (mFileList.ContainsKey(fileName))
@@ -99,10 +101,12 @@ namespace CyveVel
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public string[] GetKeys()
         {
             return mFileList.Keys.ToArray<string>();
         }
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool SetPath(string iPath)
         {
             if (iPath == null)
@@ -210,6 +214,7 @@ namespace CyveVel
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void RemoveFileFromList(string fName)
         {
             if (mFileList.ContainsKey(fName))
