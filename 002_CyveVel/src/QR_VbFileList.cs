@@ -508,6 +508,7 @@ namespace CyveVel
                 SelectedPath = dialog.SelectedPath;
                 ret = true;
             }
+            dialog.Dispose();
             
             return ret;
         }
