@@ -564,9 +564,9 @@ namespace CyveVel {
             try {
                 key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\ECU4_Sign_Settings");
                 if (key != null) {
-                    // If LastPath was never saved, GetValue returns null and ToString throws. The
-                    // catch below then leaves the dialog with no preset folder.
-                    folderDlg.SelectedPath = (key.GetValue("LastPath").ToString());
+                    // If LastPath was never saved, GetValue gives "" and the dialog has no preset
+                    // folder.
+                    folderDlg.SelectedPath = (key.GetValue("LastPath", "").ToString());
                     key.Close();
                 }
             }
