@@ -140,6 +140,13 @@ namespace ObbeRix.Tests
             File.Delete(Path.Combine(dir, "fatura.pdf"));
             WaitFor(() => events.Contains("removed fatura.pdf"));
             Assert.Null(list.GetElementByKey(Path.Combine(dir, "fatura.pdf")));
+            // The list is walked while the watcher adds and removes files.
+            DateTime end = DateTime.Now.AddSeconds(2);
+            Thread files10 = new Thread(() => { for (int n = 0; DateTime.Now < end; n++) { string f = Path.Combine(dir, "w" + n % 10 + ".bmp"); if (File.Exists(f)) File.Delete(f); else File.WriteAllText(f, "x"); Thread.Sleep(5); } });
+            files10.Start();
+            while (DateTime.Now < end)
+                foreach (string k in list.GetKeys()) list.GetElementByKey(k);
+            files10.Join();
             list.SetFSWEvents(false);
             list.ClearList();
         }
@@ -178,6 +185,16 @@ namespace ObbeRix.Tests
                 viewer.ProcessBarCodesInDocument(false);
                 Assert.Equal(new[] { "FT 2024/1", "FT 2024/2" },
                     Enumerable.Range(0, viewer.BarCodeContents.Count).Select(i => viewer.BarCodeContents.GetBarCode(i).BarcodeContent));
+
+                // A page arrives while page 2 is shown; then one that can't be read is the last.
+                File.Copy(preview.ImageList[1], Path.Combine(preview.WatchPath, "pag8.png"));
+                WaitFor(() => preview.ImageList.Count == 3);
+                Assert.Equal("2", Ui.Get<TextBox>(preview, "txtCurrentPage").Text);
+                File.WriteAllText(Path.Combine(preview.WatchPath, "pag9.png"), "not yet an image");
+                WaitFor(() => preview.ImageList.Count == 4);
+                Ui.Get<Button>(preview, "butLastPage").PerformClick();
+                pic = Ui.Get<PictureBox>(preview, "picPreview");
+                using (Bitmap b = new Bitmap(pic.Width, pic.Height)) pic.DrawToBitmap(b, new Rectangle(0, 0, pic.Width, pic.Height));
 
                 viewer.SetFileChecked(2, true);
                 Assert.Contains("checked 2 True", events);

@@ -19,6 +19,7 @@ namespace CyveVel
         private double mImg100 = 0d;
         private bool mCtrlKey = false;
         private bool mShiftKey = false;
+        private Cursor mZoomCursor = null;
         private String mWatchPath = "";
         private Point firstPoint;
 
@@ -74,9 +75,10 @@ namespace CyveVel
             if (e.KeyCode == Keys.ControlKey || e.KeyCode == Keys.LControlKey || e.KeyCode == Keys.RControlKey)
             {
                 mCtrlKey = true;
-                // A new Cursor is built from the Zoom resource on every Ctrl KeyDown, and
-                // auto-repeat fires KeyDown many times while the key is held.
-                this.Cursor = new Cursor(new MemoryStream(Properties.Resources.Zoom));
+                // The Cursor is built from the Zoom resource on the first Ctrl KeyDown and kept,
+                // as auto-repeat fires KeyDown many times while the key is held.
+                if (mZoomCursor == null) mZoomCursor = new Cursor(new MemoryStream(Properties.Resources.Zoom));
+                this.Cursor = mZoomCursor;
             }
             else if (e.KeyCode == Keys.ShiftKey || e.KeyCode == Keys.LShiftKey || e.KeyCode == Keys.RShiftKey)
             {
@@ -176,8 +178,8 @@ namespace CyveVel
         }
 
         /// <summary>
-        /// mImageList must not be null when this runs, and an empty list still leaves the index at
-        /// 0, so the indexer throws inside the retry loop.
+        /// mImageList must not be null when this runs. An empty list leaves the index at 0 and the
+        /// box without an image.
         /// </summary>
         private void SetImage(bool ApplyZoom)
         {
@@ -193,14 +195,15 @@ namespace CyveVel
             butFirstPage.Enabled = butPrevPage.Enabled;
             butLastPage.Enabled = butNextPage.Enabled;
 
-            // The old image is disposed before the new Bitmap is created, so the file is never
-            // held by two Bitmaps at once.
+            // The old image is disposed and taken out of the box before the new Bitmap is created,
+            // so the file is never held by two Bitmaps at once.
             if (picPreview.Image != null) picPreview.Image.Dispose();
+            picPreview.Image = null;
             int i = 0;
             // A page file may still be being written when the watcher fires. The loop retries up
             // to 6 times, 250 ms apart, re-reading the folder each time, and gives up after about
-            // 1.5 s, leaving the image disposed.
-            while (true)
+            // 1.5 s, leaving the box without an image.
+            while (mImageList.Count > 0)
             {
                 try
                 {
@@ -576,10 +579,10 @@ namespace CyveVel
                 mImageList.AddRange(fileEntries);
                 mImageList.Sort();
                 txtPageCount.Text = mImageList.Count.ToString();
-                // Every refresh resets the page box to 1, but leaves mActiveImgIndex as it is.
-                txtCurrentPage.Text = "1";
                 if (bLoadPreview)
                     LoadPreview();
+                // The page box shows the page on display, which SetImage keeps within the list.
+                txtCurrentPage.Text = Convert.ToString(mActiveImgIndex + 1);
             }
             else
             {
