@@ -179,7 +179,7 @@ namespace CyveVel
             foreach (string key in mList.GetKeys().OrderBy(k => k, StringComparer.Ordinal))
             {
                 QR_VbFile f = mList.GetElementByKey(key);
-                if (!mShowNaoProc && f.State == 0) continue;
+                if (f == null || (!mShowNaoProc && f.State == 0)) continue;
                 ListViewItem item = new ListViewItem(new[] { "", "", "" }) { Tag = key };
                 item.Checked = checkedFiles.ContainsKey(key) && checkedFiles[key];
                 lvwFiles.Items.Add(item);
@@ -236,12 +236,12 @@ namespace CyveVel
 
         public bool HasPendingWorkers()
         {
-            return mList.GetKeys().Any(k => mList.GetElementByKey(k).IsWorkerBusy());
+            return mList.GetKeys().Any(k => mList.GetElementByKey(k)?.IsWorkerBusy() == true);
         }
 
         public void CancelWorkers()
         {
-            foreach (string k in mList.GetKeys()) mList.GetElementByKey(k).CancelWorker();
+            foreach (string k in mList.GetKeys()) mList.GetElementByKey(k)?.CancelWorker();
         }
 
         public int FileNameWidth { get { return lvwFiles.Columns[0].Width; } set { lvwFiles.Columns[0].Width = value; } }
@@ -273,6 +273,7 @@ namespace CyveVel
             foreach (string k in mList.GetKeys())
             {
                 QR_VbFile f = mList.GetElementByKey(k);
+                if (f == null) continue; // removed by the watcher since GetKeys
                 f.Terminate();
                 f.CancelWorker();
                 f.KillTempDir();
