@@ -219,8 +219,8 @@ namespace ObbeRixHost {
                             return;
                         }
                     string fileDwnUrl = String.Format(@"{0}/{1}", conf.JalridorURL, fileName);
-                    WebClient client = new WebClient();
-                    client.DownloadFile(fileDwnUrl, fullFileReal);
+                    using (WebClient client = new WebClient())
+                        client.DownloadFile(fileDwnUrl, fullFileReal);
                     if (File.Exists(fullFileReal)) {
                         //Data do file igual ao que esta no servidor
                         DateTime fileDate = DateTime.MinValue;
