@@ -19,7 +19,7 @@ namespace BrimeVik
             this.labelZoom = new System.Windows.Forms.ToolStripStatusLabel();
             this.labelLat = new System.Windows.Forms.ToolStripStatusLabel();
             this.labelLng = new System.Windows.Forms.ToolStripStatusLabel();
-            this.toolStripProgressBar1 = new System.Windows.Forms.ToolStripStatusLabel();
+            this.toolStripStatusLabel1 = new System.Windows.Forms.ToolStripStatusLabel();
             this.gMap = new GMap.NET.WindowsForms.GMapControl();
             this.statusStrip1.SuspendLayout();
             this.SuspendLayout();
@@ -30,7 +30,7 @@ namespace BrimeVik
             this.labelZoom,
             this.labelLat,
             this.labelLng,
-            this.toolStripProgressBar1});
+            this.toolStripStatusLabel1});
             this.statusStrip1.Location = new System.Drawing.Point(0, 476);
             this.statusStrip1.Name = "statusStrip1";
             this.statusStrip1.Size = new System.Drawing.Size(869, 22);
@@ -61,11 +61,11 @@ namespace BrimeVik
             this.labelLng.Name = "labelLng";
             this.labelLng.Size = new System.Drawing.Size(150, 17);
             // 
-            // toolStripProgressBar1
+            // toolStripStatusLabel1
             // 
-            this.toolStripProgressBar1.Name = "toolStripProgressBar1";
-            this.toolStripProgressBar1.Size = new System.Drawing.Size(0, 17);
-            this.toolStripProgressBar1.Visible = false;
+            this.toolStripStatusLabel1.Name = "toolStripStatusLabel1";
+            this.toolStripStatusLabel1.Size = new System.Drawing.Size(0, 17);
+            this.toolStripStatusLabel1.Visible = false;
             // 
             // gMap
             // 
@@ -108,6 +108,6 @@ namespace BrimeVik
         private System.Windows.Forms.ToolStripStatusLabel labelLat;
         private System.Windows.Forms.ToolStripStatusLabel labelLng;
         private System.Windows.Forms.ToolStripStatusLabel labelZoom;
-        private System.Windows.Forms.ToolStripStatusLabel toolStripProgressBar1;
+        private System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabel1;
     }
 }
