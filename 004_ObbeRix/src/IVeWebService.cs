@@ -1,6 +1,5 @@
 using System;
 using System.ServiceModel;
-using ObbeRix.Info;
 using System.IO;
 using System.ServiceModel.Web;
 

@@ -45,9 +45,3 @@ namespace ObbeRix
     [System.Runtime.Serialization.DataContractAttribute(Name = "proforma", Namespace = "")]
     public class proforma_changestate : invoice_changestate { }
 }
-
-namespace ObbeRix.Info
-{
-    /// <summary>IVeWebService.cs opens this namespace; it holds nothing the service uses.</summary>
-    internal static class InfoNamespace { }
-}
