@@ -47,8 +47,7 @@ namespace ObbeRix
         /// <returns></returns>
         public String test()
         {
-            String x = "Service Ok!";
-            return x;
+            return "Service Ok!";
         }
         /// <summary>
         /// Método para testar a escrita com parametro
@@ -57,14 +56,12 @@ namespace ObbeRix
         /// <returns></returns>
         public String testid(String id)
         {
-            String y = "The url input ID was " + id + "!";
-            return y;
+            return "The url input ID was " + id + "!";
         }
 
         public String post_id(String id, String v)
         {
-            String y = "the post url input ID whas " + id + " and string v is " + v;
-            return y;
+            return "the post url input ID whas " + id + " and string v is " + v;
         }
 
         #endregion
@@ -959,7 +956,7 @@ namespace ObbeRix
                 {
                     tempclient2 = clients_find_by_code(api_key, tempClient.code);
                 }
-                catch (Exception exc) { String AltMessage = exc.Message; }
+                catch { }
                 if (tempclient2 != null)
                 {
                     //Colocar as informações do cliente de volta caso já exista no servidor
@@ -1031,14 +1028,12 @@ namespace ObbeRix
 
             invoice newInvoice = tempinvoice;
             if (tempinvoice.type == null) { tempinvoice.type = ""; } //Prevenir erres caso o type seja null
-            String realType = "";
 
             // An empty or missing type defaults to "invoice"; the type wrappers below set their
             // own value before calling in.
             if (tempinvoice.type.Equals("")) { tempinvoice.type = "invoice"; }
 
 
-            realType = tempinvoice.type;
 
 
             VerbaService.Docs vbDoc = new Docs();
@@ -2256,15 +2251,12 @@ namespace ObbeRix
             // The payment is rebuilt from the raw XML, and the deserialised argument is replaced.
             payment = processPartialPaymentFromRequest(m_request);
 
-            decimal am = payment.amount;
-            string no = payment.note;
-            string pm = payment.payment_mechanism;
             // The date is turned from "dd/mm/yyyy" into "yyyy-mm-dd". Any other length becomes an
             // empty string.
             payment.payment_date = date_toVBdate(payment.payment_date);
 
-            Docs p = new Docs();
-            VerbaService.cInvoice result = p.Doc_Pay(ref StoreId, ref DbPath, ref MasterLogo, ref ExeVersion, "payment", ref document_id, am, pm, no, payment.payment_date);
+            Docs vbDoc = new Docs();
+            VerbaService.cInvoice result = vbDoc.Doc_Pay(ref StoreId, ref DbPath, ref MasterLogo, ref ExeVersion, "payment", ref document_id, payment.amount, payment.payment_mechanism, payment.note, payment.payment_date);
 
             if (result.int_Error == false)
             {
@@ -2293,8 +2285,7 @@ namespace ObbeRix
             }
             else
             {
-                XmlElement erros = BuildErrors(result.int_ErrorDesc);
-                throw new WebFaultException<XmlElement>(erros, HttpStatusCode.NotFound);
+                throw new WebFaultException<XmlElement>(BuildErrors(result.int_ErrorDesc), HttpStatusCode.NotFound);
             }
         }
         #endregion
@@ -2573,11 +2564,9 @@ namespace ObbeRix
             xmlDoc.XmlResolver = null;
             xmlDoc.LoadXml(request); // suppose xmlString contains string with xml
             XmlElement root = xmlDoc.DocumentElement;
-            XmlElement child;
             String s;
-            foreach (XmlElement Child_ in root.ChildNodes)
+            foreach (XmlElement child in root.ChildNodes)
             {
-                child = Child_;
                 s = child.InnerText;
                 if (child.Name.ToLower().Equals("id"))
                 {
