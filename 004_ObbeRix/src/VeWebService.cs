@@ -895,19 +895,19 @@ namespace ObbeRix
             else
             {
                 // If the text starts with neither prefix, the fault is thrown with status 422.
-                int code = 422;
+                HttpStatusCode code = UnprocessableEntity;
                 if (result.ToLower().StartsWith("401"))
                 {
-                    code = 401;
+                    code = HttpStatusCode.Unauthorized;
                     // Replace removes every occurrence of the digits, not only the prefix.
                     result = result.Replace("401", "");
                 }
                 else if (result.ToLower().StartsWith("422"))
                 {
-                    code = 422;
+                    code = UnprocessableEntity;
                     result = result.Replace("422", "");
                 }
-                throw new WebFaultException<XmlElement>(BuildErrors(result), (HttpStatusCode)code);
+                throw new WebFaultException<XmlElement>(BuildErrors(result), code);
             }
         }
 
