@@ -1415,8 +1415,7 @@ namespace ObbeRix
         /// <param name="inv"></param>
         public void invoicereceipt_changestate(String api_key, String invoice_receipt_id, invoice_receipt_changestate inv)
         {
-            invoice_changestate temp_inv = inv;
-            invoice_changestate(api_key, invoice_receipt_id, temp_inv);
+            invoice_changestate(api_key, invoice_receipt_id, inv);
         }
 
         #endregion
@@ -1483,8 +1482,7 @@ namespace ObbeRix
         /// <param name="inv"></param>
         public void simplifiedinvoice_changestate(String api_key, String simplified_invoice_id, simplified_invoice_changestate inv)
         {
-            invoice_changestate temp_inv = inv;
-            invoice_changestate(api_key, simplified_invoice_id, temp_inv);
+            invoice_changestate(api_key, simplified_invoice_id, inv);
         }
 
         #endregion
@@ -1550,8 +1548,7 @@ namespace ObbeRix
         /// <param name="inv"></param>
         public void creditnote_changestate(String api_key, String credit_note_id, credit_note_changestate inv)
         {
-            invoice_changestate temp_inv = inv;
-            invoice_changestate(api_key, credit_note_id, temp_inv);
+            invoice_changestate(api_key, credit_note_id, inv);
         }
 
         #endregion
@@ -1615,10 +1612,9 @@ namespace ObbeRix
         /// </summary>
         /// <param name="credit_note_id"></param>
         /// <param name="inv"></param>
-        public void debitnote_changestate(String api_key, String credit_note_id, debit_note_changestate inv)
+        public void debitnote_changestate(String api_key, String debit_note_id, debit_note_changestate inv)
         {
-            invoice_changestate temp_inv = inv;
-            invoice_changestate(api_key, credit_note_id, temp_inv);
+            invoice_changestate(api_key, debit_note_id, inv);
         }
 
         #endregion
@@ -1685,8 +1681,7 @@ namespace ObbeRix
         /// <param name="inv"></param>
         public void transports_changestate(String api_key, String transport_id, transport_changestate inv)
         {
-            invoice_changestate temp_inv = inv;
-            invoice_changestate(api_key, transport_id, temp_inv);
+            invoice_changestate(api_key, transport_id, inv);
         }
 
         #endregion
@@ -1754,8 +1749,7 @@ namespace ObbeRix
         /// <param name="inv"></param>
         public void shippings_changestate(String api_key, String shipping_id, shipping_changestate inv)
         {
-            invoice_changestate temp_inv = inv;
-            invoice_changestate(api_key, shipping_id, temp_inv);
+            invoice_changestate(api_key, shipping_id, inv);
         }
 
         #endregion
@@ -1820,8 +1814,7 @@ namespace ObbeRix
         /// <param name="inv"></param>
         public void devolutions_changestate(String api_key, String devolution_id, devolution_changestate inv)
         {
-            invoice_changestate temp_inv = inv;
-            invoice_changestate(api_key, devolution_id, temp_inv);
+            invoice_changestate(api_key, devolution_id, inv);
         }
 
         #endregion
@@ -1886,8 +1879,7 @@ namespace ObbeRix
         /// <param name="inv"></param>
         public void quotes_changestate(String api_key, String quote_id, quote_changestate inv)
         {
-            invoice_changestate temp_inv = inv;
-            invoice_changestate(api_key, quote_id, temp_inv);
+            invoice_changestate(api_key, quote_id, inv);
         }
 
         #endregion
@@ -1954,8 +1946,7 @@ namespace ObbeRix
         /// <param name="inv"></param>
         public void proformas_changestate(String api_key, String proforma_id, proforma_changestate inv)
         {
-            invoice_changestate temp_inv = inv;
-            invoice_changestate(api_key, proforma_id, temp_inv);
+            invoice_changestate(api_key, proforma_id, inv);
         }
 
         #endregion
