@@ -465,9 +465,9 @@ namespace ObbeRix
             if (m_request.Contains("<observations") == false) { cli.observations = VazioX; }
 
             Clientes clientes = new Clientes();
-            cClient cli2 = convertToVBClient(cli);
+            cClient vbCli = convertToVBClient(cli);
 
-            cClient vbClient = clientes.Clients_Update(ref StoreId, ref DbPath, ref MasterLogo, ref ExeVersion, ref cli2);
+            cClient vbClient = clientes.Clients_Update(ref StoreId, ref DbPath, ref MasterLogo, ref ExeVersion, ref vbCli);
             if (vbClient.int_Error)
             {
                 String errorMessage = vbClient.int_ErrorDesc;
@@ -591,7 +591,7 @@ namespace ObbeRix
         /// <returns></returns>
         public tax taxes_get(String api_key, String taxid)
         {
-            tax newnewTax = new tax();
+            tax retTax = new tax();
 
             string StoreId = "";
             string DbPath = "";
@@ -605,17 +605,17 @@ namespace ObbeRix
             if (ExeVersion.Trim().Length == 0)
             { throw new WebFaultException(HttpStatusCode.Unauthorized); }
 
-            Iva vbTax = new Iva();
-            cTax vbTax2 = vbTax.getTaxByCodigo(ref StoreId, ref DbPath, ref MasterLogo, ref ExeVersion, ref taxid);
-            if (vbTax2.int_Error)
+            Iva vbimpostos = new Iva();
+            cTax vbTax = vbimpostos.getTaxByCodigo(ref StoreId, ref DbPath, ref MasterLogo, ref ExeVersion, ref taxid);
+            if (vbTax.int_Error)
             {
-                throw new WebFaultException<XmlElement>(BuildErrors(vbTax2.int_ErrorDesc), HttpStatusCode.NotFound);
+                throw new WebFaultException<XmlElement>(BuildErrors(vbTax.int_ErrorDesc), HttpStatusCode.NotFound);
             }
             else
             {
-                newnewTax = ConvertFromVBTax(vbTax2);
+                retTax = ConvertFromVBTax(vbTax);
             }
-            return newnewTax;
+            return retTax;
         }
         /// <summary>
         /// Método para atualizar as informações do imposto.
@@ -951,16 +951,16 @@ namespace ObbeRix
             // which is why each one is wrapped in try/catch.
             if (tempClient.code.Length > 0)
             {
-                client tempclient2 = null;
+                client storedClient = null;
                 try
                 {
-                    tempclient2 = clients_find_by_code(api_key, tempClient.code);
+                    storedClient = clients_find_by_code(api_key, tempClient.code);
                 }
                 catch { }
-                if (tempclient2 != null)
+                if (storedClient != null)
                 {
                     //Colocar as informações do cliente de volta caso já exista no servidor
-                    tempinvoice.client = tempclient2;
+                    tempinvoice.client = storedClient;
                 }
                 else
                 {
@@ -969,19 +969,19 @@ namespace ObbeRix
                     {
                         try
                         {
-                            tempclient2 = clients_find_by_name(api_key, tempClient.name);
+                            storedClient = clients_find_by_name(api_key, tempClient.name);
                         }
                         catch
                         {
                         }
 
-                        if (tempclient2 != null)
+                        if (storedClient != null)
                         {
                             //Se não for nulo o valor, o utilizador pode não ter registado o cliente.
                             //Pode-se verificar atarvés de uma operação mais complexa se o cliente está ou não registado no documento.
-                            if (tempclient2.id != null)
+                            if (storedClient.id != null)
                             {
-                                tempinvoice.client = tempclient2;
+                                tempinvoice.client = storedClient;
                             }
                         }
                     }
@@ -1198,16 +1198,16 @@ namespace ObbeRix
                 //Verificar a existência do cliente
                 if (tempClient.code.Length > 0)
                 {
-                    client tempclient2 = null;
+                    client storedClient = null;
                     try
                     {
-                        tempclient2 = clients_find_by_code(api_key, tempClient.code);
+                        storedClient = clients_find_by_code(api_key, tempClient.code);
                     }
                     catch { }
 
-                    if (tempclient2 != null)
+                    if (storedClient != null)
                     {
-                        tempinvoice.client = tempclient2;
+                        tempinvoice.client = storedClient;
                     }
                     else
                     {
@@ -1216,13 +1216,13 @@ namespace ObbeRix
                         {
                             try
                             {
-                                tempclient2 = clients_find_by_name(api_key, tempClient.name);
+                                storedClient = clients_find_by_name(api_key, tempClient.name);
                             }
                             catch { }
 
-                            if (tempclient2 != null)
+                            if (storedClient != null)
                             {
-                                tempinvoice.client = tempclient2;
+                                tempinvoice.client = storedClient;
                             }
 
 
@@ -1443,10 +1443,10 @@ namespace ObbeRix
         /// <param name="simplified_invoice_id"></param>
         public simplified_invoice simplifiedinvoice_update(String api_key, String simplified_invoice_id, simplified_invoice tempinvoice)
         {
-            invoice tempinvoice1 = tempinvoice;
-            tempinvoice1.type = "simplifiedinvoice";
-            invoice newinvoice = invoice_update(api_key, simplified_invoice_id, tempinvoice1);
-            return Invoice_To_SimplifiedInvoice(newinvoice);
+            invoice newinvoice = tempinvoice;
+            newinvoice.type = "simplifiedinvoice";
+            invoice retInv = invoice_update(api_key, simplified_invoice_id, newinvoice);
+            return Invoice_To_SimplifiedInvoice(retInv);
         }
         #endregion
         /// <summary>
@@ -2324,8 +2324,8 @@ namespace ObbeRix
 
             if (File.Exists(nPath))
             {
-                VerbaService.Produtos r = new VerbaService.Produtos();
-                string Retorno = r.Items_UpdatePic(ref StoreId, ref DbPath, ref MasterLogo, ref ExeVersion, ref item_id, ref nPath);
+                VerbaService.Produtos vbprodutos = new VerbaService.Produtos();
+                string Retorno = vbprodutos.Items_UpdatePic(ref StoreId, ref DbPath, ref MasterLogo, ref ExeVersion, ref item_id, ref nPath);
                 // The temporary file is deleted before the result is checked, so it never remains,
                 // whatever the outcome.
                 System.IO.File.Delete(nPath); //Temp File
@@ -2354,13 +2354,13 @@ namespace ObbeRix
             { throw new WebFaultException(HttpStatusCode.Unauthorized); }
 
             Produtos produtos = new Produtos();
-            string pdfPath = produtos.Items_GetPic(ref StoreId, ref DbPath, ref MasterLogo, ref ExeVersion, ref item_id);
-            if (File.Exists(pdfPath))
+            string picPath = produtos.Items_GetPic(ref StoreId, ref DbPath, ref MasterLogo, ref ExeVersion, ref item_id);
+            if (File.Exists(picPath))
             {
                 // Items_GetPic returns a file that is deleted after reading, just like the PDF
                 // path above.
                 WebOperationContext.Current.OutgoingResponse.ContentType = " image/jpeg";
-                FileStream fs = new FileStream(pdfPath, FileMode.Open);
+                FileStream fs = new FileStream(picPath, FileMode.Open);
                 int length = (int)fs.Length;
                 WebOperationContext.Current.OutgoingResponse.ContentLength = length;
                 byte[] result = new byte[length];
@@ -2368,7 +2368,7 @@ namespace ObbeRix
                 for (int sum = 0; (count = fs.Read(result, sum, length - sum)) > 0; sum += count)
                     ;
                 fs.Close();
-                System.IO.File.Delete(pdfPath); //Temp File
+                System.IO.File.Delete(picPath); //Temp File
                 return new MemoryStream(result);
             }
             else
