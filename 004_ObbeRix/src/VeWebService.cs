@@ -47,8 +47,7 @@ namespace ObbeRix
         /// <returns></returns>
         public String test()
         {
-            String x = "Service Ok!";
-            return x;
+            return "Service Ok!";
         }
         /// <summary>
         /// Método para testar a escrita com parametro
@@ -57,14 +56,12 @@ namespace ObbeRix
         /// <returns></returns>
         public String testid(String id)
         {
-            String y = "The url input ID was " + id + "!";
-            return y;
+            return "The url input ID was " + id + "!";
         }
 
         public String post_id(String id, String v)
         {
-            String y = "the post url input ID whas " + id + " and string v is " + v;
-            return y;
+            return "the post url input ID whas " + id + " and string v is " + v;
         }
 
         #endregion
@@ -468,9 +465,9 @@ namespace ObbeRix
             if (m_request.Contains("<observations") == false) { cli.observations = VazioX; }
 
             Clientes clientes = new Clientes();
-            cClient cli2 = convertToVBClient(cli);
+            cClient vbCli = convertToVBClient(cli);
 
-            cClient vbClient = clientes.Clients_Update(ref StoreId, ref DbPath, ref MasterLogo, ref ExeVersion, ref cli2);
+            cClient vbClient = clientes.Clients_Update(ref StoreId, ref DbPath, ref MasterLogo, ref ExeVersion, ref vbCli);
             if (vbClient.int_Error)
             {
                 String errorMessage = vbClient.int_ErrorDesc;
@@ -594,7 +591,7 @@ namespace ObbeRix
         /// <returns></returns>
         public tax taxes_get(String api_key, String taxid)
         {
-            tax newnewTax = new tax();
+            tax retTax = new tax();
 
             string StoreId = "";
             string DbPath = "";
@@ -608,17 +605,17 @@ namespace ObbeRix
             if (ExeVersion.Trim().Length == 0)
             { throw new WebFaultException(HttpStatusCode.Unauthorized); }
 
-            Iva vbTax = new Iva();
-            cTax vbTax2 = vbTax.getTaxByCodigo(ref StoreId, ref DbPath, ref MasterLogo, ref ExeVersion, ref taxid);
-            if (vbTax2.int_Error)
+            Iva vbimpostos = new Iva();
+            cTax vbTax = vbimpostos.getTaxByCodigo(ref StoreId, ref DbPath, ref MasterLogo, ref ExeVersion, ref taxid);
+            if (vbTax.int_Error)
             {
-                throw new WebFaultException<XmlElement>(BuildErrors(vbTax2.int_ErrorDesc), HttpStatusCode.NotFound);
+                throw new WebFaultException<XmlElement>(BuildErrors(vbTax.int_ErrorDesc), HttpStatusCode.NotFound);
             }
             else
             {
-                newnewTax = ConvertFromVBTax(vbTax2);
+                retTax = ConvertFromVBTax(vbTax);
             }
-            return newnewTax;
+            return retTax;
         }
         /// <summary>
         /// Método para atualizar as informações do imposto.
@@ -898,19 +895,19 @@ namespace ObbeRix
             else
             {
                 // If the text starts with neither prefix, the fault is thrown with status 422.
-                int code = 422;
+                HttpStatusCode code = UnprocessableEntity;
                 if (result.ToLower().StartsWith("401"))
                 {
-                    code = 401;
+                    code = HttpStatusCode.Unauthorized;
                     // Replace removes every occurrence of the digits, not only the prefix.
                     result = result.Replace("401", "");
                 }
                 else if (result.ToLower().StartsWith("422"))
                 {
-                    code = 422;
+                    code = UnprocessableEntity;
                     result = result.Replace("422", "");
                 }
-                throw new WebFaultException<XmlElement>(BuildErrors(result), (HttpStatusCode)code);
+                throw new WebFaultException<XmlElement>(BuildErrors(result), code);
             }
         }
 
@@ -954,16 +951,16 @@ namespace ObbeRix
             // which is why each one is wrapped in try/catch.
             if (tempClient.code.Length > 0)
             {
-                client tempclient2 = null;
+                client storedClient = null;
                 try
                 {
-                    tempclient2 = clients_find_by_code(api_key, tempClient.code);
+                    storedClient = clients_find_by_code(api_key, tempClient.code);
                 }
-                catch (Exception exc) { String AltMessage = exc.Message; }
-                if (tempclient2 != null)
+                catch { }
+                if (storedClient != null)
                 {
                     //Colocar as informações do cliente de volta caso já exista no servidor
-                    tempinvoice.client = tempclient2;
+                    tempinvoice.client = storedClient;
                 }
                 else
                 {
@@ -972,19 +969,19 @@ namespace ObbeRix
                     {
                         try
                         {
-                            tempclient2 = clients_find_by_name(api_key, tempClient.name);
+                            storedClient = clients_find_by_name(api_key, tempClient.name);
                         }
                         catch
                         {
                         }
 
-                        if (tempclient2 != null)
+                        if (storedClient != null)
                         {
                             //Se não for nulo o valor, o utilizador pode não ter registado o cliente.
                             //Pode-se verificar atarvés de uma operação mais complexa se o cliente está ou não registado no documento.
-                            if (tempclient2.id != null)
+                            if (storedClient.id != null)
                             {
-                                tempinvoice.client = tempclient2;
+                                tempinvoice.client = storedClient;
                             }
                         }
                     }
@@ -1031,14 +1028,12 @@ namespace ObbeRix
 
             invoice newInvoice = tempinvoice;
             if (tempinvoice.type == null) { tempinvoice.type = ""; } //Prevenir erres caso o type seja null
-            String realType = "";
 
             // An empty or missing type defaults to "invoice"; the type wrappers below set their
             // own value before calling in.
             if (tempinvoice.type.Equals("")) { tempinvoice.type = "invoice"; }
 
 
-            realType = tempinvoice.type;
 
 
             VerbaService.Docs vbDoc = new Docs();
@@ -1203,16 +1198,16 @@ namespace ObbeRix
                 //Verificar a existência do cliente
                 if (tempClient.code.Length > 0)
                 {
-                    client tempclient2 = null;
+                    client storedClient = null;
                     try
                     {
-                        tempclient2 = clients_find_by_code(api_key, tempClient.code);
+                        storedClient = clients_find_by_code(api_key, tempClient.code);
                     }
                     catch { }
 
-                    if (tempclient2 != null)
+                    if (storedClient != null)
                     {
-                        tempinvoice.client = tempclient2;
+                        tempinvoice.client = storedClient;
                     }
                     else
                     {
@@ -1221,13 +1216,13 @@ namespace ObbeRix
                         {
                             try
                             {
-                                tempclient2 = clients_find_by_name(api_key, tempClient.name);
+                                storedClient = clients_find_by_name(api_key, tempClient.name);
                             }
                             catch { }
 
-                            if (tempclient2 != null)
+                            if (storedClient != null)
                             {
-                                tempinvoice.client = tempclient2;
+                                tempinvoice.client = storedClient;
                             }
 
 
@@ -1420,8 +1415,7 @@ namespace ObbeRix
         /// <param name="inv"></param>
         public void invoicereceipt_changestate(String api_key, String invoice_receipt_id, invoice_receipt_changestate inv)
         {
-            invoice_changestate temp_inv = inv;
-            invoice_changestate(api_key, invoice_receipt_id, temp_inv);
+            invoice_changestate(api_key, invoice_receipt_id, inv);
         }
 
         #endregion
@@ -1449,10 +1443,10 @@ namespace ObbeRix
         /// <param name="simplified_invoice_id"></param>
         public simplified_invoice simplifiedinvoice_update(String api_key, String simplified_invoice_id, simplified_invoice tempinvoice)
         {
-            invoice tempinvoice1 = tempinvoice;
-            tempinvoice1.type = "simplifiedinvoice";
-            invoice newinvoice = invoice_update(api_key, simplified_invoice_id, tempinvoice1);
-            return Invoice_To_SimplifiedInvoice(newinvoice);
+            invoice newinvoice = tempinvoice;
+            newinvoice.type = "simplifiedinvoice";
+            invoice retInv = invoice_update(api_key, simplified_invoice_id, newinvoice);
+            return Invoice_To_SimplifiedInvoice(retInv);
         }
         #endregion
         /// <summary>
@@ -1488,8 +1482,7 @@ namespace ObbeRix
         /// <param name="inv"></param>
         public void simplifiedinvoice_changestate(String api_key, String simplified_invoice_id, simplified_invoice_changestate inv)
         {
-            invoice_changestate temp_inv = inv;
-            invoice_changestate(api_key, simplified_invoice_id, temp_inv);
+            invoice_changestate(api_key, simplified_invoice_id, inv);
         }
 
         #endregion
@@ -1555,8 +1548,7 @@ namespace ObbeRix
         /// <param name="inv"></param>
         public void creditnote_changestate(String api_key, String credit_note_id, credit_note_changestate inv)
         {
-            invoice_changestate temp_inv = inv;
-            invoice_changestate(api_key, credit_note_id, temp_inv);
+            invoice_changestate(api_key, credit_note_id, inv);
         }
 
         #endregion
@@ -1620,10 +1612,9 @@ namespace ObbeRix
         /// </summary>
         /// <param name="credit_note_id"></param>
         /// <param name="inv"></param>
-        public void debitnote_changestate(String api_key, String credit_note_id, debit_note_changestate inv)
+        public void debitnote_changestate(String api_key, String debit_note_id, debit_note_changestate inv)
         {
-            invoice_changestate temp_inv = inv;
-            invoice_changestate(api_key, credit_note_id, temp_inv);
+            invoice_changestate(api_key, debit_note_id, inv);
         }
 
         #endregion
@@ -1690,8 +1681,7 @@ namespace ObbeRix
         /// <param name="inv"></param>
         public void transports_changestate(String api_key, String transport_id, transport_changestate inv)
         {
-            invoice_changestate temp_inv = inv;
-            invoice_changestate(api_key, transport_id, temp_inv);
+            invoice_changestate(api_key, transport_id, inv);
         }
 
         #endregion
@@ -1759,8 +1749,7 @@ namespace ObbeRix
         /// <param name="inv"></param>
         public void shippings_changestate(String api_key, String shipping_id, shipping_changestate inv)
         {
-            invoice_changestate temp_inv = inv;
-            invoice_changestate(api_key, shipping_id, temp_inv);
+            invoice_changestate(api_key, shipping_id, inv);
         }
 
         #endregion
@@ -1825,8 +1814,7 @@ namespace ObbeRix
         /// <param name="inv"></param>
         public void devolutions_changestate(String api_key, String devolution_id, devolution_changestate inv)
         {
-            invoice_changestate temp_inv = inv;
-            invoice_changestate(api_key, devolution_id, temp_inv);
+            invoice_changestate(api_key, devolution_id, inv);
         }
 
         #endregion
@@ -1891,8 +1879,7 @@ namespace ObbeRix
         /// <param name="inv"></param>
         public void quotes_changestate(String api_key, String quote_id, quote_changestate inv)
         {
-            invoice_changestate temp_inv = inv;
-            invoice_changestate(api_key, quote_id, temp_inv);
+            invoice_changestate(api_key, quote_id, inv);
         }
 
         #endregion
@@ -1959,8 +1946,7 @@ namespace ObbeRix
         /// <param name="inv"></param>
         public void proformas_changestate(String api_key, String proforma_id, proforma_changestate inv)
         {
-            invoice_changestate temp_inv = inv;
-            invoice_changestate(api_key, proforma_id, temp_inv);
+            invoice_changestate(api_key, proforma_id, inv);
         }
 
         #endregion
@@ -2256,15 +2242,12 @@ namespace ObbeRix
             // The payment is rebuilt from the raw XML, and the deserialised argument is replaced.
             payment = processPartialPaymentFromRequest(m_request);
 
-            decimal am = payment.amount;
-            string no = payment.note;
-            string pm = payment.payment_mechanism;
             // The date is turned from "dd/mm/yyyy" into "yyyy-mm-dd". Any other length becomes an
             // empty string.
             payment.payment_date = date_toVBdate(payment.payment_date);
 
-            Docs p = new Docs();
-            VerbaService.cInvoice result = p.Doc_Pay(ref StoreId, ref DbPath, ref MasterLogo, ref ExeVersion, "payment", ref document_id, am, pm, no, payment.payment_date);
+            Docs vbDoc = new Docs();
+            VerbaService.cInvoice result = vbDoc.Doc_Pay(ref StoreId, ref DbPath, ref MasterLogo, ref ExeVersion, "payment", ref document_id, payment.amount, payment.payment_mechanism, payment.note, payment.payment_date);
 
             if (result.int_Error == false)
             {
@@ -2293,8 +2276,7 @@ namespace ObbeRix
             }
             else
             {
-                XmlElement erros = BuildErrors(result.int_ErrorDesc);
-                throw new WebFaultException<XmlElement>(erros, HttpStatusCode.NotFound);
+                throw new WebFaultException<XmlElement>(BuildErrors(result.int_ErrorDesc), HttpStatusCode.NotFound);
             }
         }
         #endregion
@@ -2342,8 +2324,8 @@ namespace ObbeRix
 
             if (File.Exists(nPath))
             {
-                VerbaService.Produtos r = new VerbaService.Produtos();
-                string Retorno = r.Items_UpdatePic(ref StoreId, ref DbPath, ref MasterLogo, ref ExeVersion, ref item_id, ref nPath);
+                VerbaService.Produtos vbprodutos = new VerbaService.Produtos();
+                string Retorno = vbprodutos.Items_UpdatePic(ref StoreId, ref DbPath, ref MasterLogo, ref ExeVersion, ref item_id, ref nPath);
                 // The temporary file is deleted before the result is checked, so it never remains,
                 // whatever the outcome.
                 System.IO.File.Delete(nPath); //Temp File
@@ -2372,13 +2354,13 @@ namespace ObbeRix
             { throw new WebFaultException(HttpStatusCode.Unauthorized); }
 
             Produtos produtos = new Produtos();
-            string pdfPath = produtos.Items_GetPic(ref StoreId, ref DbPath, ref MasterLogo, ref ExeVersion, ref item_id);
-            if (File.Exists(pdfPath))
+            string picPath = produtos.Items_GetPic(ref StoreId, ref DbPath, ref MasterLogo, ref ExeVersion, ref item_id);
+            if (File.Exists(picPath))
             {
                 // Items_GetPic returns a file that is deleted after reading, just like the PDF
                 // path above.
                 WebOperationContext.Current.OutgoingResponse.ContentType = " image/jpeg";
-                FileStream fs = new FileStream(pdfPath, FileMode.Open);
+                FileStream fs = new FileStream(picPath, FileMode.Open);
                 int length = (int)fs.Length;
                 WebOperationContext.Current.OutgoingResponse.ContentLength = length;
                 byte[] result = new byte[length];
@@ -2386,7 +2368,7 @@ namespace ObbeRix
                 for (int sum = 0; (count = fs.Read(result, sum, length - sum)) > 0; sum += count)
                     ;
                 fs.Close();
-                System.IO.File.Delete(pdfPath); //Temp File
+                System.IO.File.Delete(picPath); //Temp File
                 return new MemoryStream(result);
             }
             else
@@ -2573,11 +2555,9 @@ namespace ObbeRix
             xmlDoc.XmlResolver = null;
             xmlDoc.LoadXml(request); // suppose xmlString contains string with xml
             XmlElement root = xmlDoc.DocumentElement;
-            XmlElement child;
             String s;
-            foreach (XmlElement Child_ in root.ChildNodes)
+            foreach (XmlElement child in root.ChildNodes)
             {
-                child = Child_;
                 s = child.InnerText;
                 if (child.Name.ToLower().Equals("id"))
                 {
