@@ -1610,7 +1610,7 @@ namespace ObbeRix
         /// <summary>
         /// Método para mudar o estado da nota de débito.
         /// </summary>
-        /// <param name="credit_note_id"></param>
+        /// <param name="debit_note_id"></param>
         /// <param name="inv"></param>
         public void debitnote_changestate(String api_key, String debit_note_id, debit_note_changestate inv)
         {
