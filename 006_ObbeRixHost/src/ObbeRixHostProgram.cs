@@ -68,7 +68,7 @@ namespace ObbeRixHost {
             host = new WebServiceHost(typeof(ObbeRix.VeWebService), new Uri(String.Format("http://{0}:{1}/VeWebService",machineName,conf.ServerPort.ToString())));
             WebHttpBinding httpb = new WebHttpBinding();
             httpb.TransferMode = TransferMode.Buffered;
-            httpb.MaxReceivedMessageSize = 2147483647;
+            httpb.MaxReceivedMessageSize = Int32.MaxValue;
             httpb.MaxBufferPoolSize = long.MaxValue;
             httpb.MaxBufferSize = Int32.MaxValue;
             httpb.ReaderQuotas.MaxDepth = Int32.MaxValue;
@@ -76,13 +76,12 @@ namespace ObbeRixHost {
             httpb.ReaderQuotas.MaxArrayLength = Int32.MaxValue;
             httpb.ReaderQuotas.MaxBytesPerRead = Int32.MaxValue;
             httpb.ReaderQuotas.MaxNameTableCharCount = Int32.MaxValue;
-            ServiceEndpoint ep = host.AddServiceEndpoint(typeof(ObbeRix.IVeWebService), httpb, "");
+            host.AddServiceEndpoint(typeof(ObbeRix.IVeWebService), httpb, "");
 
 
             ChannelFactory<ObbeRix.IVeWebService> cf = new ChannelFactory<ObbeRix.IVeWebService>(httpb, String.Format("http://{0}:{1}/VeWebService", machineName, conf.ServerPort.ToString()));
             cf.Endpoint.Behaviors.Add(new WebHttpBehavior());
-            DispatcherSynchronizationBehavior dsb = new DispatcherSynchronizationBehavior(true, Int32.MaxValue);
-            cf.Endpoint.Behaviors.Add(dsb);
+            cf.Endpoint.Behaviors.Add(new DispatcherSynchronizationBehavior(true, Int32.MaxValue));
 
             try {
                 ObbeRix.IVeWebService client = cf.CreateChannel();
@@ -131,14 +130,13 @@ namespace ObbeRixHost {
 
             string srvName = @"VeWebService";
             string fileName = @"SetupVeWebService-Silent.exe";
-            string fileNameFull = String.Format("{0}", fileName);
 
-            string appDir = Path.Combine(conf.GetConfigDir(), "ServiceUpdate");
-            if (!Directory.Exists(appDir)) {
-                Directory.CreateDirectory(appDir);
+            string updateDir = Path.Combine(conf.GetConfigDir(), "ServiceUpdate");
+            if (!Directory.Exists(updateDir)) {
+                Directory.CreateDirectory(updateDir);
             }
 
-            string fullFileReal = Path.Combine(appDir, fileName);
+            string fullFileReal = Path.Combine(updateDir, fileName);
 
 
             string srvLastDate = "";
@@ -176,8 +174,7 @@ namespace ObbeRixHost {
             }
 
 
-            ObbeRix.VeWebService _ObbeRix = new ObbeRix.VeWebService();
-            string srv_version = _ObbeRix.ServiceVersion();
+            string srv_version = new ObbeRix.VeWebService().ServiceVersion();
 
             if (srv_version.CompareTo(srvSetupVersion) >= 0) {
                 tmrUpdate.Start();
@@ -193,9 +190,9 @@ namespace ObbeRixHost {
                 return;
             }
 
-            bool fileNotExistErDwnload = false;
+            bool downloadSetup = false;
             if (!File.Exists(fullFileReal)) {
-                fileNotExistErDwnload = true;
+                downloadSetup = true;
             }
             else {
                 FileInfo fi = new FileInfo(fullFileReal);
@@ -203,11 +200,11 @@ namespace ObbeRixHost {
                 setupDate = setupDate.Replace("<@>", "-");
                 setupDate = setupDate.Replace("<#>", ":");
                 if (setupDate.CompareTo(srvLastDate) < 0) {
-                    fileNotExistErDwnload = true;
+                    downloadSetup = true;
                 }
             }
 
-            if (fileNotExistErDwnload) {
+            if (downloadSetup) {
                 //Apagado local
                 try {
                     if (File.Exists(fullFileReal))
@@ -290,11 +287,11 @@ namespace ObbeRixHost {
 
             if (startUpdate) {
 
-                Process[] pName = Process.GetProcessesByName("ObbeRixSCM");
-                if (pName.Length > 0) {
+                Process[] scmProcesses = Process.GetProcessesByName("ObbeRixSCM");
+                if (scmProcesses.Length > 0) {
                     try {
                         File.Create(Path.Combine(conf.GetConfigDir(), ObbeRixCom.MainMod.SCMExitFileName));
-                        pName[0].WaitForExit(60000);
+                        scmProcesses[0].WaitForExit(60000);
                     }
                     catch { 
                         tmrUpdate.Start();
