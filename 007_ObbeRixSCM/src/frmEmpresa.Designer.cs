@@ -76,7 +76,7 @@ namespace ObbeRixSCM
             this.eselShipping = new ObbeRixCom.eCombo();
             this.label12 = new System.Windows.Forms.Label();
             this.eselTransport = new ObbeRixCom.eCombo();
-            this.Label = new System.Windows.Forms.Label();
+            this.label18 = new System.Windows.Forms.Label();
             this.eselDebitNote = new ObbeRixCom.eCombo();
             this.label10 = new System.Windows.Forms.Label();
             this.eselCreditNote = new ObbeRixCom.eCombo();
@@ -157,7 +157,7 @@ namespace ObbeRixSCM
             this.butNewKey.TabIndex = 10;
             this.butNewKey.Text = "Nova";
             this.butNewKey.UseVisualStyleBackColor = true;
-            this.butNewKey.Click += new System.EventHandler(this.button1_Click);
+            this.butNewKey.Click += new System.EventHandler(this.butNewKey_Click);
             // 
             // butCancelar
             // 
@@ -491,7 +491,7 @@ namespace ObbeRixSCM
             this.tabPage2.Controls.Add(this.eselShipping);
             this.tabPage2.Controls.Add(this.label12);
             this.tabPage2.Controls.Add(this.eselTransport);
-            this.tabPage2.Controls.Add(this.Label);
+            this.tabPage2.Controls.Add(this.label18);
             this.tabPage2.Controls.Add(this.eselDebitNote);
             this.tabPage2.Controls.Add(this.label10);
             this.tabPage2.Controls.Add(this.eselCreditNote);
@@ -731,14 +731,14 @@ namespace ObbeRixSCM
             this.eselTransport.Size = new System.Drawing.Size(323, 21);
             this.eselTransport.TabIndex = 16;
             // 
-            // Label
+            // label18
             // 
-            this.Label.AutoSize = true;
-            this.Label.Location = new System.Drawing.Point(6, 161);
-            this.Label.Name = "Label";
-            this.Label.Size = new System.Drawing.Size(83, 13);
-            this.Label.TabIndex = 15;
-            this.Label.Text = "Guia Transporte";
+            this.label18.AutoSize = true;
+            this.label18.Location = new System.Drawing.Point(6, 161);
+            this.label18.Name = "label18";
+            this.label18.Size = new System.Drawing.Size(83, 13);
+            this.label18.TabIndex = 15;
+            this.label18.Text = "Guia Transporte";
             // 
             // eselDebitNote
             // 
@@ -834,7 +834,7 @@ namespace ObbeRixSCM
         private ObbeRixCom.eCombo eselShipping;
         private System.Windows.Forms.Label label12;
         private ObbeRixCom.eCombo eselTransport;
-        private System.Windows.Forms.Label Label;
+        private System.Windows.Forms.Label label18;
         private ObbeRixCom.eCombo eselDebitNote;
         private System.Windows.Forms.Label label10;
         private ObbeRixCom.eCombo eselCreditNote;

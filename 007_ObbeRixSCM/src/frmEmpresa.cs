@@ -426,11 +426,10 @@ namespace ObbeRixSCM
             }
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void butNewKey_Click(object sender, EventArgs e)
         {
             // Guid.ToString() gives the 36-character hyphenated form.
-            string nk = Guid.NewGuid().ToString();
-            txtAPIKey.Text = nk;            
+            txtAPIKey.Text = Guid.NewGuid().ToString();
             txtAPIKey.Focus();
         }
 
