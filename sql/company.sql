@@ -171,7 +171,7 @@ create table MovJuros_Taxas (
 );
 
 
--- The e-invoice query (002 eInvoicing.7.cs getSQLStatement) and its lookups.
+-- The e-invoice query (002 eInvoicing.SQLStatement.cs getSQLStatement) and its lookups.
 
 create table eInv_Movimentos (
   NumRegisto integer primary key autoincrement,

@@ -1,5 +1,5 @@
-// Members of eInvoicing that its other files use and none holds, the iLink entry points of
-// IeInvoicing, and the small types the generators use (Iva, AgrupaIva, OutImpSemIva, StringExt).
+// The iLink entry points of IeInvoicing, the fields and helpers the XML generators share, and
+// the small types they use (Iva, AgrupaIva, OutImpSemIva, StringExt).
 using System;
 using System.Collections.Generic;
 using System.Data;
