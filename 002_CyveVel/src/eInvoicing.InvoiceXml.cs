@@ -192,10 +192,10 @@ namespace CyveVel
 
             // The certification number comes from CertNumber over NotaCertificacao, and the note
             // is written only when it is not empty.
-            if (!isVazio(CertNumber((object)row["NotaCertificacao"])))
+            if (!isVazio(CertNumber(row["NotaCertificacao"])))
             {
                 nSub = XMLDoc.CreateElement("cbc", "Note", cbc);
-                nSub.InnerText = string.Format("#NUMBER@ATCERTIFIEDPROGRAM#{0}#", CertNumber((object)row["NotaCertificacao"]));
+                nSub.InnerText = string.Format("#NUMBER@ATCERTIFIEDPROGRAM#{0}#", CertNumber(row["NotaCertificacao"]));
                 myInvoice.AppendChild(nSub);
             }
 
@@ -584,12 +584,12 @@ namespace CyveVel
             nSub3.InnerText = row["AccountingSupplierParty_Name"].ToString();
             nSub2.AppendChild(nSub3);
             // The commercial registration is trimmed and written only when something remains.
-            string bu = row["RegistoComercial"].ToString().Trim();
-            if (bu.Length > 0)
+            string registoComercial = row["RegistoComercial"].ToString().Trim();
+            if (registoComercial.Length > 0)
             {
                 nSub3 = XMLDoc.CreateElement("cbc", "CompanyID", cbc);
                 nSub3.SetAttribute("schemeID", "0001");
-                nSub3.InnerText = bu;
+                nSub3.InnerText = registoComercial;
                 nSub2.AppendChild(nSub3);
             }
 
@@ -813,8 +813,8 @@ namespace CyveVel
             resp = false;
 
 
-            // Name, address and tax scheme parts are each added only when filled (resp, t1, t2),
-            // and the party only when any part is.
+            // Name, address and tax scheme parts are each added only when filled (resp, temMorada,
+            // temContrib), and the party only when any part is.
             nRoot = XMLDoc.CreateElement("cac", "TaxRepresentativeParty", cac);
 
             nSub2 = XMLDoc.CreateElement("cac", "PartyName", cac);
@@ -827,42 +827,42 @@ namespace CyveVel
                 nRoot.AppendChild(nSub2);
             }
 
-            bool t1 = false;
+            bool temMorada = false;
 
             nSub2 = XMLDoc.CreateElement("cac", "PostalAddress", cac);
             nSub3 = XMLDoc.CreateElement("cbc", "StreetName", cbc);
             nSub3.InnerText = row["RepLegFor_Morada1"].ToString();
             if (row["RepLegFor_Morada1"].ToString().Length > 0)
             {
-                t1 = true;
+                temMorada = true;
                 nSub2.AppendChild(nSub3);
             }
             nSub3 = XMLDoc.CreateElement("cbc", "AdditionalStreetName", cbc);
             nSub3.InnerText = row["RepLegFor_Morada2"].ToString();
             if (row["RepLegFor_Morada2"].ToString().Length > 0)
             {
-                t1 = true;
+                temMorada = true;
                 nSub2.AppendChild(nSub3);
             }
             nSub3 = XMLDoc.CreateElement("cbc", "CityName", cbc);
             nSub3.InnerText = row["RepLegFor_Morada3"].ToString();
             if (row["RepLegFor_Morada3"].ToString().Length > 0)
             {
-                t1 = true;
+                temMorada = true;
                 nSub2.AppendChild(nSub3);
             }
             nSub3 = XMLDoc.CreateElement("cbc", "PostalZone", cbc);
             nSub3.InnerText = row["RepLegFor_CodPost"].ToString();
             if (row["RepLegFor_CodPost"].ToString().Length > 0)
             {
-                t1 = true;
+                temMorada = true;
                 nSub2.AppendChild(nSub3);
             }
             nSub3 = XMLDoc.CreateElement("cbc", "CountrySubentity", cbc);
             nSub3.InnerText = row["RepLegFor_Distrito"].ToString();
             if (row["RepLegFor_Distrito"].ToString().Length > 0)
             {
-                t1 = true;
+                temMorada = true;
                 nSub2.AppendChild(nSub3);
             }
             xrow = XMLDoc.CreateElement("cac", "Country", cac);
@@ -871,23 +871,23 @@ namespace CyveVel
             xrow.AppendChild(xOut);
             if (row["RepLegFor_Pais"].ToString().Length > 0)
             {
-                t1 = true;
+                temMorada = true;
                 nSub2.AppendChild(xrow);
             }
 
-            if (t1)
+            if (temMorada)
             {
                 nRoot.AppendChild(nSub2);
             }
 
-            bool t2 = false;
+            bool temContrib = false;
 
             nSub2 = XMLDoc.CreateElement("cac", "PartyTaxScheme", cac);
             nSub3 = XMLDoc.CreateElement("cbc", "CompanyID", cbc);
             nSub3.InnerText = row["RepLegFor_Contrib"].ToString();
             if (row["RepLegFor_Contrib"].ToString().Length > 0)
             {
-                t2 = true;
+                temContrib = true;
                 nSub2.AppendChild(nSub3);
             }
 
@@ -897,12 +897,12 @@ namespace CyveVel
             nSub3.AppendChild(xOut);
             nSub2.AppendChild(nSub3);
 
-            if (t2)
+            if (temContrib)
             {
                 nRoot.AppendChild(nSub2);
             }
 
-            if (resp || t1 || t2)
+            if (resp || temMorada || temContrib)
             {
                 myInvoice.AppendChild(nRoot);
             }
@@ -1556,8 +1556,8 @@ namespace CyveVel
 
                 nSub2 = XMLDoc.CreateElement("cbc", "TaxableAmount", cbc);
                 nSub2.SetAttribute("currencyID", row["DocumentCurrencyCode"].ToString());
-                double vv = MainMod.drdouble(row["Total_Valor"]) - MainMod.drdouble(row["Total_Desconto"]);
-                nSub2.InnerText = ValorToXML(vv, numcasasdec);
+                double incidencia = MainMod.drdouble(row["Total_Valor"]) - MainMod.drdouble(row["Total_Desconto"]);
+                nSub2.InnerText = ValorToXML(incidencia, numcasasdec);
                 nSub.AppendChild(nSub2);
 
                 nSub2 = XMLDoc.CreateElement("cbc", "TaxAmount", cbc);
@@ -1570,11 +1570,11 @@ namespace CyveVel
 
                 nSub3 = XMLDoc.CreateElement("cbc", "ID", cbc);
 
-                string naso = row[string.Format("MotIseIvaOfi{0}", 1)].ToString();
+                string motiseivaofi = row[string.Format("MotIseIvaOfi{0}", 1)].ToString();
 
                 string sujnaosujise = "";
 
-                if (naso.Equals("M99") || naso.Length == 0)
+                if (motiseivaofi.Equals("M99") || motiseivaofi.Length == 0)
                 {
                     sujnaosujise = "NA";
                 }
@@ -1624,7 +1624,7 @@ namespace CyveVel
             nSub = XMLDoc.CreateElement("cbc", "LineExtensionAmount", cbc);
             nSub.SetAttribute("currencyID", row["DocumentCurrencyCode"].ToString());
 
-            double vvv = 0;
+            double totalLinhas = 0;
 
             double Estabelecimento_ImpostoNaoSujeitoIva = 0;
             double Estabelecimento_ImpostoNaoSujeitoIva_dav = 0;
@@ -1632,15 +1632,15 @@ namespace CyveVel
             Estabelecimento_ImpostoNaoSujeitoIva_dav = MainMod.drdouble(row["OutImp_NaoSujIva"]);
 
 
-            vvv = MainMod.drdouble(row["MC_LineExtensionAmount"]);
-            nSub.InnerText = ValorToXML(vvv, numcasasdec);
+            totalLinhas = MainMod.drdouble(row["MC_LineExtensionAmount"]);
+            nSub.InnerText = ValorToXML(totalLinhas, numcasasdec);
             nRoot.AppendChild(nSub);
 
 
             nSub = XMLDoc.CreateElement("cbc", "TaxExclusiveAmount", cbc);
             nSub.SetAttribute("currencyID", row["DocumentCurrencyCode"].ToString());
 
-            double liquido = vvv - MainMod.drdouble(row["DescontoFinanceiro"]);
+            double liquido = totalLinhas - MainMod.drdouble(row["DescontoFinanceiro"]);
             nSub.InnerText = ValorToXML(liquido + Estabelecimento_ImpostoNaoSujeitoIva_dav, numcasasdec);
             nRoot.AppendChild(nSub);
 
@@ -1650,14 +1650,14 @@ namespace CyveVel
 
 
 
-            double x = liquido + MainMod.drdouble(row["Total_Iva"]);
-            nSub.InnerText = ValorToXML(x + Estabelecimento_ImpostoNaoSujeitoIva_dav, numcasasdec);
+            double liquidoComIva = liquido + MainMod.drdouble(row["Total_Iva"]);
+            nSub.InnerText = ValorToXML(liquidoComIva + Estabelecimento_ImpostoNaoSujeitoIva_dav, numcasasdec);
             nRoot.AppendChild(nSub);
 
             nSub = XMLDoc.CreateElement("cbc", "AllowanceTotalAmount", cbc);
             nSub.SetAttribute("currencyID", row["DocumentCurrencyCode"].ToString());
-            double p = MainMod.drdouble(row["DescontoFinanceiro"]);
-            nSub.InnerText = ValorToXML(p, numcasasdec);
+            double montante = MainMod.drdouble(row["DescontoFinanceiro"]);
+            nSub.InnerText = ValorToXML(montante, numcasasdec);
             nRoot.AppendChild(nSub);
 
 
@@ -1682,8 +1682,8 @@ namespace CyveVel
 
             // ValorIRS is added back to TotalDoc and the prepaid amount subtracted, e.g. TotalDoc
             // 100.00, ValorIRS 25.00 and MontantePrePago 0 give 125.00.
-            p = MainMod.drdouble(row["TotalDoc"]) + MainMod.drdouble(row["ValorIRS"]) - MainMod.drdouble(row["MontantePrePago"]);
-            nSub.InnerText = ValorToXML(p, numcasasdec);
+            montante = MainMod.drdouble(row["TotalDoc"]) + MainMod.drdouble(row["ValorIRS"]) - MainMod.drdouble(row["MontantePrePago"]);
+            nSub.InnerText = ValorToXML(montante, numcasasdec);
             nRoot.AppendChild(nSub);
 
 
@@ -2791,8 +2791,8 @@ namespace CyveVel
                                 i_taxCode = 200;
                             }
 
-                            string naso = row[string.Format("MotIseIvaOfi{0}", 1)].ToString();
-                            string ansaso = row[string.Format("MotIseIvaMen{0}", 1)].ToString();
+                            string motiseivaofi = row[string.Format("MotIseIvaOfi{0}", 1)].ToString();
+                            string motiseivamen = row[string.Format("MotIseIvaMen{0}", 1)].ToString();
 
 
 
@@ -2809,7 +2809,7 @@ namespace CyveVel
                             // The category is ISE only when MotIseIvaOfi1 holds a code other than
                             // M99; empty or M99 gives NA. The same rule is used for the header
                             // subtotal and the totals-only line.
-                            nSub3.InnerText = (naso.Length > 0 && !naso.Equals("M99")) ? "ISE" : "NA";
+                            nSub3.InnerText = (motiseivaofi.Length > 0 && !motiseivaofi.Equals("M99")) ? "ISE" : "NA";
                             nSub2.AppendChild(nSub3);
 
                             nSub3 = XMLDoc.CreateElement("cbc", "Percent", cbc);
@@ -2852,7 +2852,7 @@ namespace CyveVel
                             nSub3 = XMLDoc.CreateElement("cbc", "Value", cbc);
                             // An empty MotIseIvaOfi1 falls back to M99 with fixed wording, so
                             // these two properties are never empty and survive the final pruning.
-                            nSub3.InnerText = (naso.Length > 0) ? naso : "M99";
+                            nSub3.InnerText = (motiseivaofi.Length > 0) ? motiseivaofi : "M99";
                             nSub2.AppendChild(nSub3);
                             nSub.AppendChild(nSub2);
 
@@ -2862,7 +2862,7 @@ namespace CyveVel
                             nSub3.InnerText = "#TAXEXEMPTIONREASON@CLASSIFIEDTAXCATEGORY#";
                             nSub2.AppendChild(nSub3);
                             nSub3 = XMLDoc.CreateElement("cbc", "Value", cbc);
-                            nSub3.InnerText = (naso.Length > 0) ? ansaso : "Não sujeito; não tributado (ou similar)";
+                            nSub3.InnerText = (motiseivaofi.Length > 0) ? motiseivamen : "Não sujeito; não tributado (ou similar)";
                             nSub2.AppendChild(nSub3);
                             nSub.AppendChild(nSub2);
 
@@ -2975,11 +2975,11 @@ namespace CyveVel
                         nSub2 = XMLDoc.CreateElement("cac", "ClassifiedTaxCategory", cac);
                         nSub3 = XMLDoc.CreateElement("cbc", "ID", cbc);
 
-                        string naso = row[string.Format("MotIseIvaOfi{0}", 1)].ToString();
+                        string motiseivaofi = row[string.Format("MotIseIvaOfi{0}", 1)].ToString();
 
                         string sujnaosujise = "";
 
-                        if (naso.Equals("M99") || naso.Length == 0)
+                        if (motiseivaofi.Equals("M99") || motiseivaofi.Length == 0)
                         {
                             sujnaosujise = "NA";
                         }
