@@ -1297,10 +1297,10 @@ namespace CyveVel
             // iTotBase is scratch space reused for every amount below. Each assignment replaces
             // the previous value, so read each use against its own assignment.
             double iTotBase = 0;
-            double iTotBase2;
+            double outImpNaoSujIva;
 
             iTotBase = MainMod.drdouble(dr["MC_LineExtensionAmount"]);
-            iTotBase2 = MainMod.drdouble(dr["OutImp_NaoSujIva"]);
+            outImpNaoSujIva = MainMod.drdouble(dr["OutImp_NaoSujIva"]);
 
 
             child1.InnerText = ValorToXML(iTotBase, numcasasdec);
@@ -1308,18 +1308,18 @@ namespace CyveVel
 
             child1 = xml.CreateElement("cbc", "TaxExclusiveAmount", xmlns_cbc);
             child1.SetAttribute("currencyID", dr["DocumentCurrencyCode"].ToString());
-            double temp, temp1;
+            double liquido, liquidoComIva;
             // TaxExclusiveAmount is LineExtension minus the financial discount, plus the charges
             // not subject to VAT, in that order. AllowanceTotalAmount and ChargeTotalAmount below
             // repeat the same two figures.
-            temp = iTotBase - MainMod.drdouble(dr["DescontoFinanceiro"]);
-            child1.InnerText = ValorToXML(temp + iTotBase2, numcasasdec);
+            liquido = iTotBase - MainMod.drdouble(dr["DescontoFinanceiro"]);
+            child1.InnerText = ValorToXML(liquido + outImpNaoSujIva, numcasasdec);
             child.AppendChild(child1);
 
             child1 = xml.CreateElement("cbc", "TaxInclusiveAmount", xmlns_cbc);
             child1.SetAttribute("currencyID", dr["DocumentCurrencyCode"].ToString());
-            temp1 = temp + MainMod.drdouble(dr["Total_Iva"]);
-            child1.InnerText = ValorToXML(temp1 + iTotBase2, numcasasdec);
+            liquidoComIva = liquido + MainMod.drdouble(dr["Total_Iva"]);
+            child1.InnerText = ValorToXML(liquidoComIva + outImpNaoSujIva, numcasasdec);
             child.AppendChild(child1);
 
             child1 = xml.CreateElement("cbc", "AllowanceTotalAmount", xmlns_cbc);

@@ -1437,8 +1437,8 @@ namespace CyveVel
 
                 element3 = doc.CreateElement("cbc", "TaxableAmount", cbc);
                 element3.SetAttribute("currencyID", first_row["DocumentCurrencyCode"].ToString());
-                double lx1 = drdouble(first_row["Total_Valor"]) - drdouble(first_row["Total_Desconto"]);
-                element3.InnerText = ValorToXML(lx1, numcasasdec);
+                double incidencia = drdouble(first_row["Total_Valor"]) - drdouble(first_row["Total_Desconto"]);
+                element3.InnerText = ValorToXML(incidencia, numcasasdec);
                 element2.AppendChild(element3);
 
                 element3 = doc.CreateElement("cbc", "TaxAmount", cbc);
