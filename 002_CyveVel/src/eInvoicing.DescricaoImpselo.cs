@@ -15,10 +15,8 @@ namespace CyveVel {
     /// </summary>
     private string getDescricaoLinhaDocSemIva_Impselo(string tipo, string numero, string ano)
 		{
-			string descricao = "";
-
 			// Always returns an empty string, never null, whatever the input.
-			return descricao;
+			return "";
 		}
     }
 }

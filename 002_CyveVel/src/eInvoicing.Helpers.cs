@@ -36,8 +36,7 @@ namespace CyveVel
 
         private string FirstWord(string s)
         {
-            string str = s.IndexOf(" ") > -1 ? s.Substring(0, s.IndexOf(" ")) : s;
-            return str;
+            return s.IndexOf(" ") > -1 ? s.Substring(0, s.IndexOf(" ")) : s;
 
         }
         private  bool isVazio(object value)
