@@ -266,12 +266,12 @@ namespace CyveVel
                 fatura.AppendChild(child);
             }
 
-            String stEx = dr["InvoiceDocumentReference"].ToString();
+            String InvoiceDocumentReference = dr["InvoiceDocumentReference"].ToString();
 
             // One BillingReference is written per ';'-separated entry, trimmed and cut to 20
             // characters. For example, "A1; ;B2" yields A1 and B2, and the blank middle entry is
             // skipped.
-            string[] listaInvoiceDocumentReference = stEx.Split(new String[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] listaInvoiceDocumentReference = InvoiceDocumentReference.Split(new String[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
 
             foreach (string invoiceReference in listaInvoiceDocumentReference)
             {
@@ -2244,8 +2244,8 @@ namespace CyveVel
 
                             child1 = xml.CreateElement("cac", "Item", xmlns_cac);
 
-                            String c_MP_IvaTab1 = dr[String.Format("MotIseIvaOfi{0}", 1)].ToString();
-                            String c_MP_IvaTaxa1 = dr[String.Format("MotIseIvaMen{0}", 1)].ToString();
+                            String MotIseIvaOfi1 = dr[String.Format("MotIseIvaOfi{0}", 1)].ToString();
+                            String MotIseIvaMen1 = dr[String.Format("MotIseIvaMen{0}", 1)].ToString();
 
                             child2 = xml.CreateElement("cbc", "Description", xmlns_cbc);
 
@@ -2262,7 +2262,7 @@ namespace CyveVel
 
                             // The category is ISE only when an exemption code is present and is
                             // not M99. An empty code or M99 gives NA.
-                            if (c_MP_IvaTab1.Length != 0 && !c_MP_IvaTab1.Equals("M99"))
+                            if (MotIseIvaOfi1.Length != 0 && !MotIseIvaOfi1.Equals("M99"))
                             {
                                 ISE_iva = "ISE";
                             }
@@ -2313,7 +2313,7 @@ namespace CyveVel
                             // An empty exemption code falls back to M99 and a fixed description,
                             // so these two properties always carry text and survive the
                             // empty-element pruning.
-                            child3.InnerText = c_MP_IvaTab1.Length > 0 ? c_MP_IvaTab1 : "M99";
+                            child3.InnerText = MotIseIvaOfi1.Length > 0 ? MotIseIvaOfi1 : "M99";
                             child2.AppendChild(child3);
                             child1.AppendChild(child2);
 
@@ -2322,7 +2322,7 @@ namespace CyveVel
                             child3.InnerText = "#TAXEXEMPTIONREASON@CLASSIFIEDTAXCATEGORY#";
                             child2.AppendChild(child3);
                             child3 = xml.CreateElement("cbc", "Value", xmlns_cbc);
-                            child3.InnerText = c_MP_IvaTab1.Length > 0 ? c_MP_IvaTaxa1 : "Não sujeito; não tributado (ou similar)";
+                            child3.InnerText = MotIseIvaOfi1.Length > 0 ? MotIseIvaMen1 : "Não sujeito; não tributado (ou similar)";
                             child2.AppendChild(child3);
                             child1.AppendChild(child2);
 
@@ -2407,10 +2407,10 @@ namespace CyveVel
 
                         child2 = xml.CreateElement("cac", "ClassifiedTaxCategory", xmlns_cac);
                         child3 = xml.CreateElement("cbc", "ID", xmlns_cbc);
-                        String c_MP_IvaTab1 = dr[String.Format("MotIseIvaOfi{0}", 1)].ToString();
+                        String MotIseIvaOfi1 = dr[String.Format("MotIseIvaOfi{0}", 1)].ToString();
                         String ISE_iva2 = "";
 
-                        if (c_MP_IvaTab1.Equals("M99") || c_MP_IvaTab1.Length == 0)
+                        if (MotIseIvaOfi1.Equals("M99") || MotIseIvaOfi1.Length == 0)
                         {
                             ISE_iva2 = "NA";
                         }
