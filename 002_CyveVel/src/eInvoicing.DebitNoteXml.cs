@@ -1666,8 +1666,8 @@ namespace CyveVel
                         element2.AppendChild(element3);
 
                         element3 = doc.CreateElement("cbc", "MultiplierFactorNumeric", cbc);
-                        double tx_desconto1 = drdouble(first_row["MP_DescontoPer2"]);
-                        element3.InnerText = ValorToXML(tx_desconto1, numcasasdec);
+                        double tx_desconto2 = drdouble(first_row["MP_DescontoPer2"]);
+                        element3.InnerText = ValorToXML(tx_desconto2, numcasasdec);
                         element2.AppendChild(element3);
 
                         element3 = doc.CreateElement("cbc", "Amount", cbc);
@@ -2774,7 +2774,7 @@ namespace CyveVel
             // XmlDocument.Save writes the file in the encoding named by this declaration, UTF-8.
             XmlDeclaration nodeDec = doc.CreateXmlDeclaration("1.0", null, null);
             nodeDec.Encoding = "UTF-8";
-            XmlNode root1 = doc.InsertBefore(nodeDec, doc.FirstChild);
+            doc.InsertBefore(nodeDec, doc.FirstChild);
             // The old file is deleted before saving, and File.Delete does nothing when the file
             // does not exist. If Save then fails, no file remains at xmlfilename.
             if (!IsFileLocked(new System.IO.FileInfo(xmlfilename)))
