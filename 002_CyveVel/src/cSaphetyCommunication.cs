@@ -10,7 +10,7 @@ namespace CyveVel
     /// Client of the Saphety e-invoicing service (see EInvoiceHttp for the wire format): sends
     /// documents and reads the messages queued for the caller. ID and Password are the
     /// service's authentication token and entity key. ErrorA1 and MessagesIdsDescriptionA2 hold
-    /// the last call's results from index 1, as their callers read them (eInvoicing.cs:337):
+    /// the last call's results from index 1, as their callers read them (Processa_*_Saphety):
     /// ErrorA1()[1..ErrorCount()], and rows 1..MessagesIdsCount() of (MessageId, Receiver,
     /// Sender); index 0 is empty.
     /// </summary>
