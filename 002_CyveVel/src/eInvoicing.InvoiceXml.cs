@@ -2332,24 +2332,24 @@ namespace CyveVel
 
                             string x_campodatalote = "";
 
-                            string messageid = "";
+                            string dataval_label = "";
 
                             if (campodatalote == 1)
                             {
                                 x_campodatalote = row["Lote_DataFabrico"].ToString();
-                                messageid = "FABRICO LOTE";
+                                dataval_label = "FABRICO LOTE";
                             }
                             else
                             {
                                 x_campodatalote = row["Lote_DataValidade"].ToString();
-                                messageid = "VALIDADE LOTE";
+                                dataval_label = "VALIDADE LOTE";
                             }
 
                             if (x_campodatalote.Length > 0)
                             {
                                 nSub2 = XMLDoc.CreateElement("cac", "AdditionalItemProperty", cac);
                                 nSub3 = XMLDoc.CreateElement("cbc", "Name", cbc);
-                                nSub3.InnerText = messageid;
+                                nSub3.InnerText = dataval_label;
 
                                 nSub2.AppendChild(nSub3);
                                 nSub3 = XMLDoc.CreateElement("cbc", "Value", cbc);
