@@ -146,8 +146,3 @@ namespace SegSocWebS
         double TaxaTotal { get; set; }
     }
 }
-
-namespace SegSocWebS.SS_getQualificacoesTrab.WSPPW.Empresas
-{
-    // Named by a using in cSegSocial.2.cs only; nothing is taken from it.
-}

@@ -1,6 +1,5 @@
 using System;
 using SegSocWebS.SS_getQualificacoesTrab;
-using SegSocWebS.SS_getQualificacoesTrab.WSPPW.Empresas;
 using SegSocWebS.SS_RegistarTCO;
 using Microsoft.Web.Services3;
 using System.Security.Permissions;
