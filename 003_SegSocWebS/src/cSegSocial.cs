@@ -17,7 +17,7 @@ namespace SegSocWebS
     public class cSegSocial : icSegSocial
     {
         // Fields
-        private int mRequestTimeout = 0x1388;
+        private int mRequestTimeout = 5000;
 
         // Methods
         public cSegSocial()
@@ -26,7 +26,7 @@ namespace SegSocWebS
 
         /// <summary>
         /// The value is in milliseconds and is applied to each proxy's Timeout on every call. The
-        /// default 0x1388 is 5000 ms, i.e. 5 seconds.
+        /// default is 5000 ms, i.e. 5 seconds.
         /// </summary>
         public void setRequestTimeout(int v)
         {
@@ -56,17 +56,17 @@ namespace SegSocWebS
             TrabalhadorVinculoEEPesquisaSimplesPTVO otvo = new TrabalhadorVinculoEEPesquisaSimplesPTVO();
             if (dataIni.Length > 0)
             {
-                otvo.dataInicioPesquisa = new System.DateTime?(new System.DateTime(MainMod.drint(dataIni.Substring(0, 4)), MainMod.drint(dataIni.Substring(5, 2)), MainMod.drint(dataIni.Substring(8, 2)), 0, 0, 0));
+                otvo.dataInicioPesquisa = new System.DateTime(MainMod.drint(dataIni.Substring(0, 4)), MainMod.drint(dataIni.Substring(5, 2)), MainMod.drint(dataIni.Substring(8, 2)), 0, 0, 0);
             }
             if (dataFim.Length > 0)
             {
-                // 0x17, 0x3b, 0x3b is 23:59:59, so records dated any time on the end day still
+                // 23:59:59 means that records dated any time on the end day still
                 // fall inside the search.
-                otvo.dataFimPesquisa = new System.DateTime?(new System.DateTime(MainMod.drint(dataFim.Substring(0, 4)), MainMod.drint(dataFim.Substring(5, 2)), MainMod.drint(dataFim.Substring(8, 2)), 0x17, 0x3b, 0x3b));
+                otvo.dataFimPesquisa = new System.DateTime(MainMod.drint(dataFim.Substring(0, 4)), MainMod.drint(dataFim.Substring(5, 2)), MainMod.drint(dataFim.Substring(8, 2)), 23, 59, 59);
             }
             if (nissEmpregado.Trim().Length != 0)
             {
-                otvo.nissPS = new long?(MainMod.drlong(nissEmpregado));
+                otvo.nissPS = MainMod.drlong(nissEmpregado);
             }
             vinculadosEE.TrabalhadorVinculoEEPesquisaSimplesPTVO_1 = otvo;
             WsIdqQualificacoesTrabalhadoresVinculadosEE_Request request = new WsIdqQualificacoesTrabalhadoresVinculadosEE_Request();
@@ -102,7 +102,7 @@ namespace SegSocWebS
                 // first, then an HTTP error, then anything else.
                 try
                 {
-                    System.Web.Services.Protocols.SoapException exception2 = (System.Web.Services.Protocols.SoapException)(object)exception;
+                    System.Web.Services.Protocols.SoapException exception2 = (System.Web.Services.Protocols.SoapException)exception;
                     string innerXml = exception2.Detail.InnerXml;
                     XmlDocument docErr = new XmlDocument();
                     docErr.InnerXml = innerXml;
@@ -118,8 +118,7 @@ namespace SegSocWebS
                 {
                     try
                     {
-                        System.Net.WebException exception3 = (System.Net.WebException)(object)exception;
-                        System.Net.WebExceptionStatus status = exception3.Status;
+                        System.Net.WebException exception3 = (System.Net.WebException)exception;
                         string message = exception.Message;
                         // This parses text such as "... HTTP status 401: Unauthorized." into the
                         // number before the colon and the text after it. Here that gives ErrorCode
@@ -180,7 +179,6 @@ namespace SegSocWebS
         {
             string str;
             SegSocPedidoQualifTrabReturnDados sgs_Result = new SegSocPedidoQualifTrabReturnDados();
-            getQualificacoesTrabalhadoresVinculadosEE vinculadosEE = new getQualificacoesTrabalhadoresVinculadosEE();
             WsIdqQualificacoesTrabalhadoresVinculadosEE_Request request = new WsIdqQualificacoesTrabalhadoresVinculadosEE_Request();
             getDados dados = new getDados();
             dados.chave = chavePedido;
@@ -230,10 +228,10 @@ namespace SegSocWebS
                     {
                         TrabalhadorQualificacaoVinculoEEPTVO tvo = response.result.trabalhadoresQualificacoes[i];
                         SegSocEmpregado item = new SegSocEmpregado();
-                        item.DataRegistoEE = this.convertFromServiceDateTime(new System.DateTime?(tvo.dataEntradaRegistoEE));
-                        item.DataIniContrato = this.convertFromServiceDateTime(new System.DateTime?(tvo.dataInicioQlf));
-                        item.DataFimContrato = this.convertFromServiceDateTime(new System.DateTime?(tvo.dataFimQlf));
-                        item.DataNasce = this.convertFromServiceDateTime(new System.DateTime?(tvo.dataNascimentoTrabalhador));
+                        item.DataRegistoEE = this.convertFromServiceDateTime(tvo.dataEntradaRegistoEE);
+                        item.DataIniContrato = this.convertFromServiceDateTime(tvo.dataInicioQlf);
+                        item.DataFimContrato = this.convertFromServiceDateTime(tvo.dataFimQlf);
+                        item.DataNasce = this.convertFromServiceDateTime(tvo.dataNascimentoTrabalhador);
                         item.NissEmpregado = tvo.nissPS.ToString();
                         item.NissEE = tvo.nissEE.ToString();
                         item.NomeEmpregado = tvo.nomePS;
@@ -243,8 +241,8 @@ namespace SegSocWebS
                             EstabelecimentosTrabalhadorMoradaPTVO etvo = tvo.estabelecimentosTrabalhador[j];
                             SegSocEstabelecimento estabelecimento = new SegSocEstabelecimento();
                             estabelecimento.Codigo = etvo.codigoEstabelecimento.ToString();
-                            estabelecimento.DataIni = this.convertFromServiceDateTime(new System.DateTime?(etvo.dataInicio));
-                            estabelecimento.DataFim = this.convertFromServiceDateTime(new System.DateTime?(etvo.dataFim));
+                            estabelecimento.DataIni = this.convertFromServiceDateTime(etvo.dataInicio);
+                            estabelecimento.DataFim = this.convertFromServiceDateTime(etvo.dataFim);
                             estabelecimento.DistritoDesc = etvo.designacaoDistrito;
                             estabelecimento.EstabMorada = etvo.moradaEstabelecimento;
                             estabelecimento.PaisDesc = etvo.designacaoPais;
@@ -254,8 +252,8 @@ namespace SegSocWebS
                         {
                             PeriodoTaxaQlfPTVO pvo = tvo.periodosTaxa[k];
                             SegSocPeriodoTaxa taxa = new SegSocPeriodoTaxa();
-                            taxa.DataIni = this.convertFromServiceDateTime(new System.DateTime?(pvo.dataInicio));
-                            taxa.DataFim = this.convertFromServiceDateTime(new System.DateTime?(pvo.dataFim));
+                            taxa.DataIni = this.convertFromServiceDateTime(pvo.dataInicio);
+                            taxa.DataFim = this.convertFromServiceDateTime(pvo.dataFim);
                             taxa.TaxaTotal = MainMod.drdouble(pvo.taxaTotal);
                             item.PeriodosTaxa.Add(taxa);
                         }
@@ -268,7 +266,7 @@ namespace SegSocWebS
             {
                 try
                 {
-                    System.Web.Services.Protocols.SoapException exception2 = (System.Web.Services.Protocols.SoapException)(object)exception;
+                    System.Web.Services.Protocols.SoapException exception2 = (System.Web.Services.Protocols.SoapException)exception;
                     string innerXml = exception2.Detail.InnerXml;
                     XmlDocument docErr = new XmlDocument();
                     docErr.InnerXml = innerXml;
@@ -284,8 +282,7 @@ namespace SegSocWebS
                 {
                     try
                     {
-                        System.Net.WebException exception3 = (System.Net.WebException)(object)exception;
-                        System.Net.WebExceptionStatus status = exception3.Status;
+                        System.Net.WebException exception3 = (System.Net.WebException)exception;
                         string message = exception.Message;
                         int num = message.ToLower().IndexOf("status ");
                         if (num > 0)
@@ -333,7 +330,7 @@ namespace SegSocWebS
         private string convertFromServiceDateTime(System.DateTime? value)
         {
             System.DateTime time = MainMod.drDateTime(value);
-            time = time.AddHours((double)time.Hour);
+            time = time.AddHours(time.Hour);
             return time.ToString("yyyy-MM-dd");
         }
 
@@ -354,7 +351,7 @@ namespace SegSocWebS
             stvo.dataInicioQlf = new System.DateTime(MainMod.drint(dataIniContrato.Substring(0, 4)), MainMod.drint(dataIniContrato.Substring(5, 2)), MainMod.drint(dataIniContrato.Substring(8, 2)), 0, 0, 0);
             if (dataFimContrato.Trim().Length > 0)
             {
-                stvo.dataFimQlf = new System.DateTime?(new System.DateTime(MainMod.drint(dataFimContrato.Substring(0, 4)), MainMod.drint(dataFimContrato.Substring(5, 2)), MainMod.drint(dataFimContrato.Substring(8, 2)), 0, 0, 0));
+                stvo.dataFimQlf = new System.DateTime(MainMod.drint(dataFimContrato.Substring(0, 4)), MainMod.drint(dataFimContrato.Substring(5, 2)), MainMod.drint(dataFimContrato.Substring(8, 2)), 0, 0, 0);
             }
 
             registarVinculoTCORegimeGeral rt = new registarVinculoTCORegimeGeral();
@@ -411,7 +408,6 @@ namespace SegSocWebS
                     try
                     {
                         System.Net.WebException webException = (System.Net.WebException)ex;
-                        var status = webException.Status;
                         var message = ex.Message;
                         var p = message.ToLower().IndexOf("status ");
                         if(p > 0)
@@ -460,7 +456,7 @@ namespace SegSocWebS
             System.Collections.Generic.List<SegSocEmpregado> list = new System.Collections.Generic.List<SegSocEmpregado>();
             try
             {
-                XmlDocument document = new XmlDocument { };
+                XmlDocument document = new XmlDocument();
                 // With a null resolver, Load does not fetch external DTDs or entities referenced
                 // by the downloaded file.
                 document.XmlResolver = null;
