@@ -51,7 +51,7 @@ namespace SegSocWebS
             {
                 nissEmpregado = "";
             }
-            SegSocPedidoQualifTrabReturn return2 = new SegSocPedidoQualifTrabReturn();
+            SegSocPedidoQualifTrabReturn retorno = new SegSocPedidoQualifTrabReturn();
             getQualificacoesTrabalhadoresVinculadosEE vinculadosEE = new getQualificacoesTrabalhadoresVinculadosEE();
             TrabalhadorVinculoEEPesquisaSimplesPTVO otvo = new TrabalhadorVinculoEEPesquisaSimplesPTVO();
             if (dataIni.Length > 0)
@@ -92,8 +92,8 @@ namespace SegSocWebS
                 getQualificacoesTrabalhadoresVinculadosEEResponse eresponse = request.getQualificacoesTrabalhadoresVinculadosEE(vinculadosEE);
                 // ok is true only when the call returned. On any failure it stays false and the
                 // Error fields describe the cause.
-                return2.ok = true;
-                return2.ChavePedido = eresponse.chave;
+                retorno.ok = true;
+                retorno.ChavePedido = eresponse.chave;
             }
             catch (Exception exception)
             {
@@ -102,72 +102,72 @@ namespace SegSocWebS
                 // first, then an HTTP error, then anything else.
                 try
                 {
-                    System.Web.Services.Protocols.SoapException exception2 = (System.Web.Services.Protocols.SoapException)exception;
-                    string innerXml = exception2.Detail.InnerXml;
+                    System.Web.Services.Protocols.SoapException soapException = (System.Web.Services.Protocols.SoapException)exception;
+                    string innerXml = soapException.Detail.InnerXml;
                     XmlDocument docErr = new XmlDocument();
                     docErr.InnerXml = innerXml;
-                    string str5 = "";
-                    string str6 = "";
-                    string str7 = "";
-                    this.ProcessXmlException(docErr, ref str5, ref str6, ref str7);
-                    return2.ErrorCode = str5;
-                    return2.ErrorDesc = str6;
-                    return2.ErrorDetail = str7;
+                    string faultCode = "";
+                    string faultString = "";
+                    string detailedMessage = "";
+                    this.ProcessXmlException(docErr, ref faultCode, ref faultString, ref detailedMessage);
+                    retorno.ErrorCode = faultCode;
+                    retorno.ErrorDesc = faultString;
+                    retorno.ErrorDetail = detailedMessage;
                 }
                 catch
                 {
                     try
                     {
-                        System.Net.WebException exception3 = (System.Net.WebException)exception;
+                        System.Net.WebException webException = (System.Net.WebException)exception;
                         string message = exception.Message;
                         // This parses text such as "... HTTP status 401: Unauthorized." into the
                         // number before the colon and the text after it. Here that gives ErrorCode
-                        // "401". The check uses num > 0, so a message that starts with "status "
-                        // is not parsed.
-                        int num = message.ToLower().IndexOf("status ");
-                        if (num > 0)
+                        // "401". The check uses statusPos > 0, so a message that starts with
+                        // "status " is not parsed.
+                        int statusPos = message.ToLower().IndexOf("status ");
+                        if (statusPos > 0)
                         {
-                            message = message.Substring(num + 7);
-                            int num2 = message.IndexOf(":");
-                            // A message with "status " but no colon makes num2 -1, and Substring
+                            message = message.Substring(statusPos + 7);
+                            int colonPos = message.IndexOf(":");
+                            // A message with "status " but no colon makes colonPos -1, and Substring
                             // then throws. That case ends in the last catch, which leaves
                             // ErrorCode unset.
-                            int num3 = MainMod.drint(message.Substring(0, num2));
-                            return2.ErrorCode = num3.ToString();
-                            return2.ErrorDetail = exception3.Message;
-                            if (num3 == 401)
+                            int statusCode = MainMod.drint(message.Substring(0, colonPos));
+                            retorno.ErrorCode = statusCode.ToString();
+                            retorno.ErrorDetail = webException.Message;
+                            if (statusCode == 401)
                             {
-                                return2.ErrorDesc = "Verifique as credenciais e a adesão ao serviço no portal da Segurança Social Directa!";
+                                retorno.ErrorDesc = "Verifique as credenciais e a adesão ao serviço no portal da Segurança Social Directa!";
                             }
-                            else if (num3 != 0)
+                            else if (statusCode != 0)
                             {
                                 // This keeps everything after the colon, including its leading
                                 // space. For example, " Unauthorized." comes from the message
                                 // above.
-                                return2.ErrorDesc = message.Substring(num2 + 1);
+                                retorno.ErrorDesc = message.Substring(colonPos + 1);
                             }
                             else
                             {
                                 // -1000 is the generic code used whenever no usable HTTP status
                                 // was found.
-                                return2.ErrorCode = "-1000";
+                                retorno.ErrorCode = "-1000";
                             }
                         }
                         else
                         {
-                            return2.ErrorCode = "-1000";
-                            return2.ErrorDesc = exception.Message;
-                            return2.ErrorDetail = string.Format("type:{0}\r\nmessage:{1}\r\nstack:{2}", exception.GetType().ToString(), exception.Message, exception.StackTrace);
+                            retorno.ErrorCode = "-1000";
+                            retorno.ErrorDesc = exception.Message;
+                            retorno.ErrorDetail = string.Format("type:{0}\r\nmessage:{1}\r\nstack:{2}", exception.GetType().ToString(), exception.Message, exception.StackTrace);
                         }
                     }
                     catch
                     {
-                        return2.ErrorDesc = exception.Message;
-                        return2.ErrorDetail = string.Format("type:{0}\r\nmessage:{1}\r\nstack:{2}", exception.GetType().ToString(), exception.Message, exception.StackTrace);
+                        retorno.ErrorDesc = exception.Message;
+                        retorno.ErrorDetail = string.Format("type:{0}\r\nmessage:{1}\r\nstack:{2}", exception.GetType().ToString(), exception.Message, exception.StackTrace);
                     }
                 }
             }
-            return return2;
+            return retorno;
         }
 
         /// <summary>
@@ -177,7 +177,7 @@ namespace SegSocWebS
         /// </summary>
         public SegSocPedidoQualifTrabReturnDados getDadosPedidoQualifTrab(bool testes, string nissEmpresa, string pwdEmpresa, string chavePedido)
         {
-            string str;
+            string fileName;
             SegSocPedidoQualifTrabReturnDados sgs_Result = new SegSocPedidoQualifTrabReturnDados();
             WsIdqQualificacoesTrabalhadoresVinculadosEE_Request request = new WsIdqQualificacoesTrabalhadoresVinculadosEE_Request();
             getDados dados = new getDados();
@@ -212,15 +212,15 @@ namespace SegSocWebS
                 {
                     // GetTempFileName creates an empty file, deleted at once. The data is written to
                     // a second file whose name adds the "_segsoc.xml" suffix to that path.
-                    str = System.IO.Path.GetTempFileName();
-                    System.IO.File.Delete(str);
-                    str = string.Format("{0}_segsoc.xml", str);
-                    System.IO.FileStream stream = System.IO.File.Open(str, System.IO.FileMode.Create);
+                    fileName = System.IO.Path.GetTempFileName();
+                    System.IO.File.Delete(fileName);
+                    fileName = string.Format("{0}_segsoc.xml", fileName);
+                    System.IO.FileStream stream = System.IO.File.Open(fileName, System.IO.FileMode.Create);
                     stream.Write(response.result.ficheiroDados, 0, response.result.ficheiroDados.Length);
                     stream.Close();
                     stream.Dispose();
                     // ProcessaResultFicheiro deletes the file it read, and passes on a parse error.
-                    sgs_Result.Empregados = this.ProcessaResultFicheiro(str);
+                    sgs_Result.Empregados = this.ProcessaResultFicheiro(fileName);
                 }
                 else
                 {
@@ -266,39 +266,39 @@ namespace SegSocWebS
             {
                 try
                 {
-                    System.Web.Services.Protocols.SoapException exception2 = (System.Web.Services.Protocols.SoapException)exception;
-                    string innerXml = exception2.Detail.InnerXml;
+                    System.Web.Services.Protocols.SoapException soapException = (System.Web.Services.Protocols.SoapException)exception;
+                    string innerXml = soapException.Detail.InnerXml;
                     XmlDocument docErr = new XmlDocument();
                     docErr.InnerXml = innerXml;
-                    string str5 = "";
-                    string str6 = "";
-                    string str7 = "";
-                    this.ProcessXmlException(docErr, ref str5, ref str6, ref str7);
-                    sgs_Result.ErrorCode = str5;
-                    sgs_Result.ErrorDesc = str6;
-                    sgs_Result.ErrorDetail = str7;
+                    string faultCode = "";
+                    string faultString = "";
+                    string detailedMessage = "";
+                    this.ProcessXmlException(docErr, ref faultCode, ref faultString, ref detailedMessage);
+                    sgs_Result.ErrorCode = faultCode;
+                    sgs_Result.ErrorDesc = faultString;
+                    sgs_Result.ErrorDetail = detailedMessage;
                 }
                 catch
                 {
                     try
                     {
-                        System.Net.WebException exception3 = (System.Net.WebException)exception;
+                        System.Net.WebException webException = (System.Net.WebException)exception;
                         string message = exception.Message;
-                        int num = message.ToLower().IndexOf("status ");
-                        if (num > 0)
+                        int statusPos = message.ToLower().IndexOf("status ");
+                        if (statusPos > 0)
                         {
-                            message = message.Substring(num + 7);
-                            int num2 = message.IndexOf(":");
-                            int num3 = MainMod.drint(message.Substring(0, num2));
-                            sgs_Result.ErrorCode = num3.ToString();
-                            sgs_Result.ErrorDetail = exception3.Message;
-                            if (num3 == 401)
+                            message = message.Substring(statusPos + 7);
+                            int colonPos = message.IndexOf(":");
+                            int statusCode = MainMod.drint(message.Substring(0, colonPos));
+                            sgs_Result.ErrorCode = statusCode.ToString();
+                            sgs_Result.ErrorDetail = webException.Message;
+                            if (statusCode == 401)
                             {
                                 sgs_Result.ErrorDesc = "Verifique as credenciais e a adesão ao serviço no portal da Segurança Social Directa!";
                             }
-                            else if (num3 != 0)
+                            else if (statusCode != 0)
                             {
-                                sgs_Result.ErrorDesc = message.Substring(num2 + 1);
+                                sgs_Result.ErrorDesc = message.Substring(colonPos + 1);
                             }
                             else
                             {
@@ -409,21 +409,21 @@ namespace SegSocWebS
                     {
                         System.Net.WebException webException = (System.Net.WebException)ex;
                         var message = ex.Message;
-                        var p = message.ToLower().IndexOf("status ");
-                        if(p > 0)
+                        var statusPos = message.ToLower().IndexOf("status ");
+                        if(statusPos > 0)
                         {
-                            message = message.Substring(p+7);
-                            var q = message.IndexOf(":");
-                            var r = MainMod.drint(message.Substring(0, q));
-                            etco.ErrorCode = r.ToString();
+                            message = message.Substring(statusPos+7);
+                            var colonPos = message.IndexOf(":");
+                            var statusCode = MainMod.drint(message.Substring(0, colonPos));
+                            etco.ErrorCode = statusCode.ToString();
                             etco.ErrorDetail = webException.Message;
-                            if (r == 401)
+                            if (statusCode == 401)
                             {
                                 etco.ErrorDesc = "Verifique as credenciais e a adesão ao serviço no portal da Segurança Social Directa!";
                             }
-                            else if (r != 0)
+                            else if (statusCode != 0)
                             {
-                                etco.ErrorDesc = message.Substring(q+1);
+                                etco.ErrorDesc = message.Substring(colonPos+1);
                             }
                             else
                             {
