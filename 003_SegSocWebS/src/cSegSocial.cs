@@ -493,42 +493,42 @@ namespace SegSocWebS
                     item.NomeEmpregado = node.SelectSingleNode("nomePS").InnerText;
                     item.TipoQLF = node.SelectSingleNode("tipoQlf").InnerText;
 
-                    XmlNodeList list2 = node.SelectNodes("estabelecimentosTrabalhador");
-                    foreach (System.Xml.XmlNode node2 in list2)
+                    XmlNodeList estabNodes = node.SelectNodes("estabelecimentosTrabalhador");
+                    foreach (System.Xml.XmlNode estabNode in estabNodes)
                     {
                         SegSocEstabelecimento estabelecimento = new SegSocEstabelecimento();
 
-                        estabelecimento.Codigo = node2.SelectSingleNode("codigoEstabelecimento").InnerText;
+                        estabelecimento.Codigo = estabNode.SelectSingleNode("codigoEstabelecimento").InnerText;
 
-                        value = MainMod.drDateTime(node2.SelectSingleNode("dataFim").InnerText);
+                        value = MainMod.drDateTime(estabNode.SelectSingleNode("dataFim").InnerText);
                         value = value.ToLocalTime();
                         estabelecimento.DataFim = value.ToString("yyyy-MM-dd");
 
-                        value = MainMod.drDateTime(node2.SelectSingleNode("dataInicio").InnerText);
+                        value = MainMod.drDateTime(estabNode.SelectSingleNode("dataInicio").InnerText);
                         value = value.ToLocalTime();
                         estabelecimento.DataIni = value.ToString("yyyy-MM-dd");
 
-                        estabelecimento.DistritoDesc = node2.SelectSingleNode("designacaoDistrito").InnerText;
-                        estabelecimento.PaisDesc = node2.SelectSingleNode("designacaoPais").InnerText;
-                        estabelecimento.EstabMorada = node2.SelectSingleNode("moradaEstabelecimento").InnerText;
+                        estabelecimento.DistritoDesc = estabNode.SelectSingleNode("designacaoDistrito").InnerText;
+                        estabelecimento.PaisDesc = estabNode.SelectSingleNode("designacaoPais").InnerText;
+                        estabelecimento.EstabMorada = estabNode.SelectSingleNode("moradaEstabelecimento").InnerText;
 
                         item.Estabelecimentos.Add(estabelecimento);
                     }
 
-                    XmlNodeList list3 = node.SelectNodes("periodosTaxa");
-                    foreach (System.Xml.XmlNode node3 in list3)
+                    XmlNodeList taxaNodes = node.SelectNodes("periodosTaxa");
+                    foreach (System.Xml.XmlNode taxaNode in taxaNodes)
                     {
                         SegSocPeriodoTaxa periodo = new SegSocPeriodoTaxa();
 
-                        value = MainMod.drDateTime(node3.SelectSingleNode("dataFim").InnerText);
+                        value = MainMod.drDateTime(taxaNode.SelectSingleNode("dataFim").InnerText);
                         value = value.ToLocalTime();
                         periodo.DataFim = value.ToString("yyyy-MM-dd");
 
-                        value = MainMod.drDateTime(node3.SelectSingleNode("dataInicio").InnerText);
+                        value = MainMod.drDateTime(taxaNode.SelectSingleNode("dataInicio").InnerText);
                         value = value.ToLocalTime();
                         periodo.DataIni = value.ToString("yyyy-MM-dd");
 
-                        periodo.TaxaTotal = MainMod.drdouble(node3.SelectSingleNode("taxaTotal").InnerText);
+                        periodo.TaxaTotal = MainMod.drdouble(taxaNode.SelectSingleNode("taxaTotal").InnerText);
 
                         item.PeriodosTaxa.Add(periodo);
                     }
@@ -574,24 +574,24 @@ namespace SegSocWebS
                 // child, including those already matched above.
                 if (node.Name.Equals("con:details"))
                 {
-                    foreach (System.Xml.XmlNode node2 in node.ChildNodes)
+                    foreach (System.Xml.XmlNode failureNode in node.ChildNodes)
                     {
-                        if (!node2.Name.ToLower().Equals("con1:validationfailuredetail"))
+                        if (!failureNode.Name.ToLower().Equals("con1:validationfailuredetail"))
                         {
                             continue;
                         }
-                        foreach (System.Xml.XmlNode node3 in node2.ChildNodes)
+                        foreach (System.Xml.XmlNode fieldNode in failureNode.ChildNodes)
                         {
-                            if (node3.Name.ToLower().Equals("con1:message"))
+                            if (fieldNode.Name.ToLower().Equals("con1:message"))
                             {
                                 // Each validation message and each XML location goes on its own
                                 // line in the combined detail text.
-                                builder.Append(node3.InnerText);
+                                builder.Append(fieldNode.InnerText);
                                 builder.Append("\r\n");
                             }
-                            else if (node3.Name.ToLower().Equals("con1:xmllocation"))
+                            else if (fieldNode.Name.ToLower().Equals("con1:xmllocation"))
                             {
-                                builder.Append(node3.InnerXml);
+                                builder.Append(fieldNode.InnerXml);
                                 builder.Append("\r\n");
                             }
                         }
