@@ -330,7 +330,7 @@ namespace SegSocServer
                     new XElement("estab", new XAttribute("codigo", codigo), new XAttribute("inicio", d0), d1 == null ? null : new XAttribute("fim", d1)),
                     new XElement("taxa", new XAttribute("valor", (string)dados.Attribute("taxaGeral")), new XAttribute("inicio", d0), d1 == null ? null : new XAttribute("fim", d1))));
                 reply = new XElement(ROut + "result", new XElement(ROut + "codigoResultado", 0),
-                    new XElement(ROut + "descritivo", "Vínculo registado: " + (string)pessoa.Attribute("nome") + ", " + (string)mod.Value + ", estabelecimento " + codigo + ", início " + d0));
+                    new XElement(ROut + "descritivo", "Vínculo registado: " + (string)pessoa.Attribute("nome") + ", " + mod.Value + ", estabelecimento " + codigo + ", início " + d0));
             }
             return new XElement("registarVinculoTCORegimeGeralResponse", new XElement("registarVinculoTCORegimeGeralResponse", reply));
         }
