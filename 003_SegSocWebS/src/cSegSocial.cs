@@ -17,7 +17,7 @@ namespace SegSocWebS
     public class cSegSocial : icSegSocial
     {
         // Fields
-        private int mRequestTimeout = 0x1388;
+        private int mRequestTimeout = 5000;
 
         // Methods
         public cSegSocial()
@@ -26,7 +26,7 @@ namespace SegSocWebS
 
         /// <summary>
         /// The value is in milliseconds and is applied to each proxy's Timeout on every call. The
-        /// default 0x1388 is 5000 ms, i.e. 5 seconds.
+        /// default is 5000 ms, i.e. 5 seconds.
         /// </summary>
         public void setRequestTimeout(int v)
         {
@@ -51,22 +51,22 @@ namespace SegSocWebS
             {
                 nissEmpregado = "";
             }
-            SegSocPedidoQualifTrabReturn return2 = new SegSocPedidoQualifTrabReturn();
+            SegSocPedidoQualifTrabReturn retorno = new SegSocPedidoQualifTrabReturn();
             getQualificacoesTrabalhadoresVinculadosEE vinculadosEE = new getQualificacoesTrabalhadoresVinculadosEE();
             TrabalhadorVinculoEEPesquisaSimplesPTVO otvo = new TrabalhadorVinculoEEPesquisaSimplesPTVO();
             if (dataIni.Length > 0)
             {
-                otvo.dataInicioPesquisa = new System.DateTime?(new System.DateTime(MainMod.drint(dataIni.Substring(0, 4)), MainMod.drint(dataIni.Substring(5, 2)), MainMod.drint(dataIni.Substring(8, 2)), 0, 0, 0));
+                otvo.dataInicioPesquisa = new System.DateTime(MainMod.drint(dataIni.Substring(0, 4)), MainMod.drint(dataIni.Substring(5, 2)), MainMod.drint(dataIni.Substring(8, 2)), 0, 0, 0);
             }
             if (dataFim.Length > 0)
             {
-                // 0x17, 0x3b, 0x3b is 23:59:59, so records dated any time on the end day still
+                // 23:59:59 means that records dated any time on the end day still
                 // fall inside the search.
-                otvo.dataFimPesquisa = new System.DateTime?(new System.DateTime(MainMod.drint(dataFim.Substring(0, 4)), MainMod.drint(dataFim.Substring(5, 2)), MainMod.drint(dataFim.Substring(8, 2)), 0x17, 0x3b, 0x3b));
+                otvo.dataFimPesquisa = new System.DateTime(MainMod.drint(dataFim.Substring(0, 4)), MainMod.drint(dataFim.Substring(5, 2)), MainMod.drint(dataFim.Substring(8, 2)), 23, 59, 59);
             }
             if (nissEmpregado.Trim().Length != 0)
             {
-                otvo.nissPS = new long?(MainMod.drlong(nissEmpregado));
+                otvo.nissPS = MainMod.drlong(nissEmpregado);
             }
             vinculadosEE.TrabalhadorVinculoEEPesquisaSimplesPTVO_1 = otvo;
             WsIdqQualificacoesTrabalhadoresVinculadosEE_Request request = new WsIdqQualificacoesTrabalhadoresVinculadosEE_Request();
@@ -92,8 +92,8 @@ namespace SegSocWebS
                 getQualificacoesTrabalhadoresVinculadosEEResponse eresponse = request.getQualificacoesTrabalhadoresVinculadosEE(vinculadosEE);
                 // ok is true only when the call returned. On any failure it stays false and the
                 // Error fields describe the cause.
-                return2.ok = true;
-                return2.ChavePedido = eresponse.chave;
+                retorno.ok = true;
+                retorno.ChavePedido = eresponse.chave;
             }
             catch (Exception exception)
             {
@@ -102,73 +102,72 @@ namespace SegSocWebS
                 // first, then an HTTP error, then anything else.
                 try
                 {
-                    System.Web.Services.Protocols.SoapException exception2 = (System.Web.Services.Protocols.SoapException)(object)exception;
-                    string innerXml = exception2.Detail.InnerXml;
+                    System.Web.Services.Protocols.SoapException soapException = (System.Web.Services.Protocols.SoapException)exception;
+                    string innerXml = soapException.Detail.InnerXml;
                     XmlDocument docErr = new XmlDocument();
                     docErr.InnerXml = innerXml;
-                    string str5 = "";
-                    string str6 = "";
-                    string str7 = "";
-                    this.ProcessXmlException(docErr, ref str5, ref str6, ref str7);
-                    return2.ErrorCode = str5;
-                    return2.ErrorDesc = str6;
-                    return2.ErrorDetail = str7;
+                    string faultCode = "";
+                    string faultString = "";
+                    string detailedMessage = "";
+                    this.ProcessXmlException(docErr, ref faultCode, ref faultString, ref detailedMessage);
+                    retorno.ErrorCode = faultCode;
+                    retorno.ErrorDesc = faultString;
+                    retorno.ErrorDetail = detailedMessage;
                 }
                 catch
                 {
                     try
                     {
-                        System.Net.WebException exception3 = (System.Net.WebException)(object)exception;
-                        System.Net.WebExceptionStatus status = exception3.Status;
+                        System.Net.WebException webException = (System.Net.WebException)exception;
                         string message = exception.Message;
                         // This parses text such as "... HTTP status 401: Unauthorized." into the
                         // number before the colon and the text after it. Here that gives ErrorCode
-                        // "401". The check uses num > 0, so a message that starts with "status "
-                        // is not parsed.
-                        int num = message.ToLower().IndexOf("status ");
-                        if (num > 0)
+                        // "401". The check uses statusPos > 0, so a message that starts with
+                        // "status " is not parsed.
+                        int statusPos = message.ToLower().IndexOf("status ");
+                        if (statusPos > 0)
                         {
-                            message = message.Substring(num + 7);
-                            int num2 = message.IndexOf(":");
-                            // A message with "status " but no colon makes num2 -1, and Substring
+                            message = message.Substring(statusPos + 7);
+                            int colonPos = message.IndexOf(":");
+                            // A message with "status " but no colon makes colonPos -1, and Substring
                             // then throws. That case ends in the last catch, which leaves
                             // ErrorCode unset.
-                            int num3 = MainMod.drint(message.Substring(0, num2));
-                            return2.ErrorCode = num3.ToString();
-                            return2.ErrorDetail = exception3.Message;
-                            if (num3 == 401)
+                            int statusCode = MainMod.drint(message.Substring(0, colonPos));
+                            retorno.ErrorCode = statusCode.ToString();
+                            retorno.ErrorDetail = webException.Message;
+                            if (statusCode == 401)
                             {
-                                return2.ErrorDesc = "Verifique as credenciais e a adesão ao serviço no portal da Segurança Social Directa!";
+                                retorno.ErrorDesc = "Verifique as credenciais e a adesão ao serviço no portal da Segurança Social Directa!";
                             }
-                            else if (num3 != 0)
+                            else if (statusCode != 0)
                             {
                                 // This keeps everything after the colon, including its leading
                                 // space. For example, " Unauthorized." comes from the message
                                 // above.
-                                return2.ErrorDesc = message.Substring(num2 + 1);
+                                retorno.ErrorDesc = message.Substring(colonPos + 1);
                             }
                             else
                             {
                                 // -1000 is the generic code used whenever no usable HTTP status
                                 // was found.
-                                return2.ErrorCode = "-1000";
+                                retorno.ErrorCode = "-1000";
                             }
                         }
                         else
                         {
-                            return2.ErrorCode = "-1000";
-                            return2.ErrorDesc = exception.Message;
-                            return2.ErrorDetail = string.Format("type:{0}\r\nmessage:{1}\r\nstack:{2}", exception.GetType().ToString(), exception.Message, exception.StackTrace);
+                            retorno.ErrorCode = "-1000";
+                            retorno.ErrorDesc = exception.Message;
+                            retorno.ErrorDetail = string.Format("type:{0}\r\nmessage:{1}\r\nstack:{2}", exception.GetType().ToString(), exception.Message, exception.StackTrace);
                         }
                     }
                     catch
                     {
-                        return2.ErrorDesc = exception.Message;
-                        return2.ErrorDetail = string.Format("type:{0}\r\nmessage:{1}\r\nstack:{2}", exception.GetType().ToString(), exception.Message, exception.StackTrace);
+                        retorno.ErrorDesc = exception.Message;
+                        retorno.ErrorDetail = string.Format("type:{0}\r\nmessage:{1}\r\nstack:{2}", exception.GetType().ToString(), exception.Message, exception.StackTrace);
                     }
                 }
             }
-            return return2;
+            return retorno;
         }
 
         /// <summary>
@@ -178,9 +177,8 @@ namespace SegSocWebS
         /// </summary>
         public SegSocPedidoQualifTrabReturnDados getDadosPedidoQualifTrab(bool testes, string nissEmpresa, string pwdEmpresa, string chavePedido)
         {
-            string str;
+            string fileName;
             SegSocPedidoQualifTrabReturnDados sgs_Result = new SegSocPedidoQualifTrabReturnDados();
-            getQualificacoesTrabalhadoresVinculadosEE vinculadosEE = new getQualificacoesTrabalhadoresVinculadosEE();
             WsIdqQualificacoesTrabalhadoresVinculadosEE_Request request = new WsIdqQualificacoesTrabalhadoresVinculadosEE_Request();
             getDados dados = new getDados();
             dados.chave = chavePedido;
@@ -214,15 +212,15 @@ namespace SegSocWebS
                 {
                     // GetTempFileName creates an empty file, deleted at once. The data is written to
                     // a second file whose name adds the "_segsoc.xml" suffix to that path.
-                    str = System.IO.Path.GetTempFileName();
-                    System.IO.File.Delete(str);
-                    str = string.Format("{0}_segsoc.xml", str);
-                    System.IO.FileStream stream = System.IO.File.Open(str, System.IO.FileMode.Create);
+                    fileName = System.IO.Path.GetTempFileName();
+                    System.IO.File.Delete(fileName);
+                    fileName = string.Format("{0}_segsoc.xml", fileName);
+                    System.IO.FileStream stream = System.IO.File.Open(fileName, System.IO.FileMode.Create);
                     stream.Write(response.result.ficheiroDados, 0, response.result.ficheiroDados.Length);
                     stream.Close();
                     stream.Dispose();
                     // ProcessaResultFicheiro deletes the file it read, and passes on a parse error.
-                    sgs_Result.Empregados = this.ProcessaResultFicheiro(str);
+                    sgs_Result.Empregados = this.ProcessaResultFicheiro(fileName);
                 }
                 else
                 {
@@ -230,10 +228,10 @@ namespace SegSocWebS
                     {
                         TrabalhadorQualificacaoVinculoEEPTVO tvo = response.result.trabalhadoresQualificacoes[i];
                         SegSocEmpregado item = new SegSocEmpregado();
-                        item.DataRegistoEE = this.convertFromServiceDateTime(new System.DateTime?(tvo.dataEntradaRegistoEE));
-                        item.DataIniContrato = this.convertFromServiceDateTime(new System.DateTime?(tvo.dataInicioQlf));
-                        item.DataFimContrato = this.convertFromServiceDateTime(new System.DateTime?(tvo.dataFimQlf));
-                        item.DataNasce = this.convertFromServiceDateTime(new System.DateTime?(tvo.dataNascimentoTrabalhador));
+                        item.DataRegistoEE = this.convertFromServiceDateTime(tvo.dataEntradaRegistoEE);
+                        item.DataIniContrato = this.convertFromServiceDateTime(tvo.dataInicioQlf);
+                        item.DataFimContrato = this.convertFromServiceDateTime(tvo.dataFimQlf);
+                        item.DataNasce = this.convertFromServiceDateTime(tvo.dataNascimentoTrabalhador);
                         item.NissEmpregado = tvo.nissPS.ToString();
                         item.NissEE = tvo.nissEE.ToString();
                         item.NomeEmpregado = tvo.nomePS;
@@ -243,8 +241,8 @@ namespace SegSocWebS
                             EstabelecimentosTrabalhadorMoradaPTVO etvo = tvo.estabelecimentosTrabalhador[j];
                             SegSocEstabelecimento estabelecimento = new SegSocEstabelecimento();
                             estabelecimento.Codigo = etvo.codigoEstabelecimento.ToString();
-                            estabelecimento.DataIni = this.convertFromServiceDateTime(new System.DateTime?(etvo.dataInicio));
-                            estabelecimento.DataFim = this.convertFromServiceDateTime(new System.DateTime?(etvo.dataFim));
+                            estabelecimento.DataIni = this.convertFromServiceDateTime(etvo.dataInicio);
+                            estabelecimento.DataFim = this.convertFromServiceDateTime(etvo.dataFim);
                             estabelecimento.DistritoDesc = etvo.designacaoDistrito;
                             estabelecimento.EstabMorada = etvo.moradaEstabelecimento;
                             estabelecimento.PaisDesc = etvo.designacaoPais;
@@ -254,8 +252,8 @@ namespace SegSocWebS
                         {
                             PeriodoTaxaQlfPTVO pvo = tvo.periodosTaxa[k];
                             SegSocPeriodoTaxa taxa = new SegSocPeriodoTaxa();
-                            taxa.DataIni = this.convertFromServiceDateTime(new System.DateTime?(pvo.dataInicio));
-                            taxa.DataFim = this.convertFromServiceDateTime(new System.DateTime?(pvo.dataFim));
+                            taxa.DataIni = this.convertFromServiceDateTime(pvo.dataInicio);
+                            taxa.DataFim = this.convertFromServiceDateTime(pvo.dataFim);
                             taxa.TaxaTotal = MainMod.drdouble(pvo.taxaTotal);
                             item.PeriodosTaxa.Add(taxa);
                         }
@@ -268,40 +266,39 @@ namespace SegSocWebS
             {
                 try
                 {
-                    System.Web.Services.Protocols.SoapException exception2 = (System.Web.Services.Protocols.SoapException)(object)exception;
-                    string innerXml = exception2.Detail.InnerXml;
+                    System.Web.Services.Protocols.SoapException soapException = (System.Web.Services.Protocols.SoapException)exception;
+                    string innerXml = soapException.Detail.InnerXml;
                     XmlDocument docErr = new XmlDocument();
                     docErr.InnerXml = innerXml;
-                    string str5 = "";
-                    string str6 = "";
-                    string str7 = "";
-                    this.ProcessXmlException(docErr, ref str5, ref str6, ref str7);
-                    sgs_Result.ErrorCode = str5;
-                    sgs_Result.ErrorDesc = str6;
-                    sgs_Result.ErrorDetail = str7;
+                    string faultCode = "";
+                    string faultString = "";
+                    string detailedMessage = "";
+                    this.ProcessXmlException(docErr, ref faultCode, ref faultString, ref detailedMessage);
+                    sgs_Result.ErrorCode = faultCode;
+                    sgs_Result.ErrorDesc = faultString;
+                    sgs_Result.ErrorDetail = detailedMessage;
                 }
                 catch
                 {
                     try
                     {
-                        System.Net.WebException exception3 = (System.Net.WebException)(object)exception;
-                        System.Net.WebExceptionStatus status = exception3.Status;
+                        System.Net.WebException webException = (System.Net.WebException)exception;
                         string message = exception.Message;
-                        int num = message.ToLower().IndexOf("status ");
-                        if (num > 0)
+                        int statusPos = message.ToLower().IndexOf("status ");
+                        if (statusPos > 0)
                         {
-                            message = message.Substring(num + 7);
-                            int num2 = message.IndexOf(":");
-                            int num3 = MainMod.drint(message.Substring(0, num2));
-                            sgs_Result.ErrorCode = num3.ToString();
-                            sgs_Result.ErrorDetail = exception3.Message;
-                            if (num3 == 401)
+                            message = message.Substring(statusPos + 7);
+                            int colonPos = message.IndexOf(":");
+                            int statusCode = MainMod.drint(message.Substring(0, colonPos));
+                            sgs_Result.ErrorCode = statusCode.ToString();
+                            sgs_Result.ErrorDetail = webException.Message;
+                            if (statusCode == 401)
                             {
                                 sgs_Result.ErrorDesc = "Verifique as credenciais e a adesão ao serviço no portal da Segurança Social Directa!";
                             }
-                            else if (num3 != 0)
+                            else if (statusCode != 0)
                             {
-                                sgs_Result.ErrorDesc = message.Substring(num2 + 1);
+                                sgs_Result.ErrorDesc = message.Substring(colonPos + 1);
                             }
                             else
                             {
@@ -333,7 +330,7 @@ namespace SegSocWebS
         private string convertFromServiceDateTime(System.DateTime? value)
         {
             System.DateTime time = MainMod.drDateTime(value);
-            time = time.AddHours((double)time.Hour);
+            time = time.AddHours(time.Hour);
             return time.ToString("yyyy-MM-dd");
         }
 
@@ -354,7 +351,7 @@ namespace SegSocWebS
             stvo.dataInicioQlf = new System.DateTime(MainMod.drint(dataIniContrato.Substring(0, 4)), MainMod.drint(dataIniContrato.Substring(5, 2)), MainMod.drint(dataIniContrato.Substring(8, 2)), 0, 0, 0);
             if (dataFimContrato.Trim().Length > 0)
             {
-                stvo.dataFimQlf = new System.DateTime?(new System.DateTime(MainMod.drint(dataFimContrato.Substring(0, 4)), MainMod.drint(dataFimContrato.Substring(5, 2)), MainMod.drint(dataFimContrato.Substring(8, 2)), 0, 0, 0));
+                stvo.dataFimQlf = new System.DateTime(MainMod.drint(dataFimContrato.Substring(0, 4)), MainMod.drint(dataFimContrato.Substring(5, 2)), MainMod.drint(dataFimContrato.Substring(8, 2)), 0, 0, 0);
             }
 
             registarVinculoTCORegimeGeral rt = new registarVinculoTCORegimeGeral();
@@ -411,23 +408,22 @@ namespace SegSocWebS
                     try
                     {
                         System.Net.WebException webException = (System.Net.WebException)ex;
-                        var status = webException.Status;
                         var message = ex.Message;
-                        var p = message.ToLower().IndexOf("status ");
-                        if(p > 0)
+                        var statusPos = message.ToLower().IndexOf("status ");
+                        if(statusPos > 0)
                         {
-                            message = message.Substring(p+7);
-                            var q = message.IndexOf(":");
-                            var r = MainMod.drint(message.Substring(0, q));
-                            etco.ErrorCode = r.ToString();
+                            message = message.Substring(statusPos+7);
+                            var colonPos = message.IndexOf(":");
+                            var statusCode = MainMod.drint(message.Substring(0, colonPos));
+                            etco.ErrorCode = statusCode.ToString();
                             etco.ErrorDetail = webException.Message;
-                            if (r == 401)
+                            if (statusCode == 401)
                             {
                                 etco.ErrorDesc = "Verifique as credenciais e a adesão ao serviço no portal da Segurança Social Directa!";
                             }
-                            else if (r != 0)
+                            else if (statusCode != 0)
                             {
-                                etco.ErrorDesc = message.Substring(q+1);
+                                etco.ErrorDesc = message.Substring(colonPos+1);
                             }
                             else
                             {
@@ -460,7 +456,7 @@ namespace SegSocWebS
             System.Collections.Generic.List<SegSocEmpregado> list = new System.Collections.Generic.List<SegSocEmpregado>();
             try
             {
-                XmlDocument document = new XmlDocument { };
+                XmlDocument document = new XmlDocument();
                 // With a null resolver, Load does not fetch external DTDs or entities referenced
                 // by the downloaded file.
                 document.XmlResolver = null;
@@ -497,42 +493,42 @@ namespace SegSocWebS
                     item.NomeEmpregado = node.SelectSingleNode("nomePS").InnerText;
                     item.TipoQLF = node.SelectSingleNode("tipoQlf").InnerText;
 
-                    XmlNodeList list2 = node.SelectNodes("estabelecimentosTrabalhador");
-                    foreach (System.Xml.XmlNode node2 in list2)
+                    XmlNodeList estabNodes = node.SelectNodes("estabelecimentosTrabalhador");
+                    foreach (System.Xml.XmlNode estabNode in estabNodes)
                     {
                         SegSocEstabelecimento estabelecimento = new SegSocEstabelecimento();
 
-                        estabelecimento.Codigo = node2.SelectSingleNode("codigoEstabelecimento").InnerText;
+                        estabelecimento.Codigo = estabNode.SelectSingleNode("codigoEstabelecimento").InnerText;
 
-                        value = MainMod.drDateTime(node2.SelectSingleNode("dataFim").InnerText);
+                        value = MainMod.drDateTime(estabNode.SelectSingleNode("dataFim").InnerText);
                         value = value.ToLocalTime();
                         estabelecimento.DataFim = value.ToString("yyyy-MM-dd");
 
-                        value = MainMod.drDateTime(node2.SelectSingleNode("dataInicio").InnerText);
+                        value = MainMod.drDateTime(estabNode.SelectSingleNode("dataInicio").InnerText);
                         value = value.ToLocalTime();
                         estabelecimento.DataIni = value.ToString("yyyy-MM-dd");
 
-                        estabelecimento.DistritoDesc = node2.SelectSingleNode("designacaoDistrito").InnerText;
-                        estabelecimento.PaisDesc = node2.SelectSingleNode("designacaoPais").InnerText;
-                        estabelecimento.EstabMorada = node2.SelectSingleNode("moradaEstabelecimento").InnerText;
+                        estabelecimento.DistritoDesc = estabNode.SelectSingleNode("designacaoDistrito").InnerText;
+                        estabelecimento.PaisDesc = estabNode.SelectSingleNode("designacaoPais").InnerText;
+                        estabelecimento.EstabMorada = estabNode.SelectSingleNode("moradaEstabelecimento").InnerText;
 
                         item.Estabelecimentos.Add(estabelecimento);
                     }
 
-                    XmlNodeList list3 = node.SelectNodes("periodosTaxa");
-                    foreach (System.Xml.XmlNode node3 in list3)
+                    XmlNodeList taxaNodes = node.SelectNodes("periodosTaxa");
+                    foreach (System.Xml.XmlNode taxaNode in taxaNodes)
                     {
                         SegSocPeriodoTaxa periodo = new SegSocPeriodoTaxa();
 
-                        value = MainMod.drDateTime(node3.SelectSingleNode("dataFim").InnerText);
+                        value = MainMod.drDateTime(taxaNode.SelectSingleNode("dataFim").InnerText);
                         value = value.ToLocalTime();
                         periodo.DataFim = value.ToString("yyyy-MM-dd");
 
-                        value = MainMod.drDateTime(node3.SelectSingleNode("dataInicio").InnerText);
+                        value = MainMod.drDateTime(taxaNode.SelectSingleNode("dataInicio").InnerText);
                         value = value.ToLocalTime();
                         periodo.DataIni = value.ToString("yyyy-MM-dd");
 
-                        periodo.TaxaTotal = MainMod.drdouble(node3.SelectSingleNode("taxaTotal").InnerText);
+                        periodo.TaxaTotal = MainMod.drdouble(taxaNode.SelectSingleNode("taxaTotal").InnerText);
 
                         item.PeriodosTaxa.Add(periodo);
                     }
@@ -578,24 +574,24 @@ namespace SegSocWebS
                 // child, including those already matched above.
                 if (node.Name.Equals("con:details"))
                 {
-                    foreach (System.Xml.XmlNode node2 in node.ChildNodes)
+                    foreach (System.Xml.XmlNode failureNode in node.ChildNodes)
                     {
-                        if (!node2.Name.ToLower().Equals("con1:validationfailuredetail"))
+                        if (!failureNode.Name.ToLower().Equals("con1:validationfailuredetail"))
                         {
                             continue;
                         }
-                        foreach (System.Xml.XmlNode node3 in node2.ChildNodes)
+                        foreach (System.Xml.XmlNode fieldNode in failureNode.ChildNodes)
                         {
-                            if (node3.Name.ToLower().Equals("con1:message"))
+                            if (fieldNode.Name.ToLower().Equals("con1:message"))
                             {
                                 // Each validation message and each XML location goes on its own
                                 // line in the combined detail text.
-                                builder.Append(node3.InnerText);
+                                builder.Append(fieldNode.InnerText);
                                 builder.Append("\r\n");
                             }
-                            else if (node3.Name.ToLower().Equals("con1:xmllocation"))
+                            else if (fieldNode.Name.ToLower().Equals("con1:xmllocation"))
                             {
-                                builder.Append(node3.InnerXml);
+                                builder.Append(fieldNode.InnerXml);
                                 builder.Append("\r\n");
                             }
                         }
