@@ -183,13 +183,13 @@ namespace CyveVel {
             Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\ECU4_Sign_Settings");
             if (key != null) {
                 // A missing value reads as 0 here and is ignored by the checks below.
-                int aux1 = MainMod.drint(key.GetValue("Arq_Size_W"));
-                int aux2 = MainMod.drint(key.GetValue("Arq_Size_H"));
-                if (aux1 > 0) {
-                    this.Width = aux1;
+                int largura = MainMod.drint(key.GetValue("Arq_Size_W"));
+                int altura = MainMod.drint(key.GetValue("Arq_Size_H"));
+                if (largura > 0) {
+                    this.Width = largura;
                 }
-                if (aux2 > 0) {
-                    this.Height = aux2;
+                if (altura > 0) {
+                    this.Height = altura;
                 }
                 key.Close();
             }
@@ -297,14 +297,14 @@ namespace CyveVel {
                 }
 
                 //
-                string aux;
+                string docData;
                 int index;
                 foreach (DataRow row in dt.Rows) {
-                    aux = row["Doc_Data"].ToString();
+                    docData = row["Doc_Data"].ToString();
                     // Doc_Data is shown as its first four characters, the year, when it is longer
                     // than that. Shorter values are shown unchanged.
-                    if (aux.Trim().Length > 4) { // Apartas o ano
-                        aux = aux.Substring(0, 4);
+                    if (docData.Trim().Length > 4) { // Apartas o ano
+                        docData = docData.Substring(0, 4);
                     }
                     // Eliminado decides the list. 1 goes to the recycle bin and anything else goes
                     // to the archive.
@@ -321,7 +321,7 @@ namespace CyveVel {
                             if (m_SQLDatabase.ToLower().StartsWith("eurogest") || m_SQLDatabase.ToLower().StartsWith("verba")) {
                                 lvwTabelaLixo.setColumnValue(index, "Doc_Tipo", row["Doc_Tipo"]);
                                 lvwTabelaLixo.setColumnValue(index, "Doc_Numero", row["Doc_Numero"]);
-                                lvwTabelaLixo.setColumnValue(index, "Doc_Data", aux);
+                                lvwTabelaLixo.setColumnValue(index, "Doc_Data", docData);
                                 lvwTabelaLixo.setColumnValue(index, "NumDocAT", row["NumDocAT"]);
                             }
                             lvwTabelaLixo.setColumnValue(index, "Emails", row["Emails"]);
@@ -341,7 +341,7 @@ namespace CyveVel {
                             if (m_SQLDatabase.ToLower().StartsWith("eurogest") || m_SQLDatabase.ToLower().StartsWith("verba")) {
                                 lvwTabela.setColumnValue(index, "Doc_Tipo", row["Doc_Tipo"]);
                                 lvwTabela.setColumnValue(index, "Doc_Numero", row["Doc_Numero"]);
-                                lvwTabela.setColumnValue(index, "Doc_Data", aux);
+                                lvwTabela.setColumnValue(index, "Doc_Data", docData);
                                 lvwTabela.setColumnValue(index, "NumDocAT", row["NumDocAT"]);
                             }
                             lvwTabela.setColumnValue(index, "Emails", row["Emails"]);
@@ -604,7 +604,7 @@ namespace CyveVel {
                         listaOrigem = lvwTabelaLixo;
                     }
 
-                    bool flag1 = false;
+                    bool extraiu = false;
                     int cntGrava = 0;
                     for (int r = listaOrigem.Items.Count - 1; r >= 0; r--) {
                         if (listaOrigem.Items[r].Checked) {
@@ -619,37 +619,37 @@ namespace CyveVel {
                             // used here.
                             SqlDataReader dr = cmd.ExecuteReader();
                             if (dr.Read()) {
-                                string aux1 = (dr["filename"].ToString());
+                                string nomeGuardado = dr["filename"].ToString();
                                 // Keeps only the file name of the stored path, so the file always
                                 // lands in the folder the user chose.
-                                string filename = Path.GetFileName(aux1);
+                                string filename = Path.GetFileName(nomeGuardado);
                                 FileInfo fi;
                                 int cnt = 1;
-                                string filename1;
+                                string destino;
                                 // Picks the first free name in the target folder. If "doc.pdf"
                                 // exists it tries "doc_1.pdf", then "doc_2.pdf". The base is
                                 // always the stored name, so suffixes never pile up as "doc_1_2".
                                 while (true) {
-                                    filename1 = Path.Combine(folderDlg.SelectedPath, filename);
-                                    fi = new FileInfo(filename1);
+                                    destino = Path.Combine(folderDlg.SelectedPath, filename);
+                                    fi = new FileInfo(destino);
                                     if (fi.Exists == false) {
                                         break;
                                     }
                                     // Existe, e dar um aspeto unico ao nome
-                                    string aux = Path.GetFileNameWithoutExtension(aux1);
+                                    string aux = Path.GetFileNameWithoutExtension(nomeGuardado);
                                     aux = aux + "_" + cnt;
                                     cnt++;
-                                    aux = aux + Path.GetExtension(filename1);
+                                    aux = aux + Path.GetExtension(destino);
                                     filename = aux;
                                 }
                                 // Zip 1 means the blob is stored compressed. A null Zip reads as 0
                                 // and the blob is written as is.
                                 if (MainMod.drint(dr["zip"]) == 1) {
-                                    MainMod.BlobZippedToFile(dr["Bin"], filename1);
+                                    MainMod.BlobZippedToFile(dr["Bin"], destino);
                                 } else {
-                                    MainMod.BlobToFile(dr["Bin"], filename1);
+                                    MainMod.BlobToFile(dr["Bin"], destino);
                                 }
-                                flag1 = true;
+                                extraiu = true;
                                 cntGrava++;
                             }
                             dr.Close();
@@ -658,7 +658,7 @@ namespace CyveVel {
                     }
 
                     //
-                    if (flag1) {
+                    if (extraiu) {
                         Cursor.Current = System.Windows.Forms.Cursors.Default;
                         MessageBox.Show(string.Format("Extração de {0} documento(s) terminada com sucesso!", cntGrava), "Extrair", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     }
