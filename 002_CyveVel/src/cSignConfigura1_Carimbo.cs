@@ -4,7 +4,7 @@ namespace CyveVel
 {
     public class cSignConfigura1_Carimbo : UserControl
     {
-        private delContextMenu de;
+        private delContextMenu contextMenuClick;
         private System.Windows.Forms.CheckBox chkCarimbo;
         private System.Windows.Forms.Label label1;
         private System.Windows.Forms.NumericUpDown eintX;
@@ -18,17 +18,17 @@ namespace CyveVel
         private System.ComponentModel.IContainer components = null;
 
         /// <summary>
-        /// Handlers are kept in de, which only the context menu click invokes.
+        /// Handlers are kept in contextMenuClick, which only the context menu click invokes.
         /// </summary>
         public event delContextMenu ContextMenuClick
         {
             add
             {
-                de = (delContextMenu)Delegate.Combine(de, value);
+                contextMenuClick = (delContextMenu)Delegate.Combine(contextMenuClick, value);
             }
             remove
             {
-                de = (delContextMenu)Delegate.Remove(de, value);
+                contextMenuClick = (delContextMenu)Delegate.Remove(contextMenuClick, value);
             }
         }
 
@@ -83,17 +83,17 @@ namespace CyveVel
         /// </summary>
         private void chkListagem_EnabledChanged(object sender, EventArgs e)
         {
-            bool bool1 = chkListagem.Enabled;
-            chkCarimbo.Enabled = bool1;
-            eintX.Enabled = bool1;
-            eintY.Enabled = bool1;
+            bool liga = chkListagem.Enabled;
+            chkCarimbo.Enabled = liga;
+            eintX.Enabled = liga;
+            eintY.Enabled = liga;
         }
 
         private void toolStripActualizarTodos_Click(System.Object sender, System.EventArgs e)
         {
             // With no subscriber nothing is sent. The values go out even while the controls are
             // disabled.
-            de?.Invoke(chkCarimbo.Checked, MainMod.drint(eintX.Value), MainMod.drint(eintY.Value), chk_ImpCarimbo.Checked);
+            contextMenuClick?.Invoke(chkCarimbo.Checked, MainMod.drint(eintX.Value), MainMod.drint(eintY.Value), chk_ImpCarimbo.Checked);
         }
 
         /// <summary>
@@ -101,10 +101,10 @@ namespace CyveVel
         /// </summary>
         private void chkListagem_CheckedChanged(object sender, System.EventArgs e)
         {
-            bool bool1 = chkListagem.Checked;
-            chkCarimbo.Enabled = bool1;
-            eintX.Enabled = bool1;
-            eintY.Enabled = bool1;
+            bool liga = chkListagem.Checked;
+            chkCarimbo.Enabled = liga;
+            eintX.Enabled = liga;
+            eintY.Enabled = liga;
         }
 
         private void eintX_Enter(System.Object sender, System.EventArgs e)
