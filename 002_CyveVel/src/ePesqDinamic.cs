@@ -95,19 +95,19 @@ namespace CyveVel
 
                 // Column and table names are placed into the SQL text as given, so they must be
                 // valid identifiers. An empty second or third column name is left out of the list.
-                StringBuilder A = new StringBuilder();
-                A.AppendFormat("Select distinct ");
-                A.AppendFormat("{0} ", m_col1name);
+                StringBuilder sql = new StringBuilder();
+                sql.AppendFormat("Select distinct ");
+                sql.AppendFormat("{0} ", m_col1name);
                 if (m_col2name.Trim().Length > 0)
                 {
-                    A.AppendFormat(",{0}", m_col2name);
+                    sql.AppendFormat(",{0}", m_col2name);
                 }
                 if (m_col3name.Trim().Length > 0)
                 {
-                    A.AppendFormat(",{0}", m_col3name);
+                    sql.AppendFormat(",{0}", m_col3name);
                 }
-                A.AppendFormat(" from {0} ", m_tabela);
-                sqlCmd.CommandText = A.ToString();
+                sql.AppendFormat(" from {0} ", m_tabela);
+                sqlCmd.CommandText = sql.ToString();
 
                 // The table is replaced before it is filled, so a read made during the load can
                 // see it partly filled.
@@ -196,19 +196,19 @@ namespace CyveVel
 
             string p_pesq = EscapeLikeValue(txtPesq.Text);
 
-            StringBuilder A = new StringBuilder();
+            StringBuilder filtro = new StringBuilder();
 
             try
             {
 
-                A.AppendFormat(" {0} like '%{1}%' ", this.m_col1name, p_pesq);
+                filtro.AppendFormat(" {0} like '%{1}%' ", this.m_col1name, p_pesq);
                 if (m_col2name.Trim().Length > 0)
                 {
-                    A.AppendFormat(" or {0} like '%{1}%' ", m_col2name, p_pesq);
+                    filtro.AppendFormat(" or {0} like '%{1}%' ", m_col2name, p_pesq);
                 }
 
                 this.lvwLista.ClearItems();
-                System.Data.DataRow[] selectedrows = this.m_dt_tabela.Select(A.ToString());
+                System.Data.DataRow[] selectedrows = this.m_dt_tabela.Select(filtro.ToString());
 
 
                 foreach (System.Data.DataRow R in selectedrows)
@@ -383,8 +383,7 @@ namespace CyveVel
                     m_selected_col3 = lvwLista.getColumnValue(r, m_col3name, false).ToString();
                 }
 
-                string A = m_selected_col1 + " " + m_selected_col2;
-                txtPesq.Text = A.Trim();
+                txtPesq.Text = (m_selected_col1 + " " + m_selected_col2).Trim();
 
             }
         }
