@@ -152,9 +152,7 @@ namespace CyveVel
         /// </summary>
         public bool Configura()
         {
-            bool result = false;
-
-            return result;
+            return false;
         }
         /// <summary>
         /// Only stores the connection values; no connection is opened here.
@@ -219,7 +217,7 @@ namespace CyveVel
                 // One captured instant drives the transaction timestamp, the reference start and
                 // its end. The start matches the timestamp, and the end falls exactly 48 hours
                 // later.
-                var localDate = DateTime.UtcNow;
+                var utcDate = DateTime.UtcNow;
 
                 SIBSMerchant merchant = new SIBSMerchant
                 {
@@ -229,7 +227,7 @@ namespace CyveVel
                 };
                 SIBSTransaction transaction = new SIBSTransaction
                 {
-                    transactionTimestamp = localDate.ToString(SIBSDateFormat),  // Timestamp do Mov. (ex.: YYYY-MM-DDThh:mm:ss.fffZ, YYYY-MM-DDThh:mm:ss.fff+00:00).
+                    transactionTimestamp = utcDate.ToString(SIBSDateFormat),  // Timestamp do Mov. (ex.: YYYY-MM-DDThh:mm:ss.fffZ, YYYY-MM-DDThh:mm:ss.fff+00:00).
                     description = "Descricao do movimento",
                     moto = false,
                     paymentMethod = new List<string> { "CARD", "MBWAY", "REFERENCE" },
@@ -252,8 +250,8 @@ namespace CyveVel
                             currency = "EUR",
                             value = valor,
                         },
-                        initialDatetime = localDate.ToString(SIBSDateFormat),
-                        finalDatetime = localDate.AddDays(2).ToString(SIBSDateFormat),
+                        initialDatetime = utcDate.ToString(SIBSDateFormat),
+                        finalDatetime = utcDate.AddDays(2).ToString(SIBSDateFormat),
                     }
                 };
                 SIBSCheckout SIBSCheckoutObject = new SIBSCheckout { merchant = merchant, transaction = transaction };   // Variável do tipo de objecto (classe do topo)
@@ -311,18 +309,18 @@ namespace CyveVel
                     }
                     
                 }
-                catch (Exception Exceptionthat)
+                catch (Exception ex)
                 {
                     // The rethrow lands in the outer catch, so every failure ends there and
                     // Checkout never throws to its caller; it returns false.
-                    throw Exceptionthat;
+                    throw ex;
                 }
 
 
             }
-            catch (Exception Exceptionthat)
+            catch (Exception ex)
             {
-                MainMod.WriteEventLog(Exceptionthat, "JalridorComUtils4_SIBSGateway", "Checkout", "client.SendAsync", System.Diagnostics.EventLogEntryType.Error);
+                MainMod.WriteEventLog(ex, "JalridorComUtils4_SIBSGateway", "Checkout", "client.SendAsync", System.Diagnostics.EventLogEntryType.Error);
                 result = false;
             }
 
