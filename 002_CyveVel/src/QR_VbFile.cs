@@ -207,9 +207,8 @@ namespace CyveVel
                     Directory.Delete(mTempPath, true);
                 }
             }
-            catch (Exception ex)
+            catch
             {
-                string msg = ex.Message;
             }
         }
 
@@ -377,21 +376,21 @@ namespace CyveVel
         private void mBackProcess_DoWork(object sender, DoWorkEventArgs e)
         {
             
-            bgArgs ex = (bgArgs)e.Argument;
-            string path = ex.path;
+            bgArgs args = (bgArgs)e.Argument;
+            string path = args.path;
             string fName = Path.Combine(path, "barcoderesult.txt");
             
             // Polls every 250 ms until the helper exits. A cancel request kills the helper and
             // stops waiting. Its results are still read.
-            while (!ex.proc.HasExited)
+            while (!args.proc.HasExited)
             {
                 
                 if ((mBackProcess.CancellationPending) || (e.Cancel))
                 {
                     try
                     {
-                        ex.proc.CloseMainWindow();
-                        ex.proc.Kill();
+                        args.proc.CloseMainWindow();
+                        args.proc.Kill();
                     }
                     catch
                     {
@@ -414,7 +413,7 @@ namespace CyveVel
             
             
             CodeProcessCompleted done = new CodeProcessCompleted();
-            done.index = ex.index;
+            done.index = args.index;
             do
             {
                 try
