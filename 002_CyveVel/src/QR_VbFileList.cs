@@ -50,7 +50,7 @@ namespace CyveVel
 
             mTempPath = System.IO.Path.GetTempPath();
             // GetTempPath ends with a separator, so this gives "%TEMP%\ECU_ProcessFiles".
-            mTempPath = string.Format(string.Format("{0}ECU_ProcessFiles", mTempPath));
+            mTempPath = string.Format("{0}ECU_ProcessFiles", mTempPath);
             if (Directory.Exists(mTempPath) == false)
             {
                 Directory.CreateDirectory(mTempPath);
@@ -149,8 +149,6 @@ namespace CyveVel
             {
                 //NOT FILES FOUND 
             }
-            int f = mFileList.Count;
-
             // Returns true even when listing the folder failed, as long as the folder exists.
             return true;    
         }
