@@ -220,7 +220,7 @@ namespace CyveVel
             double tRet = 0.0;
             // With 72 units per inch and a multiplier of 1, 72 units give 25.4 mm, and 100 units
             // give 35.28 mm after rounding to two decimals.
-            tRet = ((double)inPix / (double)(mUserSpaceUnit * mUserSpaceMult)) * 25.4;
+            tRet = (inPix / (mUserSpaceUnit * mUserSpaceMult)) * 25.4;
             tRet = Math.Round(tRet, 2);
             return tRet;
         }
@@ -228,7 +228,7 @@ namespace CyveVel
         {
             double tRet = 0.0;
             // 10 mm gives 28.35 units, which rounds to 28.
-            tRet = (inMM / 25.4) * (double)(mUserSpaceUnit * mUserSpaceMult);
+            tRet = (inMM / 25.4) * (mUserSpaceUnit * mUserSpaceMult);
             tRet = Math.Round(tRet, 0);
             return (int)tRet;
         }
