@@ -22,9 +22,9 @@ namespace CyveVel {
         private float mPageWidth = 0;
         private float mPageHeight = 0;
         
-        public void SetBaseObject(EPDFContents baseObj, float PageWith, float PageHeight) {
+        public void SetBaseObject(EPDFContents baseObj, float PageWidth, float PageHeight) {
             mBaseObject = baseObj;
-            mPageWidth = PageWith;
+            mPageWidth = PageWidth;
             mPageHeight = PageHeight;
         }
         string ITextExtractionStrategy.GetResultantText() {
@@ -39,7 +39,7 @@ namespace CyveVel {
 
             // The text is decoded from the raw string bytes with the system default code page, not
             // through the font, so it can differ from the text the base strategy extracts.
-            string TEXTOIso8859_1 = System.Text.Encoding.Default.GetString(renderInfo.GetPdfString().GetValueBytes());
+            string texto = System.Text.Encoding.Default.GetString(renderInfo.GetPdfString().GetValueBytes());
 
             if (charactersRenderInfo != null) {
                 if (charactersRenderInfo.Count > 0) {
@@ -50,7 +50,7 @@ namespace CyveVel {
                     var lastCharacterBounds = lastCharacterBaseLine.GetBoundingRectangle();
 
                     EPDFTextObject o = new EPDFTextObject();
-                    o.TextContent = TEXTOIso8859_1;
+                    o.TextContent = texto;
                     o.PosX_Ini = lastCharacterBounds.GetLeft();
                     o.PosX_Fim = lastCharacterBounds.GetRight();
                     // Flips Y so it is measured down from the top of the page. With a height of
