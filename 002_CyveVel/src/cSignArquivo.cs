@@ -365,7 +365,7 @@ namespace CyveVel {
         }
 
         // ---------------------------------------------------------------------------
-        private void txtEntidade_Enter(object sender, EventArgs e) {
+        private void txtFiltro_Enter(object sender, EventArgs e) {
             // Shared Enter handler for the filter text boxes. It selects the whole text so typing
             // replaces the previous filter, and it expects the active control to be a TextBox.
             TextBox tb = (TextBox)this.ActiveControl;
@@ -636,11 +636,11 @@ namespace CyveVel {
                                         break;
                                     }
                                     // Existe, e dar um aspeto unico ao nome
-                                    string aux = Path.GetFileNameWithoutExtension(nomeGuardado);
-                                    aux = aux + "_" + cnt;
+                                    string novoNome = Path.GetFileNameWithoutExtension(nomeGuardado);
+                                    novoNome = novoNome + "_" + cnt;
                                     cnt++;
-                                    aux = aux + Path.GetExtension(destino);
-                                    filename = aux;
+                                    novoNome = novoNome + Path.GetExtension(destino);
+                                    filename = novoNome;
                                 }
                                 // Zip 1 means the blob is stored compressed. A null Zip reads as 0
                                 // and the blob is written as is.
@@ -786,7 +786,7 @@ namespace CyveVel {
             this.txtDescricao.Name = "txtDescricao";
             this.txtDescricao.Size = new Size(303, 20);
             this.txtDescricao.TabIndex = 8;
-            this.txtDescricao.Enter += new EventHandler(this.txtEntidade_Enter);
+            this.txtDescricao.Enter += new EventHandler(this.txtFiltro_Enter);
             // 
             // panGES
             // 
@@ -810,7 +810,7 @@ namespace CyveVel {
             this.txtNumDocAT.Name = "txtNumDocAT";
             this.txtNumDocAT.Size = new Size(154, 20);
             this.txtNumDocAT.TabIndex = 3;
-            this.txtNumDocAT.Enter += new EventHandler(this.txtEntidade_Enter);
+            this.txtNumDocAT.Enter += new EventHandler(this.txtFiltro_Enter);
             // 
             // txtAno
             // 
@@ -819,7 +819,7 @@ namespace CyveVel {
             this.txtAno.Name = "txtAno";
             this.txtAno.Size = new Size(48, 20);
             this.txtAno.TabIndex = 2;
-            this.txtAno.Enter += new EventHandler(this.txtEntidade_Enter);
+            this.txtAno.Enter += new EventHandler(this.txtFiltro_Enter);
             // 
             // txtNumero
             // 
@@ -827,7 +827,7 @@ namespace CyveVel {
             this.txtNumero.Name = "txtNumero";
             this.txtNumero.Size = new Size(56, 20);
             this.txtNumero.TabIndex = 1;
-            this.txtNumero.Enter += new EventHandler(this.txtEntidade_Enter);
+            this.txtNumero.Enter += new EventHandler(this.txtFiltro_Enter);
             // 
             // txtTipo
             // 
@@ -835,7 +835,7 @@ namespace CyveVel {
             this.txtTipo.Name = "txtTipo";
             this.txtTipo.Size = new Size(38, 20);
             this.txtTipo.TabIndex = 0;
-            this.txtTipo.Enter += new EventHandler(this.txtEntidade_Enter);
+            this.txtTipo.Enter += new EventHandler(this.txtFiltro_Enter);
             // 
             // label8
             // 
