@@ -199,7 +199,7 @@ namespace CyveVel
             // so the file is never held by two Bitmaps at once.
             if (picPreview.Image != null) picPreview.Image.Dispose();
             picPreview.Image = null;
-            int i = 0;
+            int tentativas = 0;
             // A page file may still be being written when the watcher fires. The loop retries up
             // to 6 times, 250 ms apart, re-reading the folder each time, and gives up after about
             // 1.5 s, leaving the box without an image.
@@ -218,8 +218,8 @@ namespace CyveVel
                     // SetImage again and recurse.
                     setList(false);
 
-                    i = i + 1;
-                    if (i > 5) break;
+                    tentativas = tentativas + 1;
+                    if (tentativas > 5) break;
                 }
             }
 
@@ -418,12 +418,12 @@ namespace CyveVel
                 if (!Directory.Exists(mWatchPath))
                 {
                     Cursor = Cursors.WaitCursor;
-                    DateTime i0 = DateTime.Now;
+                    DateTime inicio = DateTime.Now;
                     while (!Directory.Exists(mWatchPath))
                     {
                         Application.DoEvents();
                         Thread.Sleep(250);
-                        if ((DateTime.Now - i0).TotalSeconds > 5)
+                        if ((DateTime.Now - inicio).TotalSeconds > 5)
                         {
                             if (!Directory.Exists(mWatchPath)) mWatchPath = "";
                             break;
@@ -457,9 +457,9 @@ namespace CyveVel
                 // folder vanished in between.
                 if (!Directory.Exists(mWatchPath))
                 {
-                    DateTime i0 = DateTime.Now;
+                    DateTime inicio = DateTime.Now;
                     for(int ii = 0; ii < 10; ii++)
-                        while ((DateTime.Now - i0).TotalMilliseconds < 500)
+                        while ((DateTime.Now - inicio).TotalMilliseconds < 500)
                         {
                             Application.DoEvents();
                             if (Directory.Exists(mWatchPath)) break;
